@@ -4,7 +4,6 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using VDT.ApplicationFramework.Measurement;
 using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.BasicApplicationLayer.Converter;
 using VDT.DiagnosticLayer;
@@ -310,21 +309,21 @@ namespace CallaRel.Pages
             RBKM = new SolenoidCoil();
             TBM = new SolenoidCoil();
 
-            SK.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.SK;
-            DK.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.DK;
-            EK.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.EK;
-            PB.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.PB;
-            WP.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.WP;
-            WR.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.WR;
-            TB.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.TB;
-            RBG.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.RBG;
-            RBK.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.RBK;
-            SKM.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.SKM;
-            DKM.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.DKM;
-            EKM.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.EKM;
-            PBM.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.PBM;
-            RBKM.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.RBKM;
-            TBM.SolenoidIdent = VDT.ApplicationFramework.Measurement.SolenoidCoils.TBM;
+            SK.SolenoidIdent = SolenoidCoils.SK;
+            DK.SolenoidIdent = SolenoidCoils.DK;
+            EK.SolenoidIdent = SolenoidCoils.EK;
+            PB.SolenoidIdent = SolenoidCoils.PB;
+            WP.SolenoidIdent = SolenoidCoils.WP;
+            WR.SolenoidIdent = SolenoidCoils.WR;
+            TB.SolenoidIdent = SolenoidCoils.TB;
+            RBG.SolenoidIdent = SolenoidCoils.RBG;
+            RBK.SolenoidIdent = SolenoidCoils.RBK;
+            SKM.SolenoidIdent = SolenoidCoils.SKM;
+            DKM.SolenoidIdent = SolenoidCoils.DKM;
+            EKM.SolenoidIdent = SolenoidCoils.EKM;
+            PBM.SolenoidIdent = SolenoidCoils.PBM;
+            RBKM.SolenoidIdent = SolenoidCoils.RBKM;
+            TBM.SolenoidIdent = SolenoidCoils.TBM;
         }
         #endregion
 
@@ -1758,21 +1757,21 @@ namespace CallaRel.Pages
             string btName = ((Button)sender).Name;
             switch (btName)
             {
-                case "Button_MV_SK": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.SK); break;
-                case "Button_MV_SKM": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.SKM); break;
-                case "Button_MV_DK": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.DK); break;
-                case "Button_MV_DKM": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.DKM); break;
-                case "Button_MV_EK": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.EK); break;
-                case "Button_MV_EKM": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.EKM); break;
-                case "Button_MV_PB": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.PB); break;
-                case "Button_MV_PBM": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.PBM); break;
-                case "Button_MV_WP": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.WP); break;
-                case "Button_MV_WR": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.WR); break;
-                case "Button_MV_TB": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.TB); break;
-                case "Button_MV_TBM": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.TBM); break;
-                case "Button_MV_RBG": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.RBG); break;
-                case "Button_MV_RBK": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.RBK); break;
-                case "Button_MV_RBKM": StartFinishSingleTest(VDT.ApplicationFramework.Measurement.SolenoidCoils.RBKM); break;
+                case "Button_MV_SK": StartFinishSingleTest(SolenoidCoils.SK); break;
+                case "Button_MV_SKM": StartFinishSingleTest(SolenoidCoils.SKM); break;
+                case "Button_MV_DK": StartFinishSingleTest(SolenoidCoils.DK); break;
+                case "Button_MV_DKM": StartFinishSingleTest(SolenoidCoils.DKM); break;
+                case "Button_MV_EK": StartFinishSingleTest(SolenoidCoils.EK); break;
+                case "Button_MV_EKM": StartFinishSingleTest(SolenoidCoils.EKM); break;
+                case "Button_MV_PB": StartFinishSingleTest(SolenoidCoils.PB); break;
+                case "Button_MV_PBM": StartFinishSingleTest(SolenoidCoils.PBM); break;
+                case "Button_MV_WP": StartFinishSingleTest(SolenoidCoils.WP); break;
+                case "Button_MV_WR": StartFinishSingleTest(SolenoidCoils.WR); break;
+                case "Button_MV_TB": StartFinishSingleTest(SolenoidCoils.TB); break;
+                case "Button_MV_TBM": StartFinishSingleTest(SolenoidCoils.TBM); break;
+                case "Button_MV_RBG": StartFinishSingleTest(SolenoidCoils.RBG); break;
+                case "Button_MV_RBK": StartFinishSingleTest(SolenoidCoils.RBK); break;
+                case "Button_MV_RBKM": StartFinishSingleTest(SolenoidCoils.RBKM); break;
             }
         }
         #endregion

@@ -3,8 +3,8 @@ using System.Linq;
 using System.Text;
 using System.IO;
 
-using VALLAREX.BasicApplicationLayer.Settings;
-using VALLAREX.ApplicationFramework;
+using VDT.BasicApplicationLayer.Settings;
+using VDT.ApplicationFramework;
 
 namespace CallaRel.Pages
 {
@@ -990,7 +990,7 @@ namespace CallaRel.Pages
             }
             catch (Exception ex)
             {
-                VALLAREX.BasicApplicationLayer.IO.Logging.Logger logger = new VALLAREX.BasicApplicationLayer.IO.Logging.Logger();
+                VDT.BasicApplicationLayer.IO.Logging.Logger logger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
                 logger.Log(ex);
                 // On any failure the dialog falls back to the plain hex filter.
                 return "Hex-File (*.hex)|*.hex";
@@ -1168,8 +1168,8 @@ namespace CallaRel.Pages
                         {
                             string tmpText = Convert.ToChar(i + 96).ToString();
                             string tmpSoftwareFilename = Path.Combine(Settings.Instance.AllSettings.PathsAndFilesSets.PathSoftware, RequestedSoftwareBasisName.Trim() + tmpText + ".hex");
-                            string tmpSoftwareFilenameDataRep = Path.Combine(VALLAREX.BasicApplicationLayer.IO.FileNameMapping.Instance.PathProgDataSoftware, RequestedSoftwareBasisName.Trim() + tmpText + ".hex");
-                            string tmpSoftwareFilenameProgramFiles = Path.Combine(VALLAREX.BasicApplicationLayer.IO.FileNameMapping.Instance.PathProgFilesSoftware, RequestedSoftwareBasisName.Trim() + tmpText + ".hex");
+                            string tmpSoftwareFilenameDataRep = Path.Combine(VDT.BasicApplicationLayer.IO.FileNameMapping.Instance.PathProgDataSoftware, RequestedSoftwareBasisName.Trim() + tmpText + ".hex");
+                            string tmpSoftwareFilenameProgramFiles = Path.Combine(VDT.BasicApplicationLayer.IO.FileNameMapping.Instance.PathProgFilesSoftware, RequestedSoftwareBasisName.Trim() + tmpText + ".hex");
                             // The three folders count equally for choosing the letter. The actual
                             // file path is resolved further down in a fixed folder order.
                             if (File.Exists(tmpSoftwareFilenameProgramFiles))
@@ -1256,7 +1256,7 @@ namespace CallaRel.Pages
                             }
                             catch (Exception exep)
                             {
-                                VALLAREX.BasicApplicationLayer.IO.Logging.Logger logger = new VALLAREX.BasicApplicationLayer.IO.Logging.Logger();
+                                VDT.BasicApplicationLayer.IO.Logging.Logger logger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
                                 logger.Log(exep);
                             }
 
@@ -1289,14 +1289,14 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        tmpFilename1 = Path.Combine(VALLAREX.BasicApplicationLayer.IO.FileNameMapping.Instance.PathProgFilesSoftware, this.RequestedSoftwareName + ".hex");
+                        tmpFilename1 = Path.Combine(VDT.BasicApplicationLayer.IO.FileNameMapping.Instance.PathProgFilesSoftware, this.RequestedSoftwareName + ".hex");
                         if (File.Exists(tmpFilename1))
                         {
                             this.RequestedSoftwareFile = tmpFilename1;
                         }
                         else
                         {
-                            tmpFilename1 = Path.Combine(VALLAREX.BasicApplicationLayer.IO.FileNameMapping.Instance.PathProgDataSoftware, this.RequestedSoftwareName + ".hex");
+                            tmpFilename1 = Path.Combine(VDT.BasicApplicationLayer.IO.FileNameMapping.Instance.PathProgDataSoftware, this.RequestedSoftwareName + ".hex");
                             if (File.Exists(tmpFilename1))
                             {
                                 this.RequestedSoftwareFile = tmpFilename1;
@@ -1318,7 +1318,7 @@ namespace CallaRel.Pages
                 }
                 catch (Exception exep)
                 {
-                    VALLAREX.BasicApplicationLayer.IO.Logging.Logger logger = new VALLAREX.BasicApplicationLayer.IO.Logging.Logger();
+                    VDT.BasicApplicationLayer.IO.Logging.Logger logger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
                     logger.Log(exep);
                     this.RequestedSoftwareName = NotAvailable;
                     this.RequestedSoftwareFile = NotAvailable;
@@ -1370,14 +1370,14 @@ namespace CallaRel.Pages
                         }
                         else
                         {
-                            tmpFilename = Path.Combine(VALLAREX.BasicApplicationLayer.IO.FileNameMapping.Instance.PathProgFilesLoader, this.RequestedLoaderName + ".hex");
+                            tmpFilename = Path.Combine(VDT.BasicApplicationLayer.IO.FileNameMapping.Instance.PathProgFilesLoader, this.RequestedLoaderName + ".hex");
                             if (File.Exists(tmpFilename))
                             {
                                 this.RequestedLoaderFile = tmpFilename;
                             }
                             else
                             {
-                                tmpFilename = Path.Combine(VALLAREX.BasicApplicationLayer.IO.FileNameMapping.Instance.PathProgDataLoader, this.RequestedLoaderName + ".hex");
+                                tmpFilename = Path.Combine(VDT.BasicApplicationLayer.IO.FileNameMapping.Instance.PathProgDataLoader, this.RequestedLoaderName + ".hex");
                                 if (File.Exists(tmpFilename))
                                 {
                                     this.RequestedLoaderFile = tmpFilename;
@@ -1402,7 +1402,7 @@ namespace CallaRel.Pages
                 }
                 catch (Exception exep)
                 {
-                    VALLAREX.BasicApplicationLayer.IO.Logging.Logger logger = new VALLAREX.BasicApplicationLayer.IO.Logging.Logger();
+                    VDT.BasicApplicationLayer.IO.Logging.Logger logger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
                     logger.Log(exep);
                     this.RequestedLoaderName = NotAvailable;
                     this.RequestedLoaderFile = NotAvailable;
@@ -1431,7 +1431,7 @@ namespace CallaRel.Pages
             }
             catch (Exception exep)
             {
-                VALLAREX.BasicApplicationLayer.IO.Logging.Logger logger = new VALLAREX.BasicApplicationLayer.IO.Logging.Logger();
+                VDT.BasicApplicationLayer.IO.Logging.Logger logger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
                 logger.Log(exep);
                 return false;
             }
@@ -1496,11 +1496,11 @@ namespace CallaRel.Pages
                         AddressVarianteLoader = 4218663;
                     }
 
-                    string[] spstr = (VALLAREX.DiagnosticLayer.VDDFile.ECUData.GetValues(AddressVarianteLoader, 4218368, 32, VALLAREX.DiagnosticLayer.Defines.CVariables.Cbyte, tmpFilecode).DataString).Trim().Split(' ');
+                    string[] spstr = (VDT.DiagnosticLayer.VDDFile.ECUData.GetValues(AddressVarianteLoader, 4218368, 32, VDT.DiagnosticLayer.Defines.CVariables.Cbyte, tmpFilecode).DataString).Trim().Split(' ');
 
                     foreach (string g in spstr)
                     {
-                        RequestedLoaderName = RequestedLoaderName + VALLAREX.BasicApplicationLayer.Converter.Converter.strDezASCII2strChar(g);
+                        RequestedLoaderName = RequestedLoaderName + VDT.BasicApplicationLayer.Converter.Converter.strDezASCII2strChar(g);
                     }
 
                     RequestedLoaderName = RequestedLoaderName.Trim();
@@ -1515,7 +1515,7 @@ namespace CallaRel.Pages
                 }
                 catch (Exception exep)
                 {
-                    VALLAREX.BasicApplicationLayer.IO.Logging.Logger logger = new VALLAREX.BasicApplicationLayer.IO.Logging.Logger();
+                    VDT.BasicApplicationLayer.IO.Logging.Logger logger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
                     logger.Log(exep);
                     return "";
                 }
@@ -1539,10 +1539,10 @@ namespace CallaRel.Pages
                 
                     // The hex file is parsed again on each call; the result is not cached between
                     // the info readers.
-                    string[] spstr = (VALLAREX.DiagnosticLayer.VDDFile.ECUData.GetValues(4218406, 4218368, 32, VALLAREX.DiagnosticLayer.Defines.CVariables.Cbyte, tmpFilecode).DataString).Trim().Split(' ');
+                    string[] spstr = (VDT.DiagnosticLayer.VDDFile.ECUData.GetValues(4218406, 4218368, 32, VDT.DiagnosticLayer.Defines.CVariables.Cbyte, tmpFilecode).DataString).Trim().Split(' ');
                     foreach (string g in spstr)
                     {
-                        DataSetInfo = DataSetInfo + VALLAREX.BasicApplicationLayer.Converter.Converter.strDezASCII2strChar(g);
+                        DataSetInfo = DataSetInfo + VDT.BasicApplicationLayer.Converter.Converter.strDezASCII2strChar(g);
                     }
 
                     DataSetInfo = DataSetInfo.Trim();
@@ -1551,7 +1551,7 @@ namespace CallaRel.Pages
             }
             catch (Exception exep)
             {
-                VALLAREX.BasicApplicationLayer.IO.Logging.Logger logger = new VALLAREX.BasicApplicationLayer.IO.Logging.Logger();
+                VDT.BasicApplicationLayer.IO.Logging.Logger logger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
                 logger.Log(exep);
                 return "";
             }
@@ -1566,11 +1566,11 @@ namespace CallaRel.Pages
                 //  Decode Flashdata
                 string tmpFilecode = GetIntelHexCode(FilenameDataSet);
 
-                    string[] spstr = (VALLAREX.DiagnosticLayer.VDDFile.ECUData.GetValues(4218502, 4218368, 32, VALLAREX.DiagnosticLayer.Defines.CVariables.Cbyte, tmpFilecode).DataString).Trim().Split(' ');
+                    string[] spstr = (VDT.DiagnosticLayer.VDDFile.ECUData.GetValues(4218502, 4218368, 32, VDT.DiagnosticLayer.Defines.CVariables.Cbyte, tmpFilecode).DataString).Trim().Split(' ');
 
                     foreach (string g in spstr)
                     {
-                        DataSetInfo = DataSetInfo + VALLAREX.BasicApplicationLayer.Converter.Converter.strDezASCII2strChar(g);
+                        DataSetInfo = DataSetInfo + VDT.BasicApplicationLayer.Converter.Converter.strDezASCII2strChar(g);
                     }
 
                     DataSetInfo = DataSetInfo.Trim();
@@ -1579,7 +1579,7 @@ namespace CallaRel.Pages
             }
             catch (Exception exep)
             {
-                VALLAREX.BasicApplicationLayer.IO.Logging.Logger logger = new VALLAREX.BasicApplicationLayer.IO.Logging.Logger();
+                VDT.BasicApplicationLayer.IO.Logging.Logger logger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
                 logger.Log(exep);
                 return "";
 
@@ -1595,11 +1595,11 @@ namespace CallaRel.Pages
                 //  Decode Flashdata
                 string tmpFilecode = GetIntelHexCode(FilenameDataSet);
              
-                    string[] spstr = (VALLAREX.DiagnosticLayer.VDDFile.ECUData.GetValues(4218470, 4218368, 32, VALLAREX.DiagnosticLayer.Defines.CVariables.Cbyte, tmpFilecode).DataString).Trim().Split(' ');
+                    string[] spstr = (VDT.DiagnosticLayer.VDDFile.ECUData.GetValues(4218470, 4218368, 32, VDT.DiagnosticLayer.Defines.CVariables.Cbyte, tmpFilecode).DataString).Trim().Split(' ');
 
                     foreach (string g in spstr)
                     {
-                        DataSetInfo = DataSetInfo + VALLAREX.BasicApplicationLayer.Converter.Converter.strDezASCII2strChar(g);
+                        DataSetInfo = DataSetInfo + VDT.BasicApplicationLayer.Converter.Converter.strDezASCII2strChar(g);
                     }
 
                     DataSetInfo = DataSetInfo.Trim();
@@ -1608,7 +1608,7 @@ namespace CallaRel.Pages
             }
             catch (Exception exep)
             {
-                VALLAREX.BasicApplicationLayer.IO.Logging.Logger logger = new VALLAREX.BasicApplicationLayer.IO.Logging.Logger();
+                VDT.BasicApplicationLayer.IO.Logging.Logger logger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
                 logger.Log(exep);
                 return "";
 
@@ -1708,7 +1708,7 @@ namespace CallaRel.Pages
             {
                 // Any read or parse failure is logged and returns "". Callers treat that as no
                 // content.
-                VALLAREX.BasicApplicationLayer.IO.Logging.Logger logger = new VALLAREX.BasicApplicationLayer.IO.Logging.Logger();
+                VDT.BasicApplicationLayer.IO.Logging.Logger logger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
                 logger.Log(exep);
                 return "";
             }

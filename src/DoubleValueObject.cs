@@ -100,14 +100,13 @@ namespace CallaRel.Pages
 		public double Value
 		{
 			get { return dValue;}
-			/* das Setzen des Wertes der Drehzahl ist nur indirekt über
-			 * die entsprechende Property des Wertes "textdrehzahl" möglich */
 			set
 			{
 				try
 				{
 					if (value != dValue) // ja !
 					{
+						dValue = value;
 						strFormatedValue = dValue.ToString("0.00");
 					}						
 				}

@@ -4,9 +4,6 @@ using System.IO;
 using System.Linq;
 using VDT.BasicApplicationLayer.IO.Logging;
 using VDT.DiagnosticLayer.ZuordTabX;
-using ZenririxDiagnosticFramework;
-using ZenririxDiagnosticFramework.ECUConfiguration.Common;
-using ZenririxDiagnosticFramework.ECUConfiguration.E200H_06.Download;
 
 namespace CallaRel.Pages
 {

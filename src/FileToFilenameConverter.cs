@@ -8,7 +8,6 @@ using System.IO;
 using VDT.BasicApplicationLayer.IO.Logging;
 
 using ZenririxDiagnosticThemes;
-using VDT.BasicApplicationLayer.UtilFunctions;
 
 namespace CallaRel.Pages
 {

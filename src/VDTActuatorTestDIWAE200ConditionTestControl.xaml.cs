@@ -7,20 +7,17 @@ using System.Data.OleDb;
 using System.Resources;
 
 //Datenzugriff
-using VDT.BasicApplicationLayer.IO.Database;
 using VDT.BasicApplicationLayer.IO.Logging;
 //Kommunikation
 using VDT.ApplicationFramework.CommunicationLayer;
 //Report
-using ZenririxReport.Common;
 using VDT.DiagnosticLayer.Measurement;
 using VDT.DiagnosticLayer.Measurement.ISO9141;
 
 
-using ZenririxReport.DiagnosticControls;
 using ZenririxDiagnosticThemes;
 using ZenririxDiagnosticThemes.Measurement;
-using ZenririxDiagnosticThemes.Measurement.SolenoidValve;
+using static ZenririxDiagnosticThemes.Measurement.SolenoidValve;
 
 namespace CallaRel.Pages
     {

@@ -19,10 +19,8 @@ namespace CallaRel.Pages
     using VDT.BasicApplicationLayer.Defines;
 
  
-    using VDT.DiagnosticLayer.IOLs;
     using VDT.DiagnosticLayer.Defines;
 
-    using VDT.DiagnosticFramework.Defines;
 
     using ZenririxDiagnosticThemes;
     using VDT.BasicApplicationLayer.IO.Logging;

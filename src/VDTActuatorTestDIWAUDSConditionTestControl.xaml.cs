@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using VD = ZenririxDiagnosticFramework;
 
 
 namespace CallaRel.Pages

@@ -8,7 +8,6 @@ using System.Timers;
 using VDT;
 using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.BasicApplicationLayer.Converter;
-using ZenririxDiagnosticThemes.Pages;
 using ZenririxDiagnosticThemes.Measurement;
 using ZenririxDiagnosticThemes;
 using VDT.BasicApplicationLayer.IO.Logging;

@@ -6,21 +6,11 @@ using System.ComponentModel;
 
 
 using VDT.ApplicationFramework;
-using VDT.ApplicationFramework.DataTransferLayer;
 using VDT.DiagnosticLayer.Measurement.ISO9141;
 using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.BasicApplicationLayer.IO;
-using VDT.BasicApplicationLayer.IO.Communication;
-using VDT.ApplicationFramework.ECUManagement;
-using VDT.ApplicationFramework.CompassV2;
-using VDT.ApplicationFramework.ZenririxDiagnosticControl;
-using VDT.ApplicationFramework.WorkShopOrder;
-using CallaRel.Dialogs;
-using VDT.BasicApplicationLayer.MessageTexts;
 using ZenririxDiagnosticThemes;
 
-using ZenririxDiagnosticFramework;
-using VDT.BasicApplicationLayer.Language;
 using System.Windows.Markup;
 using System.Diagnostics.CodeAnalysis;
 using VDT.BasicApplicationLayer.IO.Logging;

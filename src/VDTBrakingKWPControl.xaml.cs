@@ -9,14 +9,11 @@ using System.Windows;
 using System.Windows.Controls;
 using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.BasicApplicationLayer.IO.Logging;
-using VDT.ConfigurationCore;
 using VDT.DiagnosticLayer.EOL.Observable;
 using VDT.DiagnosticLayer.Measurement;
 using VDT.DiagnosticLayer.Measurement.KWP;
 using VDT.DiagnosticLayer.VDDFile;
 using VDT.Localization.Resources;
-using VDT.UserInterfacecore;
-using ZenririxDiagnosticFramework;
 using ZenririxDiagnosticThemes;
 
 namespace CallaRel.Pages

@@ -8,7 +8,6 @@ using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.BasicApplicationLayer.IO.Logging;
 using VDT.DiagnosticLayer.EOL.Observable;
 using VDT.DiagnosticLayer.Measurement;
-using VDT.DiagnosticLayer.Measurement.UDS;
 using System.Threading;
 using System.ComponentModel;
 using ZenririxDiagnosticThemes;

@@ -1,13 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using VDTDataAccessLayer.Utils;
-using ConfigHandler;
-using VDT.BasicApplicationLayer.IO.ConfigHH;
 using VDT.BasicApplicationLayer.IO.Logging;
-using VDT.ViewModels;
-using VDT.Localization.Locale;
 using VDT.ApplicationFramework;
-using VDT.DiagnosticObjects;
 
 namespace CallaRel.Pages
 {

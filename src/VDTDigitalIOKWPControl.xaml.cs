@@ -8,6 +8,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using VDT.DiagnosticLayer;
+using Defines = VDT.DiagnosticLayer.Defines;
 using VDT.DiagnosticLayer.Measurement;
 using System.ComponentModel;
 using System.Threading;
@@ -15,9 +16,6 @@ using VDT.DiagnosticLayer.Measurement.KWP;
 using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.DiagnosticLayer.VDDFile;
 using VDT.DiagnosticLayer.EOL.Observable;
-using MC.VDT.Localization.Controls;
-using VDT.DiagnosticLayer.Measurement.UDS;
-using VDT.BasicApplicationLayer.Localization;
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Contracts;
 

@@ -6,7 +6,6 @@ using System.Threading;
 using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.DiagnosticLayer.EOL.Observable;
 using VDT.BasicApplicationLayer.IO.Logging;
-using VDT.DiagnosticLayer.Measurement.UDS;
 using VDT.DiagnosticLayer.Measurement;
 
 

@@ -12,7 +12,6 @@ namespace CallaRel.Pages
     using System.Diagnostics.CodeAnalysis;
 
     using VDT.BasicApplicationLayer.Security;
-    using VDT.BasicApplicationLayer.Logger;
     using VDT.ApplicationFramework;
 
     public partial class VDTDispatcherService : VDTPage

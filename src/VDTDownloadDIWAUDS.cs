@@ -9,10 +9,7 @@ using System.Resources;
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 
-using ZenririxDiagnosticFramework;
-using ZenririxReportingFramework;
 using CallaRel.VDTMessageBox;
-using CallaRel.Controls;
 
 using ZenririxDiagnosticThemes;
 using VDT.BasicApplicationLayer;
@@ -22,7 +19,6 @@ using VDT.BasicApplicationLayer.Sound;
 
 using VDT.ApplicationFramework;
 using VDT.ApplicationFramework.CommunicationLayer;
-using VDT.ApplicationFramework.ReportLayer;
 using VDT.Localization.Resources;
 
 namespace CallaRel.Pages

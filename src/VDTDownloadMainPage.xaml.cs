@@ -3,13 +3,9 @@ using VDT.ApplicationFramework;
 using System.Windows;
 using System.Windows.Navigation;
 using System.Windows.Automation;
-using VDT.BasicApplicationLayer.Logging;
 using VDT.ApplicationFramework.CommunicationLayer;
-using VDTFileAccess;
-using CallaRel.UtilForms;
 using VDT.DiagnosticLayer;
 using VDT.DiagnosticLayer.Defines;
-using CallaRel.Functions;
 
 namespace CallaRel.Pages
 {

@@ -6,9 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 
-using CallaRel.Java;
 using VDT.BasicApplicationLayer.IO.Logging;
-using ZenririxDiagnosticFramework.GUIFramework.Themes;
 #endregion
 
 namespace CallaRel.Pages 

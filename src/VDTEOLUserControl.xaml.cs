@@ -15,7 +15,6 @@ using System.Reflection;
 using System.ComponentModel;
 
 using VDT;
-using VDT.MiddleLayer.ComUnit;
 using VDT.ApplicationFramework;
 
 using VDT.ApplicationFramework.CommunicationLayer;
@@ -25,7 +24,6 @@ using VDT.BasicApplicationLayer.Defines;
 using VDT.BasicApplicationLayer.Security;
 
 using VDT.BasicApplicationLayer.Sound;
-using VDT.BasicApplicationLayer.MessageBox;
 
 using VDT.DiagnosticLayer.Defines;
 using VDT.DiagnosticLayer.EOL;

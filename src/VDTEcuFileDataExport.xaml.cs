@@ -384,7 +384,7 @@ namespace CallaRel.Pages
             VDTPage.objGlobalDPLink.HelpPage = "WindowServiceECUFileExport.html";
             // The temporary delta folder defaults to the application's temp path on every load.
             TXTdeltaFolder.Text = VDT.BasicApplicationLayer.Settings.Settings.Instance.AllSettings.PathsAndFilesSets.PathTemp;
-            VDTPage.objGlobalDPLink.WindowTitle = VDTPage.objAppInfo.ApplicationName + " - " + this.Title;
+            VDTPage.objGlobalDPLink.WindowTitle = objAppInfo.ApplicationName + " - " + this.Title;
         }
 
         private void NavigationService_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using VDT.ApplicationFramework;
 using System.Collections.Generic;
-using VDT.ApplicationFramework.Localization;
-using VDT.ApplicationFramework.Controls;
 using System;
 using System.Threading;
 using VDT.DiagnosticLayer.E200;

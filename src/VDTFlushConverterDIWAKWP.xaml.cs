@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using VDT.ApplicationFramework;
 using VDT.DiagnosticLayer.Defines;
-using VDT.DiagnosticLayer.Troubleshoot;
 using VDT.Localization.Resources;
 using VDT.ApplicationFramework.CommunicationLayer;
 

@@ -7,8 +7,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Controls;
 using VDT.BasicApplicationLayer.IO.Logging;
 using VDT.BasicApplicationLayer.Sound;
-using VDT.ApplicationFramework.Authorization;
-using VDT.ApplicationFramework.StartStopTime;
 using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.Localization.Resources;
 

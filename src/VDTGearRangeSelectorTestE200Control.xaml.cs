@@ -5,8 +5,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Controls;
 using System.Threading;
 using VDT.BasicApplicationLayer.IO.Logging;
-using VDT.ApplicationFramework.Authorization;
-using VDT.ApplicationFramework.StartStopTime;
 using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.DiagnosticLayer.Measurement.ISO9141;
 using ZenririxDiagnosticThemes.Measurement;

@@ -13,7 +13,6 @@ namespace CallaRel.Pages
     using VDT.ApplicationFramework;
     using VDT.ApplicationFramework.CommunicationLayer;
     using VDT.BasicApplicationLayer.IO.Logging;
-    using VDT.DiagnosticLayer.InfoWindows;
     using VDT.DiagnosticLayer.Defines;
     using VDT.DiagnosticLayer.Measurement;
     using VDT.DiagnosticLayer.Measurement.KWP;
@@ -186,7 +185,7 @@ namespace CallaRel.Pages
                 {
                     MeasurementWindow_KWP1_EventArgs objReturn = new MeasurementWindow_KWP1_EventArgs();
 
-                    if (result.ResultState >= CommonDiagnosticMethods.CommunicationState.Ok)
+                    if (result.ResultState >= CommunicationResultState.Ok)
                     {
                         result.Result = result.Result.Trim();
 

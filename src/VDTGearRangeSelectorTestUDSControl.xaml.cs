@@ -6,7 +6,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using VDT.BasicApplicationLayer.IO.Logging;
-using VDT.DiagnosticLayer.Measurement.UDS;
+using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.Localization.Resources;
 using ZenririxDiagnosticThemes;
 

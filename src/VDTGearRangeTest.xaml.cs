@@ -14,7 +14,6 @@ namespace CallaRel.Pages
     using VDT.DiagnosticLayer.Defines;
     using VDT.ApplicationFramework.CommunicationLayer;
     
-    using CallaRel.Info;
 
     using ZenririxDiagnosticThemes;
 
@@ -101,13 +100,13 @@ namespace CallaRel.Pages
             {
                 // None of these states allows a test, so any panel is removed and its poller
                 // stopped.
-                if (objGlobalDPLink.CommunicationState == CommunicationLayer.CommunicationState.Error || objGlobalDPLink.CommunicationState == CommunicationLayer.CommunicationState.NotStarted || objGlobalDPLink.CommunicationState == CommunicationLayer.CommunicationState.Starting)
+                if (objGlobalDPLink.CommunicationState == CommunicationState.Error || objGlobalDPLink.CommunicationState == CommunicationState.NotStarted || objGlobalDPLink.CommunicationState == CommunicationState.Starting)
                 {
                     this.ComChecker.Text = this.TXTComNotStarted;
 
                     this.HideGearRangeTestTestControl();
                 }
-                else if (objGlobalDPLink.CommunicationState == CommunicationLayer.CommunicationState.Started)
+                else if (objGlobalDPLink.CommunicationState == CommunicationState.Started)
                 {
                     // The panel is rebuilt only when the connected ECU information changes;
                     // repeated Started events for the same ECU leave it untouched.

@@ -5,13 +5,11 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using System.Threading;
 using VDT.ApplicationFramework;
-using ZenririxDiagnosticFramework;
 using ZenririxDiagnosticThemes;
 using System.Diagnostics.CodeAnalysis;
 using VDT.DiagnosticLayer.Defines;
 using VDT.DiagnosticLayer.EventINIFile;
 using VDT.BasicApplicationLayer.IO;
-using VDT.BasicApplicationLayer.ApplicationInfo;
 using VDT.BasicApplicationLayer.Settings;
 
 namespace CallaRel.Pages

@@ -7,21 +7,10 @@ using System.Threading;
 using System.Diagnostics.CodeAnalysis;
 
 using VDT.ApplicationFramework.CommunicationLayer;
-using VDT.ApplicationFramework.DiagnosticInstanceLayer;
-using VDT.ApplicationFramework.ReportLayer;
 using VDT.BasicApplicationLayer.IO.Logging;
-using VDT.DiagnosticLayer.Confirmation;
-using VDT.DiagnosticLayer.Error;
-using VDT.DiagnosticLayer.Init;
 using VDT.DiagnosticLayer.Measurement.ISO9141;
-using VDT.FaultClearing.E200;
-using VDT.RessourceLayer.Database;
-using VDT.RessourceLayer.Repository;
-using VDT.RessourceLayer.Repository.Entities;
 using CallaRel;
 using VDT.DiagnosticLayer.Measurement;
-using VDT.ApplicationFramework.DiagnosticLayer;
-using VDT.DiagnosticLayer.Measurement.ISO9141.E200;
 
 namespace CallaRel.Pages
 {

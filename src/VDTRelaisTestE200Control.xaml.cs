@@ -6,14 +6,12 @@ using System.Windows;
 
 using System.Windows.Controls;
 using System.Threading;
-using VDT.BasicApplicationLayer.IO.Database;
 using VDT.BasicApplicationLayer.IO.Logging;
 using VDT.BasicApplicationLayer.Converter;
 using VDT.DiagnosticLayer.Measurement.ISO9141;
 using System.ComponentModel;
 using VDT.ApplicationFramework.CommunicationLayer;
 using System.Diagnostics.CodeAnalysis;
-using VDT.DiagnosticLayer.Data;
 using System.Windows.Threading;
 
 

@@ -14,25 +14,6 @@ namespace CallaRel.Pages
     using VDT.Localization.Resources;
     using ZenririxDiagnosticThemes;
     using VDT.ReportingFramework;
-    using VDT.ReportingFramework.QueuedReporting;
-
-    #endregion
-
-    #region Delegates
-
-    /// <summary>
-    /// Handles navigation selection changed
-    /// </summary>
-    /// <param name="sender">Sender of the event</param>
-    /// <param name="e">Arguments of the event</param>
-    public delegate void VDTReportFloatingViewerSelectionChanged(object sender, EventArgs e);
-
-    /// <summary>
-    /// Used for the ecu drop eventhandler
-    /// </summary>
-    /// <param name="sender">Sender of the event</param>
-    /// <param name="Filename">The filename which will be dropped</param>
-    public delegate void ECUFileDropEvent(object sender, string Filename);
 
     #endregion
 

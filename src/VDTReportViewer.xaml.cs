@@ -7,8 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
 using CallaRel.VDTMessageBox;
-using CallaRel.ViewModel;
-using CallaRel.ReportServiceProvider;
 
 using VDT.ApplicationFramework;
 using VDT.ApplicationFramework.CommunicationLayer;

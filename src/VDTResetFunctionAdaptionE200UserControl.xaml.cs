@@ -16,6 +16,7 @@ using VDT.DiagnosticLayer.Defines;
 using VDT.DiagnosticLayer.ECUFile;
 using VDT.Localization.Resources;
 using CallaRel.VDTMessageBox;
+using GraphicControl;
 
 namespace CallaRel.Pages
 {

@@ -10,7 +10,6 @@ using VDT.BasicApplicationLayer.IO.Logging;
 using VDT.BasicApplicationLayer.IO.XML;
 using VDT.ApplicationFramework;
 using VDT.ApplicationFramework.CommunicationLayer;
-using VDT.BasicApplicationLayer.IO.Settings;
 using VDT.BasicApplicationLayer.Settings;
 using VDT.BasicApplicationLayer.Converter;
 using GraphicControl;

@@ -13,9 +13,9 @@ using VDT.BasicApplicationLayer;
 using VDT.BasicApplicationLayer.Converter;
 using VDT.BasicApplicationLayer.IO.Logging;
 using VDT.BasicApplicationLayer.Settings;
-using VDT.BasicApplicationLayer.Statistics;
 //Includes for xml
 using VDT.BasicApplicationLayer.IO.XML;
+using GraphicControl;
 
 namespace CallaRel.Pages
 {

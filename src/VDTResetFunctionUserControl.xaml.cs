@@ -5,14 +5,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using VDT.ApplicationFramework.CommunicationLayer;
-using VDT.ApplicationFramework.Functions;
 using VDT.BasicApplicationLayer.IO.Logging;
 using VDT.BasicApplicationLayer.IO.XML;
-using VDT.DiagnosticLayer.Functions;
 using VDT.DiagnosticLayer.ResetFunctions;
-using CallaRel.DataPool;
 using System.ComponentModel;
 using CallaRel.VDTMessageBox;
+using GraphicControl;
 
 namespace CallaRel.Pages
 {

@@ -5,10 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using VDT.ApplicationFramework;
 using VDT.BasicApplicationLayer.IO.Logging;
-using VDT.ApplicationFramework.VDTApplicationSchleppFw;
 using VDT.ApplicationFramework.CommunicationLayer;
-using ZenririxSensorOutputAnalyzer;
-using VDT.BasicApplicationLayer.GUI.WPF;
 
 using System.Diagnostics.CodeAnalysis;
 using VDT.DiagnosticLayer.Defines;

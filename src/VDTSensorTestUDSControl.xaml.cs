@@ -3,9 +3,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using VDT.ApplicationFramework.CommunicationLayer;
-using VDT.ApplicationFramework.VDTApplicationSchleppFw;
 using VDT.BasicApplicationLayer.IO.Logging;
-using VDT.DiagnosticLayer.Measurement.UDS;
 using System.ComponentModel;
 
 using System.Diagnostics.CodeAnalysis;

@@ -98,7 +98,7 @@ namespace CallaRel.Pages
         /// </summary>
         private void VDTPage_Loaded(object sender, RoutedEventArgs e)
         {
-            ((CallaRel.BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = true;
+            ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = true;
 
             GetMessageTexts();
 
@@ -252,7 +252,7 @@ namespace CallaRel.Pages
                 }
                 // Both the worker's own busy flag and the shared lock must be clear. The lock also
                 // blocks a read while a TIM read or a write is still running.
-                if (!UploadWorker.IsBusy && ((CallaRel.BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree)
+                if (!UploadWorker.IsBusy && ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree)
                 {
                     // The MultiECUUpload setting is stored here and forced off, so that only one
                     // ECU is read for service data. The completed handler writes the stored value
@@ -265,7 +265,7 @@ namespace CallaRel.Pages
                     // Starting from -1 means the first block 1 report opens new ticker lines
                     // instead of updating the old ones.
                     LastUploadBlockID = -1;
-                    ((CallaRel.BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = false;
+                    ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = false;
                     UploadWorker.RunWorkerAsync();
                 }
             }
@@ -303,7 +303,7 @@ namespace CallaRel.Pages
         /// </summary>
         private void UploadWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            ((CallaRel.BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = true;
+            ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = true;
             VDT.BasicApplicationLayer.Settings.Settings.Instance.AllSettings.Kommunikation.MultiECUUpload = bMultiUploadSetting;
 
             try
@@ -516,12 +516,12 @@ namespace CallaRel.Pages
                 TIMDataReadWorker.DoWork += new DoWorkEventHandler(TIMDataReadWorker_DoWork);
                 TIMDataReadWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(TIMDataReadWorker_RunWorkerCompleted);
             }
-            if (!TIMDataReadWorker.IsBusy && ((CallaRel.BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree)
+            if (!TIMDataReadWorker.IsBusy && ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree)
             {
                 UploadNewsTicker.Clear();
                 UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationStart;
                 UploadNewsTicker.NewMessage(this.strTXTReadTIMData, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
-                ((CallaRel.BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = false;
+                ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = false;
                 TIMDataReadWorker.RunWorkerAsync();
             }
         }
@@ -546,7 +546,7 @@ namespace CallaRel.Pages
 
         private void TIMDataReadWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            ((CallaRel.BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = true;
+            ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = true;
             UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
             try
             {
@@ -702,7 +702,7 @@ namespace CallaRel.Pages
                     DownloadWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(DownloadWorker_RunWorkerCompleted);
                     DownloadWorker.DoWork += new DoWorkEventHandler(DownloadWorker_DoWork);
                 }
-                if (!DownloadWorker.IsBusy && ((CallaRel.BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree)
+                if (!DownloadWorker.IsBusy && ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree)
                 {
                     // Focus is moved off the editor first, probably so that a field still being
                     // edited commits its value before the hex content is built.
@@ -755,7 +755,7 @@ namespace CallaRel.Pages
                         && HexStartAdr != Constants.i32NotAvailable
                         && HexStartAdr != Constants.i32Error)
                     {
-                        ((CallaRel.BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = false;
+                        ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = false;
                         DownloadWorker.RunWorkerAsync();
                     }
                     else
@@ -808,7 +808,7 @@ namespace CallaRel.Pages
         /// </summary>
         private void DownloadWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            ((CallaRel.BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = true;
+            ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = true;
             HexContentList = new List<string>();
             try
             {

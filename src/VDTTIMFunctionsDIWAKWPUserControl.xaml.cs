@@ -8,7 +8,6 @@ using VDT.DiagnosticLayer.TIMFunctions;
 using System.CodeDom.Compiler;
 using ZenririxDiagnosticThemes;
 using VDT.ApplicationFramework.CommunicationLayer;
-using ZenririxDiagnosticThemes.TIM;
 using VDT.BasicApplicationLayer.Security;
 using VDT.Localization.Resources;
 using CallaRel.VDTMessageBox;

@@ -14,12 +14,8 @@ using CallaRel.VDTMessageBox;
 using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.BasicApplicationLayer.IO.Logging;
 using VDT.DiagnosticLayer.TIMFunctions;
-using VDT.BasicApplicationLayer.Localization;
-using VDT.BasicApplicationLayer.Text;
 using VDT.BasicApplicationLayer.Sound;
 using VDT.BasicApplicationLayer.Security;
-using VDT.BasicApplicationLayer.IO.Serial;
-using VDT.BasicApplicationLayer.IO.Files;
 
 namespace CallaRel.Pages
 {

@@ -3,12 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using VDT.ApplicationFramework;
-using ZenririxDiagnosticFramework;
 using VDT.BasicApplicationLayer.IO.Logging;
-using VDT.HexFileLayer;
-using VDT.HexFileLayer.HexFileBaseFunctions;
 using System.Data;
-using VDT.CommunicationLayer.Protocols;
 
 namespace CallaRel.Pages
 {

@@ -6,7 +6,6 @@ namespace CallaRel.Pages
     using System.Windows;
     using System.Windows.Controls;
     using VDT.ApplicationFramework.CommunicationLayer;
-    using VDT.BasicApplicationLayer.Helper;
     using VDT.BasicApplicationLayer.IO.Logging;
     using VDT.DiagnosticLayer.Defines;
     using VDT.DiagnosticLayer.EOL.Observable;

@@ -1,4 +1,4 @@
-using VDT.DiagnosticLayer.Measurement.UDS;
+using VDT.ApplicationFramework.CommunicationLayer;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

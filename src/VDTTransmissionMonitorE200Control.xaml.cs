@@ -3,13 +3,12 @@ using System.Threading;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using VDT = ZenririxDiagnosticFramework;
 
-using VDF_CommunicationLayer = ZenririxDiagnosticFramework.ApplicationFramework.CommunicationLayer;
+using VDF_CommunicationLayer = VDT.ApplicationFramework.CommunicationLayer;
 using VDTLib = ZenririxDiagnosticThemes;
-using MesswertfensterISO = ZenririxDiagnosticFramework.DiagnosticLayer.Measurement.ISO9141;
+using MesswertfensterISO = VDT.DiagnosticLayer.Measurement.ISO9141;
 using System.Diagnostics.CodeAnalysis;
-using ZenririxDiagnosticFramework.ApplicationFramework.CommunicationLayer;
+using VDT.ApplicationFramework.CommunicationLayer;
 
 namespace CallaRel.Pages
 {

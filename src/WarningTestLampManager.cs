@@ -7,7 +7,6 @@ using System.Threading;
 using Microsoft.Win32;
 using VDT.BasicApplicationLayer.IO.Logging;
 using VDT.BasicApplicationLayer.Converter;
-using VDT.BasicApplicationLayer.Tracing;
 using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.DiagnosticLayer.EventTabFile;
 using VDT.DiagnosticLayer.EventINIFile;

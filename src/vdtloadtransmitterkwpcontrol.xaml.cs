@@ -6,12 +6,9 @@ using System.Windows.Controls;
 using System.Threading;
 using System.ComponentModel;
 
-using VDT.DiagnosticLayer.Communication;
-using VDT.DiagnosticLayer.Communication.Devices;
-using VDT.DiagnosticLayer.Communication.Protokolls;
+using VDT.ApplicationFramework.CommunicationLayer;
 using VDT.DiagnosticLayer.Measurement.KWP;
 
-using VDT.ConsoleLayer;
 using VDT.Localization.Resources;
 
 using System.Diagnostics.CodeAnalysis;

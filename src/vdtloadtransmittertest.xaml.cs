@@ -5,20 +5,12 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using System.Resources;
 
-using VDT.Console;
 using VDT.ApplicationFramework;
-using VDT.ApplicationFramework.Homepage;
-using VDT.ApplicationFramework.UserControlLayer;
 using VDT.ApplicationFramework.CommunicationLayer;
 
 using VDT.DiagnosticLayer.Defines;
-using VDT.DiagnosticLayer.MessageBoxes;
-using VDT.DiagnosticLayer.Communication;
-using VDT.DiagnosticLayer.Communication.Kwp;
 
-using VDT.ConsoleLayer;
 using VDT.BasicApplicationLayer.IO;
-using VDT.BasicApplicationLayer.IO.TextFile;
 
 using VDT.Localization.Resources;
 

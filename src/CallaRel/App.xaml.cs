@@ -4,7 +4,6 @@ using System.Windows;
 using System.IO;
 using System.Collections.Generic;
 
-using VDT.BasicApplicationLayer.ApplicationControl;
 using CallaRel.Startup;
 using VDT.BasicApplicationLayer.IO.Logging;
 

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Diagnostics.CodeAnalysis;
 using System;
 using CallaRel;
-using CallaRel.Interface_Engineering.Browser;
 using VDT.BasicApplicationLayer.Threading;
 
 namespace CallaRel.VDTMessageBox

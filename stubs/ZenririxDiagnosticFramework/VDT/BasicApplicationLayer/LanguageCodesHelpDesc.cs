@@ -1,0 +1,15 @@
+// Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (plain: only what CallaRel uses).
+namespace VDT.BasicApplicationLayer
+{
+    /// <summary>
+    /// Language of the help and description texts (and of the runtime texts). GermanControl is
+    /// an alias of German.
+    /// </summary>
+    public enum LanguageCodesHelpDesc
+    {
+        German = 0,
+        English = 1,
+
+        GermanControl = German
+    }
+}

@@ -1,0 +1,301 @@
+// Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (real, small work: the settings page's data link onto Settings.Instance).
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
+using VDT.DiagnosticLayer.Defines;
+
+namespace VDT.BasicApplicationLayer.Settings.DPAccess
+{
+    /// <summary>
+    /// Binding source (a XAML resource) onto Settings.Instance.AllSettings. Every link sees the
+    /// same settings: a value set through one link raises PropertyChanged and SettingsChanged on
+    /// all living links (e.g. the settings page's and the main window's), and
+    /// SettingsLanguageChanged / SettingsLanguageDescChanged for the language values.
+    /// SettingsChangedFlag tells whether a change was not yet saved.
+    /// </summary>
+    public class SettingsDPLink : INotifyPropertyChanged
+    {
+        private static readonly List<WeakReference> lstLinks = new List<WeakReference>();
+        private static bool bSettingsChangedFlag;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public event RoutedEventHandler SettingsChanged;
+
+        public event RoutedEventHandler SettingsLanguageChanged;
+
+        public event RoutedEventHandler SettingsLanguageDescChanged;
+
+        static SettingsDPLink()
+        {
+            Settings.SettingsReset += (s, e) => NotifyAll(null, true, true);
+        }
+
+        public SettingsDPLink()
+        {
+            lock (lstLinks)
+            {
+                lstLinks.RemoveAll(w => !w.IsAlive);
+                lstLinks.Add(new WeakReference(this));
+            }
+        }
+
+        private static CallaRelSetting All
+        {
+            get { return Settings.Instance.AllSettings; }
+        }
+
+        /// <summary>
+        /// True after a value was changed through a link, until the page saves and clears it.
+        /// </summary>
+        public bool SettingsChangedFlag
+        {
+            get { return bSettingsChangedFlag; }
+            set
+            {
+                if (bSettingsChangedFlag != value)
+                {
+                    bSettingsChangedFlag = value;
+                    NotifyAll("SettingsChangedFlag", false, false, false);
+                }
+            }
+        }
+
+        #region Languages
+        public LanguageCodesControl SelectedControlLanguage
+        {
+            get { return All.ApplicationSets.ActualControlLanguage; }
+            set
+            {
+                if (All.ApplicationSets.ActualControlLanguage != value)
+                {
+                    All.ApplicationSets.ActualControlLanguage = value;
+                    Settings.Instance.ApplyLanguage();
+                    Changed("SelectedControlLanguage", true, false);
+                }
+            }
+        }
+
+        public LanguageCodesHelpDesc SelectedDescLanguage
+        {
+            get { return All.ApplicationSets.ActualHelpDescLanguage; }
+            set
+            {
+                if (All.ApplicationSets.ActualHelpDescLanguage != value)
+                {
+                    All.ApplicationSets.ActualHelpDescLanguage = value;
+                    Changed("SelectedDescLanguage", false, true);
+                }
+            }
+        }
+
+        public LanguageCodesHelpDesc SelectedRtLanguage
+        {
+            get { return All.ApplicationSets.ActualRtLanguage; }
+            set
+            {
+                if (All.ApplicationSets.ActualRtLanguage != value)
+                {
+                    All.ApplicationSets.ActualRtLanguage = value;
+                    Changed("SelectedRtLanguage", false, false);
+                }
+            }
+        }
+        #endregion
+
+        #region Communication
+        public ComProtocolTyp ProtocolPriority1
+        {
+            get { return All.Kommunikation.ProtocolPriority1; }
+            set
+            {
+                if (!All.Kommunikation.ProtocolPriority1.Equals(value))
+                {
+                    All.Kommunikation.ProtocolPriority1 = value;
+                    Changed("ProtocolPriority1", false, false);
+                }
+            }
+        }
+
+        public ComProtocolTyp ProtocolPriority2
+        {
+            get { return All.Kommunikation.ProtocolPriority2; }
+            set
+            {
+                if (!All.Kommunikation.ProtocolPriority2.Equals(value))
+                {
+                    All.Kommunikation.ProtocolPriority2 = value;
+                    Changed("ProtocolPriority2", false, false);
+                }
+            }
+        }
+
+        public ComProtocolTyp ProtocolPriority3
+        {
+            get { return All.Kommunikation.ProtocolPriority3; }
+            set
+            {
+                if (!All.Kommunikation.ProtocolPriority3.Equals(value))
+                {
+                    All.Kommunikation.ProtocolPriority3 = value;
+                    Changed("ProtocolPriority3", false, false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The user-defined filters of the data set dialogs; setting it replaces the whole list.
+        /// </summary>
+        public List<FileOpenFilter> UserDefinedDatasetSelectionFilter
+        {
+            get { return new List<FileOpenFilter>(All.Kommunikation.UserDataSetFilter); }
+            set
+            {
+                All.Kommunikation.UserDataSetFilter.Clear();
+                if (value != null)
+                {
+                    All.Kommunikation.UserDataSetFilter.AddRange(value);
+                }
+                Changed("UserDefinedDatasetSelectionFilter", false, false);
+            }
+        }
+        #endregion
+
+        #region Appearance and sound
+        /// <summary>
+        /// Background image of the main menu; a non-empty path switches the user image on.
+        /// </summary>
+        public string UserBackgroundImage
+        {
+            get { return All.ApplicationSets.UserImagePath; }
+            set
+            {
+                string strValue = value ?? "";
+                if (All.ApplicationSets.UserImagePath != strValue)
+                {
+                    All.ApplicationSets.UserImagePath = strValue;
+                    All.ApplicationSets.ActivateUserImage = strValue.Trim() != "";
+                    Changed("UserBackgroundImage", false, false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sound file for information messages; empty plays the system sound.
+        /// </summary>
+        public string IndividualSoundFile
+        {
+            get { return All.ApplicationSets.IndividualSoundFile; }
+            set { SetPath(value, All.ApplicationSets.IndividualSoundFile, v => All.ApplicationSets.IndividualSoundFile = v, "IndividualSoundFile"); }
+        }
+        #endregion
+
+        #region Folders
+        public string FolderUploads
+        {
+            get { return All.PathsAndFilesSets.PathUploads; }
+            set { SetPath(value, All.PathsAndFilesSets.PathUploads, v => All.PathsAndFilesSets.PathUploads = v, "FolderUploads"); }
+        }
+
+        public string FolderSoftware
+        {
+            get { return All.PathsAndFilesSets.PathSoftware; }
+            set { SetPath(value, All.PathsAndFilesSets.PathSoftware, v => All.PathsAndFilesSets.PathSoftware = v, "FolderSoftware"); }
+        }
+
+        public string FolderDataSet
+        {
+            get { return All.PathsAndFilesSets.PathDataSet; }
+            set { SetPath(value, All.PathsAndFilesSets.PathDataSet, v => All.PathsAndFilesSets.PathDataSet = v, "FolderDataSet"); }
+        }
+
+        public string FolderLoader
+        {
+            get { return All.PathsAndFilesSets.PathLoader; }
+            set { SetPath(value, All.PathsAndFilesSets.PathLoader, v => All.PathsAndFilesSets.PathLoader = v, "FolderLoader"); }
+        }
+
+        public string FolderTemplates
+        {
+            get { return All.PathsAndFilesSets.PathServiceTemplates; }
+            set { SetPath(value, All.PathsAndFilesSets.PathServiceTemplates, v => All.PathsAndFilesSets.PathServiceTemplates = v, "FolderTemplates"); }
+        }
+
+        public string FolderClones
+        {
+            get { return All.PathsAndFilesSets.PathClones; }
+            set { SetPath(value, All.PathsAndFilesSets.PathClones, v => All.PathsAndFilesSets.PathClones = v, "FolderClones"); }
+        }
+
+        public string FolderTemp
+        {
+            get { return All.PathsAndFilesSets.PathTemp; }
+            set { SetPath(value, All.PathsAndFilesSets.PathTemp, v => All.PathsAndFilesSets.PathTemp = v, "FolderTemp"); }
+        }
+
+        public string FolderOfficeExports
+        {
+            get { return All.PathsAndFilesSets.PathOfficeExports; }
+            set { SetPath(value, All.PathsAndFilesSets.PathOfficeExports, v => All.PathsAndFilesSets.PathOfficeExports = v, "FolderOfficeExports"); }
+        }
+        #endregion
+
+        private void SetPath(string value, string current, Action<string> setter, string strProperty)
+        {
+            string strValue = value ?? "";
+            if (strValue != current)
+            {
+                setter(strValue);
+                Changed(strProperty, false, false);
+            }
+        }
+
+        private void Changed(string strProperty, bool bLanguage, bool bLanguageDesc)
+        {
+            bSettingsChangedFlag = true;
+            NotifyAll(strProperty, bLanguage, bLanguageDesc);
+        }
+
+        private static void NotifyAll(string strProperty, bool bLanguage, bool bLanguageDesc)
+        {
+            NotifyAll(strProperty, bLanguage, bLanguageDesc, true);
+        }
+
+        private static void NotifyAll(string strProperty, bool bLanguage, bool bLanguageDesc, bool bSettings)
+        {
+            List<SettingsDPLink> links = new List<SettingsDPLink>();
+            lock (lstLinks)
+            {
+                foreach (WeakReference reference in lstLinks)
+                {
+                    SettingsDPLink link = reference.Target as SettingsDPLink;
+                    if (link != null)
+                    {
+                        links.Add(link);
+                    }
+                }
+            }
+            foreach (SettingsDPLink link in links)
+            {
+                link.PropertyChanged?.Invoke(link, new PropertyChangedEventArgs(strProperty));
+                if (strProperty != "SettingsChangedFlag")
+                {
+                    link.PropertyChanged?.Invoke(link, new PropertyChangedEventArgs("SettingsChangedFlag"));
+                }
+                if (bSettings)
+                {
+                    link.SettingsChanged?.Invoke(link, new RoutedEventArgs());
+                }
+                if (bLanguage)
+                {
+                    link.SettingsLanguageChanged?.Invoke(link, new RoutedEventArgs());
+                }
+                if (bLanguageDesc)
+                {
+                    link.SettingsLanguageDescChanged?.Invoke(link, new RoutedEventArgs());
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (real, small work: the content of a DIWA 5 hybrid ECU (KWP) in an .ecu file).
+using VDT.BasicApplicationLayer.IO;
+using VDT.DiagnosticLayer.ECUFile.SubClasses;
+
+namespace VDT.DiagnosticLayer.ECUFile
+{
+    /// <summary>
+    /// The content of a DIWA 5 hybrid ECU (KWP): its stored requests and responses (see LID_SID_Data).
+    /// DataIsValid is false when the content holds none.
+    /// </summary>
+    public class KWP_DIWA5H_ECUFile
+    {
+        internal KWP_DIWA5H_ECUFile(CIniFileAccess objContent)
+        {
+            SIDData = new LID_SID_Data(objContent);
+            DataIsValid = SIDData.SIDValues.Count > 0;
+        }
+
+        public bool DataIsValid { get; set; }
+
+        public LID_SID_Data SIDData { get; set; }
+    }
+}
