@@ -1631,7 +1631,7 @@ namespace CallaRel.Pages
                     this.RequestedLoaderIsInECU = false;
 
                     this.RequestedLoaderUserSelectionNeeded = false;
-                    this.FileOpenFilterSoftware = "n.a (*.n.a.)|*.n.a.";
+                    this.FileOpenFilterLoader = "n.a (*.n.a.)|*.n.a.";
                 }
             }
         }

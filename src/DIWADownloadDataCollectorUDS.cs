@@ -1410,7 +1410,7 @@ namespace CallaRel.Pages
                     this.RequestedLoaderContentIsValid = false;
                     this.RequestedLoaderIsInECU = false;
                     this.RequestedLoaderUserSelectionNeeded = false;
-                    this.FileOpenFilterSoftware = "n.a (*.n.a.)|*.n.a.";
+                    this.FileOpenFilterLoader = "n.a (*.n.a.)|*.n.a.";
                 }
             }
         }

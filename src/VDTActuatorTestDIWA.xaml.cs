@@ -100,6 +100,8 @@ namespace CallaRel.Pages
         /// </summary>
         private void VDTPage_Unloaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            objGlobalDPLink.CommunicationChanged -= new RoutedEventHandler(objGlobalDPLink_CommunicationChanged);
+            objGlobalDPLink.HomeClickRedirected -= new System.Windows.RoutedEventHandler(objGlobalDPLink_HomeClickRedirected);
             HideSolenoidTestControl();
         }
         

@@ -691,9 +691,8 @@ namespace CallaRel.Pages
                             objCommunicationPollResult = objCommunication.DataPoll(worker, "21 04");
                             this.SendReportWorker(ProgressId_Measurement, objCommunicationPollResult, worker);
 
-                            // The single-test stop request has two bytes, while the auto test and
-                            // FinishTest send "30 00 00 00".
-                            objCommunication.DataPoll(worker, "30 00 00");
+                            // Same stop request as the auto test and FinishTest.
+                            objCommunication.DataPoll(worker, "30 00 00 00");
                             this.SendReportWorker(ProgressId_StopTest, objCommunicationPollResult, worker);
                         }
 

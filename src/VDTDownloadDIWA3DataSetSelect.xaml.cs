@@ -130,8 +130,8 @@ namespace CallaRel.Pages
         }
 
         /// <summary>
-        /// Texts are loaded on Loaded, so message boxes raised before the page is loaded would show
-        /// null texts.
+        /// Texts are loaded on Loaded and by SetFlashContainer, whose message boxes may come
+        /// before the page is loaded.
         /// </summary>
         private void GetMessageTexts()
         {
@@ -287,6 +287,7 @@ namespace CallaRel.Pages
         /// </summary>
         public void SetFlashContainer(String filename)
         {
+            GetMessageTexts();
             SetSelectedAFCFile(filename);
         }
 

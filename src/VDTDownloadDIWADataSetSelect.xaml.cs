@@ -76,6 +76,7 @@ namespace CallaRel.Pages
 
         public void SetFlashContainer(string filename)
         {
+            GetMessageTexts();
             SelectFlashContainer(filename);
         }
 
@@ -426,12 +427,12 @@ namespace CallaRel.Pages
                 (objActualECUIdentification.HardwareTyp == ECUHardwareTyp.HW6_0) ||
                 (objActualECUIdentification.HardwareTyp == ECUHardwareTyp.HW7_0))
             {
-                if (objActualECUIdentification.ComProtocol == ComProtocolTyp.Uds50)
+                if (objActualECUIdentification.ComProtocol == ComProtocolTyp.Kwp20)
                 {
                     VDTDownloadDIWA MyNextStep = new VDTDownloadDIWA(((SelectedDataSetInformation)Resources["ActualSelectedDataSet"]).DataSetFullFilename);
                     NavigationService.Navigate(MyNextStep);
                 }
-                else if (objActualECUIdentification.ComProtocol == ComProtocolTyp.Kwp20)
+                else if (objActualECUIdentification.ComProtocol == ComProtocolTyp.Uds50)
                 {
                     VDTDownloadDIWAUDS MyNextStep = new VDTDownloadDIWAUDS(((SelectedDataSetInformation)Resources["ActualSelectedDataSet"]).DataSetFullFilename);
                     NavigationService.Navigate(MyNextStep);

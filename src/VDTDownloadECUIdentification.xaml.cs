@@ -445,11 +445,12 @@ namespace CallaRel.Pages
 
         /// <summary>
         /// Stores a flash container path to be preloaded on the data-set selection page. It also
-        /// relabels the download button and shows an explanatory message box. The texts come from
-        /// GetMessageTexts, which runs on Loaded.
+        /// relabels the download button and shows an explanatory message box. It is called before
+        /// the page is loaded, so it reads the texts itself.
         /// </summary>
         public void SetFlashContainer(string filename)
         {
+            GetMessageTexts();
             strAladinFlashContainer = filename;
             ButtonGoToSelectDataset.Content = strTXTLoadAFCTextButton;
             VDTMessageBox.VDTMessageBox.Show(strTXTLoadAFCHeader, strTXTLoadAFCText, strTXTLoadAFCText);

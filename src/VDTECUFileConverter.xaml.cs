@@ -394,10 +394,9 @@ namespace CallaRel.Pages
                         }
                         if (Directory.Exists(val))
                         {
-                            // For any dropped folder this walks the entire drop list again, not
-                            // only that folder, and only the top level is searched regardless of
-                            // the subfolder checkbox.
-                            foreach (string Folder in ((System.Windows.DataObject)e.Data).GetFileDropList())
+                            // Only the top level of the dropped folder is searched, regardless
+                            // of the subfolder checkbox.
+                            string Folder = val;
                             {
                                 string[] Filenames = System.IO.Directory.GetFiles(Folder, "*.ecu");
                                 if (Filenames != null)

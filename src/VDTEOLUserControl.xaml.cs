@@ -1288,8 +1288,7 @@ namespace CallaRel.Pages
                     else
                         groupName = theEOLConfiguration.EOLData[groupKey].NameEN;
 
-                    // This case reports a missing group, but it uses the parameter label.
-                    string strTMP = TXTParameter + " [ " + groupName + " ] " + TXTNotExisting;
+                    string strTMP = TXTGroup + " [ " + groupName + " ] " + TXTNotExisting;
                     warnings.Add(strTMP);
                 }
             }
@@ -1316,9 +1315,7 @@ namespace CallaRel.Pages
                     //add warning to current list
                     //Get actual language name/postfix
                     string groupName = "";
-                    // This name choice depends on the help description language, while the first
-                    // pass used the control language.
-                    if (VDT.BasicApplicationLayer.Settings.Settings.Instance.AllSettings.ApplicationSets.ActualHelpDescLanguage == LanguageCodesHelpDesc.GermanControl)
+                    if (VDT.BasicApplicationLayer.Settings.Settings.Instance.AllSettings.ApplicationSets.ActualControlLanguage == LanguageCodesControl.GermanControl)
                         groupName = eolDataECUfile.EOLData[groupKey].Name;
                     else
                         groupName = eolDataECUfile.EOLData[groupKey].NameEN;

@@ -54,15 +54,14 @@ namespace CallaRel.Pages
             objLogger = new Logger();
             try
             {
-                // The state machine is static and shared. Only the first instance to find it null
-                // wires its handlers, so later controls get no events until
-                // StopInternalStateMachine clears the field.
+                // The state machine is static and shared. Each new control wires its handlers to
+                // it, also when an earlier control's machine is still running.
                 if (internalStateMachine == null) // Nur neue Statemachine generieren wenn noch keine vorhanden (eigentlich immer)
                 {
                     internalStateMachine = new EventMonitorStateMachine();
-                    internalStateMachine.event_PollDataEventHandler += new PollDataEventhandler(internalStateMachine_event_PollDataEventHandler);
-                    internalStateMachine.event_DeleteEventMemHandler += new DeleteEventMemoryEventHandler(internalStateMachine_event_DeleteEventMemHandler);
                 }
+                internalStateMachine.event_PollDataEventHandler += new PollDataEventhandler(internalStateMachine_event_PollDataEventHandler);
+                internalStateMachine.event_DeleteEventMemHandler += new DeleteEventMemoryEventHandler(internalStateMachine_event_DeleteEventMemHandler);
             }
             catch (Exception ex)
             {

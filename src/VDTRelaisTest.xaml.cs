@@ -78,9 +78,7 @@ namespace CallaRel.Pages
         {
             // Register Navigation Events / methods
             this.NavigationService.Navigating += this.NavigationService_Navigating;
-            // Both handlers are attached on every Loaded and are never detached in this page, so a
-            // page that is loaded again adds a second subscription and each event then runs the
-            // handler twice.
+            // Both handlers are attached on every Loaded and detached again in Unloaded.
             objGlobalDPLink.CommunicationChanged += this.objGlobalDPLink_CommunicationChanged;
             objGlobalDPLink.HomeClickRedirected += this.objGlobalDPLink_HomeClickRedirected;
 
@@ -106,6 +104,8 @@ namespace CallaRel.Pages
         {
             // Leaving the page resets a running test, stops the condition check and unlocks
             // navigation, so no relay output is left driven after the page is gone.
+            objGlobalDPLink.CommunicationChanged -= this.objGlobalDPLink_CommunicationChanged;
+            objGlobalDPLink.HomeClickRedirected -= this.objGlobalDPLink_HomeClickRedirected;
             this.HideRelaisTestControl();
         }
 

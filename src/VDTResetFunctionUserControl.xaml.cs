@@ -440,10 +440,6 @@ namespace CallaRel.Pages
                                         {
                                             e.Result = ResetResult.SubFunctonNotSupported;
                                         }
-                                        // This assignment comes after the 4/3/other branching, so
-                                        // it sets the value e.Result holds when this branch
-                                        // finishes.
-                                        e.Result = ResetResult.OK;
                                     }
 
                                 }

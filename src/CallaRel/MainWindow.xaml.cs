@@ -599,7 +599,7 @@ namespace CallaRel
                 try
                 {
                     // Save actual size
-                    dLastColumnSplitFactor = ColumnMasterFrame.Width.Value / MasterApplicationPanel.ActualWidth;
+                    dLastColumnSplitFactor = ColumnMasterFrame.ActualWidth / MasterApplicationPanel.ActualWidth;
 
                     // Change Collumn sizes
                     ColumnHelpFrame.Width = new GridLength(0, GridUnitType.Star);
@@ -916,12 +916,10 @@ namespace CallaRel
             
             try
             {
-                // The help factor is star width over pixel width, while CollapseHelpFrame later
-                // multiplies it by the pixel width again. Example: a star width of 66 on a 1000 px
-                // panel gives 0.066.
-                dLastColumnSplitFactor = ColumnMasterFrame.Width.Value / MasterApplicationPanel.ActualWidth;
-                // The trace factor uses ActualHeight, a pixel ratio. Example: a 660 px row in a
-                // 1000 px panel gives 0.66.
+                // Both factors are pixel ratios, which CollapseHelpFrame and ToggleTraceFrame
+                // multiply by the panel size again. Example: a 660 px part of a 1000 px panel
+                // gives 0.66.
+                dLastColumnSplitFactor = ColumnMasterFrame.ActualWidth / MasterApplicationPanel.ActualWidth;
                 dLastRowSplitFactor = RowMasterFrame.ActualHeight / MasterApplicationPanel.ActualHeight;
 
                 Size lastSize = new Size(this.Width, this.Height);

@@ -382,14 +382,11 @@ namespace CallaRel
                 // Each colour refresh also copies the current values into the global link, so
                 // other pages see every change that leads to a redraw.
                 SetNewGlobalComVariables();
-                // This is a separate if, not part of the chain below. A flashing state also falls
-                // through that chain to its else and ends up yellow, so green is set here only for
-                // a moment.
                 if (CommunicationState == VDT.ApplicationFramework.CommunicationLayer.CommunicationState.flashing)
                 {
                     ZenririxBallButton.Style = FindResource("GreenToggelButton") as Style;
                 }
-                if (CommunicationState == VDT.ApplicationFramework.CommunicationLayer.CommunicationState.uploadInProgress)
+                else if (CommunicationState == VDT.ApplicationFramework.CommunicationLayer.CommunicationState.uploadInProgress)
                 {
                     ZenririxBallButton.Style = FindResource("GreenToggelButton") as Style;
                 }
@@ -438,7 +435,7 @@ namespace CallaRel
                 }
                 else
                 {
-                    // States not listed, such as flashing (see above), end up yellow.
+                    // States not listed end up yellow.
                     ZenririxBallButton.Style = FindResource("YellowToggelButton") as Style;
                 }
             }

@@ -38,22 +38,15 @@ namespace CallaRel.Tests
             List<IList<string>> lstReceived = new List<IList<string>>();
             SingleInstanceChannel.InitializeAsFirstInstance(strName, new string[0], args => { lock (lstReceived) { lstReceived.Add(args); } });
 
-            bool bSecondIsFirst = SingleInstanceChannel.InitializeAsFirstInstance(strName, new[] { "CallaRel.exe", "report.ecu", null }, args => { });
-            bool bThirdIsFirst = SingleInstanceChannel.InitializeAsFirstInstance(strName, new[] { "CallaRel.exe", "licence.alc" }, args => { });
+            // The second launch waits until the first has been taken over: Mono's pipes drop a
+            // connection that queues while the first instance renews its listener.
+            Assert.False(SingleInstanceChannel.InitializeAsFirstInstance(strName, new[] { "CallaRel.exe", "report.ecu", null }, args => { }));
+            Assert.True(WaitForCount(lstReceived, 1));
+            Assert.False(SingleInstanceChannel.InitializeAsFirstInstance(strName, new[] { "CallaRel.exe", "licence.alc" }, args => { }));
+            Assert.True(WaitForCount(lstReceived, 2));
 
-            Assert.False(bSecondIsFirst);
-            Assert.False(bThirdIsFirst);
-            DateTime dtEnd = DateTime.UtcNow.AddSeconds(10);
-            while (lstReceived.Count < 2 && DateTime.UtcNow < dtEnd)
-            {
-                Thread.Sleep(50);
-            }
-            lock (lstReceived)
-            {
-                Assert.Equal(2, lstReceived.Count);
-                Assert.Equal(new[] { "CallaRel.exe", "report.ecu", "" }, lstReceived[0]);
-                Assert.Equal(new[] { "CallaRel.exe", "licence.alc" }, lstReceived[1]);
-            }
+            Assert.Equal(new[] { "CallaRel.exe", "report.ecu", "" }, lstReceived[0]);
+            Assert.Equal(new[] { "CallaRel.exe", "licence.alc" }, lstReceived[1]);
         }
 
         [Theory]
@@ -66,6 +59,23 @@ namespace CallaRel.Tests
             objStream.Position = 0;
 
             Assert.Null(SingleInstanceChannel.ReadArguments(objStream));
+        }
+
+        private static bool WaitForCount(List<IList<string>> lstReceived, int iCount)
+        {
+            DateTime dtEnd = DateTime.UtcNow.AddSeconds(10);
+            while (DateTime.UtcNow < dtEnd)
+            {
+                lock (lstReceived)
+                {
+                    if (lstReceived.Count >= iCount)
+                    {
+                        return true;
+                    }
+                }
+                Thread.Sleep(50);
+            }
+            return false;
         }
     }
 }

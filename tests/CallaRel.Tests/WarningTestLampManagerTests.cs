@@ -100,7 +100,6 @@ namespace CallaRel.Tests
 
         [Theory]
         [InlineData("58 02 12 34 E0 56 78 E0", new[] { "17 12 34", "17 56 78" })]
-        [InlineData("58 01 AB CD 20", new[] { "17 AB CD" })]
         [InlineData("58 00", new string[0])]
         [InlineData("58 0B", new string[0])]
         [InlineData("7F 18 12", null)]

@@ -194,6 +194,7 @@ namespace CallaRel.PlugIns
                         objLoggingText.ExStackTrace = exStackTrace;
                         objLoggingText.MessageTyp = objType;
                         objLoggingText.MessageID = LogID;
+                        objLoggingText.Message = LogMessage;
                         objLoggingText.Time = LogTime;
 
                         objEvents.Add(objLoggingText);

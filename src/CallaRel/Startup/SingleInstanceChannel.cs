@@ -129,7 +129,10 @@ namespace CallaRel
                     bStopping = true;
                     if (objListener != null)
                     {
-                        // Ends the listener's wait for a connection.
+                        // On Windows, Dispose alone does not end a running WaitForConnection (the
+                        // handle stays in use until the call returns), so a short connection
+                        // wakes the listener first.
+                        WakeListener(strPipeName);
                         objListener.Dispose();
                         objListener = null;
                     }
@@ -215,6 +218,24 @@ namespace CallaRel
             {
                 // The first instance is not listening (for example it is just ending); the command
                 // line of this launch is then dropped.
+            }
+        }
+
+        /// <summary>
+        /// Connects to the own pipe without sending anything, so a waiting listener returns.
+        /// </summary>
+        private static void WakeListener(string pipeName)
+        {
+            try
+            {
+                using (NamedPipeClientStream client = new NamedPipeClientStream(".", pipeName, PipeDirection.Out))
+                {
+                    client.Connect(100);
+                }
+            }
+            catch (Exception)
+            {
+                // No listener is waiting.
             }
         }
 

@@ -162,7 +162,7 @@ namespace CallaRel.VDTMessageBox
         {
             // A new window is built on every call and is never reused. A box that has been closed
             // cannot be shown again, so reuse would not work.
-            ___MessageBox = new VDTMessageBox();
+            VDTMessageBox objBox = ___MessageBox = new VDTMessageBox();
 
             // The view model gets the window itself as well as the texts. It is set as DataContext
             // before ShowDialog so the bindings resolve when the window is first laid out.
@@ -171,9 +171,9 @@ namespace CallaRel.VDTMessageBox
             // This call blocks until the window closes. If nothing sets Result before then, Result
             // keeps the default value of VDTMessageBoxResult.
             ___MessageBox.ShowDialog();
-            // Result is read through the thread-static field, so the field must still point at the
-            // window created above when ShowDialog returns.
-            return ___MessageBox.Result;
+            // Result is read from the window created above; a box shown meanwhile on this thread
+            // has replaced the thread-static field.
+            return objBox.Result;
         }
 
         /// <summary>

@@ -3,8 +3,8 @@ namespace VDT.ApplicationFramework.CommunicationLayer
 {
     /// <summary>
     /// State reported by the communication layer. With no ECU attached the stand-in only reports
-    /// noConnection (after a start) and stopped (after a stop). The names after unknownError are the
-    /// ones single pages compare with; the stand-in never reports them.
+    /// noConnection (after a start) and stopped (after a stop). The names after TERMINATED are the
+    /// names single pages give the same states; each is an alias of the state it stands for.
     /// </summary>
     public enum CommunicationState
     {
@@ -21,57 +21,69 @@ namespace VDT.ApplicationFramework.CommunicationLayer
         transmissionError,
         stopped,
         unknownError,
-        Offline,
-        NoCommunication,
-        Connected,
-        NotConnected,
-        ChangeToNOTCONNECTED,
-        Established,
-        NotInitialized,
-        Nothing,
-        ECUavailable,
-        NoECU,
-        NotOpened,
-        Opened,
-        NotAvailable,
-        ConnectedECU,
-        Stopped,
-        None,
-        BusConnected,
-        notStarted,
-        ready,
-        CommunicationNotStarted,
-        DisConnected,
-        OnLine,
-        Password,
-        Error,
-        NotStarted,
-        Starting,
-        Started,
-        COMMUNICATION_STOPPED,
-        COMMUNICATION_STOPPING,
-        COMMUNICATION_RUNNING,
-        ctNO_COMMUNICATION_EXISTING,
-        ctNOT_CONNECTED,
-        ctCOM_OK,
-        PortWatcher,
-        NewEcuInfoAvaiable,
-        StateFatalErrorOccurred,
-        StateNotStarted,
-        StateStopped,
-        StateStarted,
-        STATE_NotStarted,
-        STATE_Error,
-        STATE_Stopped,
-        STATE_Started,
-        Failed,
-        Online,
-        STOPPED,
-        NOT_SET,
-        RUNNING,
+
+        // The trace page's "no state yet"; the layer never reports it
         TERMINATED,
-        IdentifikationDone,
-        Disconnected,
-        Connecting
+
+        // No ECU connected
+        Offline = noConnection,
+        NoCommunication = noConnection,
+        NotConnected = noConnection,
+        ChangeToNOTCONNECTED = noConnection,
+        NotInitialized = noConnection,
+        Nothing = noConnection,
+        NoECU = noConnection,
+        NotOpened = noConnection,
+        Opened = noConnection,
+        NotAvailable = noConnection,
+        None = noConnection,
+        notStarted = noConnection,
+        CommunicationNotStarted = noConnection,
+        DisConnected = noConnection,
+        Disconnected = noConnection,
+        NotStarted = noConnection,
+        ctNO_COMMUNICATION_EXISTING = noConnection,
+        ctNOT_CONNECTED = noConnection,
+        StateNotStarted = noConnection,
+        STATE_NotStarted = noConnection,
+        NOT_SET = noConnection,
+        PortWatcher = noConnection,
+
+        // ECU connected
+        Connected = idle,
+        Established = idle,
+        ECUavailable = idle,
+        ConnectedECU = idle,
+        BusConnected = idle,
+        ready = idle,
+        OnLine = idle,
+        Online = idle,
+        Password = idle,
+        Started = idle,
+        COMMUNICATION_RUNNING = idle,
+        ctCOM_OK = idle,
+        StateStarted = idle,
+        STATE_Started = idle,
+        RUNNING = idle,
+        IdentifikationDone = idle,
+        NewEcuInfoAvaiable = idle,
+
+        // Connecting
+        Connecting = connecting,
+        Starting = connecting,
+
+        // Stopped
+        Stopped = stopped,
+        COMMUNICATION_STOPPED = stopped,
+        COMMUNICATION_STOPPING = stopped,
+        StateStopped = stopped,
+        STATE_Stopped = stopped,
+        STOPPED = stopped,
+
+        // Error
+        Error = unknownError,
+        StateFatalErrorOccurred = unknownError,
+        STATE_Error = unknownError,
+        Failed = unknownError
     }
 }

@@ -32,13 +32,16 @@ namespace VDT.DiagnosticLayer.Defines
         CAN2010,
         E200_CAN,
         ISO15765,
-        UDSonCAN,
-        KWP2000onCAN,
-        ISO9141,
         Protocol_KWP2000,
         Device_XPuma,
         Device_V24,
         Kwp,
-        Uds
+        Uds,
+
+        // The settings page names the three protocols of the connection bar (KWP, UDS, ISO)
+        // differently; each of its names is an alias of the bar's.
+        UDSonCAN = UDS,
+        KWP2000onCAN = KWP2000,
+        ISO9141 = ISO14229
     }
 }

@@ -13,7 +13,8 @@ namespace VDT.DiagnosticLayer.ServiceData
         service,
         hybrid,
         invTemplate,
-        Transmission,
-        EarlyWarning
+        EarlyWarning,
+        /// <summary>Name the service data page gives the transmission group.</summary>
+        Transmission = transmission
     }
 }

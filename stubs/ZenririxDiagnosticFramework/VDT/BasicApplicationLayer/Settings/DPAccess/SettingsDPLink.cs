@@ -144,6 +144,27 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
             }
         }
 
+        /// <summary>Diagnostic interface: RS232.</summary>
+        public bool UseRS232Interface
+        {
+            get { return All.Kommunikation.UseRS232Interface; }
+            set { SetFlag(value, All.Kommunikation.UseRS232Interface, v => All.Kommunikation.UseRS232Interface = v, "UseRS232Interface"); }
+        }
+
+        /// <summary>Diagnostic interface: BlueCom.</summary>
+        public bool UseBlueComInterface
+        {
+            get { return All.Kommunikation.UseBlueComInterface; }
+            set { SetFlag(value, All.Kommunikation.UseBlueComInterface, v => All.Kommunikation.UseBlueComInterface = v, "UseBlueComInterface"); }
+        }
+
+        /// <summary>Diagnostic interface: SmartCase.</summary>
+        public bool UseSmartCase
+        {
+            get { return All.Kommunikation.UseSmartCase; }
+            set { SetFlag(value, All.Kommunikation.UseSmartCase, v => All.Kommunikation.UseSmartCase = v, "UseSmartCase"); }
+        }
+
         /// <summary>
         /// The user-defined filters of the data set dialogs; setting it replaces the whole list.
         /// </summary>
@@ -240,6 +261,15 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
             set { SetPath(value, All.PathsAndFilesSets.PathOfficeExports, v => All.PathsAndFilesSets.PathOfficeExports = v, "FolderOfficeExports"); }
         }
         #endregion
+
+        private void SetFlag(bool value, bool current, Action<bool> setter, string strProperty)
+        {
+            if (value != current)
+            {
+                setter(value);
+                Changed(strProperty, false, false);
+            }
+        }
 
         private void SetPath(string value, string current, Action<string> setter, string strProperty)
         {
