@@ -1,5 +1,6 @@
 // Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (real, small work: where the diagnostic data files lie, and reading and writing them as plain XML).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -25,9 +26,34 @@ namespace VDT.DiagnosticLayer
         }
 
         /// <summary>
-        /// Reads an object that XmlSerializer wrote; null when the file is missing or is not one.
+        /// The names (without extension) of the files with the extension in the folder, sorted; none when it is missing.
         /// </summary>
-        public static T Load<T>(string strFilename) where T : class
+        public static List<string> ListNames(string strFolder, string strExtension)
+        {
+            List<string> lstNames = new List<string>();
+            try
+            {
+                if (Directory.Exists(strFolder))
+                {
+                    foreach (string strFile in Directory.GetFiles(strFolder, "*" + strExtension))
+                    {
+                        lstNames.Add(Path.GetFileNameWithoutExtension(strFile));
+                    }
+                    lstNames.Sort(StringComparer.OrdinalIgnoreCase);
+                }
+            }
+            catch (Exception ex)
+            {
+                new Logger().Log(ex);
+            }
+            return lstNames;
+        }
+
+        /// <summary>
+        /// Reads an object that XmlSerializer wrote; null when the file is missing or is not one
+        /// (logged unless bLogFailure is false).
+        /// </summary>
+        public static T Load<T>(string strFilename, bool bLogFailure = true) where T : class
         {
             if (string.IsNullOrEmpty(strFilename) || !File.Exists(strFilename))
             {
@@ -47,20 +73,23 @@ namespace VDT.DiagnosticLayer
             }
             catch (Exception ex)
             {
-                new Logger().Log(ex);
+                if (bLogFailure)
+                {
+                    new Logger().Log(ex);
+                }
                 return null;
             }
         }
 
         /// <summary>
-        /// Writes an object as XML (Unicode), creating the folder; false when that fails.
+        /// Writes an object as XML (Unicode), creating the folder unless bCreateFolder is false; false when that fails.
         /// </summary>
-        public static bool Save<T>(T objData, string strFilename) where T : class
+        public static bool Save<T>(T objData, string strFilename, bool bCreateFolder = true) where T : class
         {
             try
             {
                 string strFolder = Path.GetDirectoryName(Path.GetFullPath(strFilename));
-                if (!string.IsNullOrEmpty(strFolder))
+                if (bCreateFolder && !string.IsNullOrEmpty(strFolder))
                 {
                     Directory.CreateDirectory(strFolder);
                 }

@@ -1,6 +1,5 @@
 // Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (plain: keeps the workers to stop at program end).
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 
 namespace VDT.BasicApplicationLayer.Threading
@@ -11,19 +10,11 @@ namespace VDT.BasicApplicationLayer.Threading
     /// </summary>
     public class BackgroundworkerObserver
     {
-        private static readonly List<WeakReference> lstWorkers = new List<WeakReference>();
+        private static readonly WeakList<BackgroundWorker> lstWorkers = new WeakList<BackgroundWorker>();
 
         public void AddBackgroundWorker(BackgroundWorker worker)
         {
-            if (worker == null)
-            {
-                return;
-            }
-            lock (lstWorkers)
-            {
-                lstWorkers.RemoveAll(w => !w.IsAlive);
-                lstWorkers.Add(new WeakReference(worker));
-            }
+            lstWorkers.Add(worker);
         }
 
         /// <summary>
@@ -31,20 +22,7 @@ namespace VDT.BasicApplicationLayer.Threading
         /// </summary>
         public void KillAllWorkers()
         {
-            List<BackgroundWorker> workers = new List<BackgroundWorker>();
-            lock (lstWorkers)
-            {
-                foreach (WeakReference reference in lstWorkers)
-                {
-                    BackgroundWorker worker = reference.Target as BackgroundWorker;
-                    if (worker != null)
-                    {
-                        workers.Add(worker);
-                    }
-                }
-                lstWorkers.Clear();
-            }
-            foreach (BackgroundWorker worker in workers)
+            foreach (BackgroundWorker worker in lstWorkers.Alive(true))
             {
                 try
                 {

@@ -1,6 +1,5 @@
 // Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (plain: keeps the windows to close at program end).
 using System;
-using System.Collections.Generic;
 using System.Windows;
 
 namespace VDT.BasicApplicationLayer.Threading
@@ -11,19 +10,11 @@ namespace VDT.BasicApplicationLayer.Threading
     /// </summary>
     public class WindowObserver
     {
-        private static readonly List<WeakReference> lstWindows = new List<WeakReference>();
+        private static readonly WeakList<Window> lstWindows = new WeakList<Window>();
 
         public void AddWindow(Window window)
         {
-            if (window == null)
-            {
-                return;
-            }
-            lock (lstWindows)
-            {
-                lstWindows.RemoveAll(w => !w.IsAlive);
-                lstWindows.Add(new WeakReference(window));
-            }
+            lstWindows.Add(window);
         }
 
         /// <summary>
@@ -31,20 +22,7 @@ namespace VDT.BasicApplicationLayer.Threading
         /// </summary>
         public void CloseAllWindows()
         {
-            List<Window> windows = new List<Window>();
-            lock (lstWindows)
-            {
-                foreach (WeakReference reference in lstWindows)
-                {
-                    Window window = reference.Target as Window;
-                    if (window != null)
-                    {
-                        windows.Add(window);
-                    }
-                }
-                lstWindows.Clear();
-            }
-            foreach (Window window in windows)
+            foreach (Window window in lstWindows.Alive(true))
             {
                 try
                 {

@@ -1,8 +1,6 @@
 // Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (real, small work: reads event tables in the stand-in's own plain format).
-using System;
 using System.Collections.Generic;
 using System.IO;
-using VDT.BasicApplicationLayer.IO.Logging;
 
 namespace VDT.DiagnosticLayer.EventTabFile
 {
@@ -21,24 +19,7 @@ namespace VDT.DiagnosticLayer.EventTabFile
         /// </summary>
         public List<string> GetAvailableSoftwareVersions()
         {
-            List<string> lstVersions = new List<string>();
-            try
-            {
-                string strFolder = DiagnosticDataFiles.GetFolder("EventTab");
-                if (Directory.Exists(strFolder))
-                {
-                    foreach (string strFile in Directory.GetFiles(strFolder, "*" + strExtension))
-                    {
-                        lstVersions.Add(Path.GetFileNameWithoutExtension(strFile));
-                    }
-                    lstVersions.Sort(StringComparer.OrdinalIgnoreCase);
-                }
-            }
-            catch (Exception ex)
-            {
-                new Logger().Log(ex);
-            }
-            return lstVersions;
+            return DiagnosticDataFiles.ListNames(DiagnosticDataFiles.GetFolder("EventTab"), strExtension);
         }
 
         /// <summary>

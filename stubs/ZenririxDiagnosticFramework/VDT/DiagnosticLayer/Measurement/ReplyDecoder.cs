@@ -8,7 +8,8 @@ namespace VDT.DiagnosticLayer.Measurement
     /// <summary>
     /// Turns the hex text of an ECU reply ("F4 01 2C" or "F4012C") into bytes and reads fields
     /// from them. The maker's byte layouts are unknown; each window documents the stand-in's own
-    /// layout. Multi-byte fields are big-endian.
+    /// layout. Multi-byte fields are big-endian. The readers of fields take the data null for "no
+    /// valid reply" and give then the value of an unread window (Idle, UnknownState, none).
     /// </summary>
     internal static class ReplyDecoder
     {
@@ -84,26 +85,30 @@ namespace VDT.DiagnosticLayer.Measurement
             return (short)Word(data, iIndex);
         }
 
-        /// <summary>Whether bit iBit (0 = lowest) of byte iIndex is set.</summary>
+        /// <summary>Whether bit iBit (0 = lowest) of byte iIndex is set; false without data.</summary>
         internal static bool Bit(byte[] data, int iIndex, int iBit)
         {
-            return ((data[iIndex] >> iBit) & 0x01) == 0x01;
+            return data != null && ((data[iIndex] >> iBit) & 0x01) == 0x01;
         }
 
-        /// <summary>TRUE or FALSE from bit iBit of byte iIndex.</summary>
+        /// <summary>TRUE or FALSE from bit iBit of byte iIndex; UnknownState without data.</summary>
         internal static SignalStates Signal(byte[] data, int iIndex, int iBit)
         {
+            if (data == null)
+            {
+                return SignalStates.UnknownState;
+            }
             return Bit(data, iIndex, iBit) ? SignalStates.TRUE : SignalStates.FALSE;
         }
 
         /// <summary>
         /// The numbers of the set bits of iByteCount bytes from iIndex: bit j of the k-th byte is
-        /// code 8 * k + j.
+        /// code 8 * k + j. None without data.
         /// </summary>
         internal static List<int> Codes(byte[] data, int iIndex, int iByteCount)
         {
             List<int> codes = new List<int>();
-            for (int k = 0; k < iByteCount; k++)
+            for (int k = 0; data != null && k < iByteCount; k++)
             {
                 for (int j = 0; j < 8; j++)
                 {
@@ -125,6 +130,24 @@ namespace VDT.DiagnosticLayer.Measurement
             value.Unit = strUnit;
             value.State = MeasurementValueState.Ok;
             return value;
+        }
+
+        /// <summary>The byte at iIndex as a measured value (see Value); Idle without data.</summary>
+        internal static MeasurementValue ByteValue(byte[] data, int iIndex, double dScaling, string strUnit)
+        {
+            return data != null ? Value(data[iIndex], dScaling, strUnit) : new MeasurementValue();
+        }
+
+        /// <summary>The unsigned 16-bit value at iIndex as a measured value; Idle without data.</summary>
+        internal static MeasurementValue WordValue(byte[] data, int iIndex, double dScaling, string strUnit)
+        {
+            return data != null ? Value(Word(data, iIndex), dScaling, strUnit) : new MeasurementValue();
+        }
+
+        /// <summary>The signed 16-bit value at iIndex as a measured value; Idle without data.</summary>
+        internal static MeasurementValue SignedWordValue(byte[] data, int iIndex, double dScaling, string strUnit)
+        {
+            return data != null ? Value(SignedWord(data, iIndex), dScaling, strUnit) : new MeasurementValue();
         }
     }
 }

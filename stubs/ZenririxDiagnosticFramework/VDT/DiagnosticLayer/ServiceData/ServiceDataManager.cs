@@ -46,11 +46,11 @@ namespace VDT.DiagnosticLayer.ServiceData
             GetriebeBauart = NewItem("GetriebeBauart", ServiceGroups.transmission);
             GetriebeTyp = NewItem("GetriebeTyp", ServiceGroups.transmission);
 
-            CustomersList = ListTemplates(PathCustomerTemplates, ExtCustomerTemplates);
-            VehiclesList = ListTemplates(PathVehcileTemplates, ExtVehicleTemplates);
-            EnginesList = ListTemplates(PathEngineTemplates, ExtEngineTemplates);
-            TransmissionsList = ListTemplates(PathTransmissionTemplates, ExtTransmissionTemplates);
-            FullTemplateList = ListTemplates(PathFullTemplates, ExtFullTemplates);
+            CustomersList = DiagnosticDataFiles.ListNames(PathCustomerTemplates, ExtCustomerTemplates);
+            VehiclesList = DiagnosticDataFiles.ListNames(PathVehcileTemplates, ExtVehicleTemplates);
+            EnginesList = DiagnosticDataFiles.ListNames(PathEngineTemplates, ExtEngineTemplates);
+            TransmissionsList = DiagnosticDataFiles.ListNames(PathTransmissionTemplates, ExtTransmissionTemplates);
+            FullTemplateList = DiagnosticDataFiles.ListNames(PathFullTemplates, ExtFullTemplates);
         }
 
         /// <summary>
@@ -253,28 +253,28 @@ namespace VDT.DiagnosticLayer.ServiceData
         public void SetCustomerTemplate(string strFilename)
         {
             SaveTemplate(strFilename, ServiceGroups.customer);
-            CustomersList = ListTemplates(PathCustomerTemplates, ExtCustomerTemplates);
+            CustomersList = DiagnosticDataFiles.ListNames(PathCustomerTemplates, ExtCustomerTemplates);
             RaisePropertyChanged("CustomersList");
         }
 
         public void SetVehicleTemplate(string strFilename)
         {
             SaveTemplate(strFilename, ServiceGroups.vehicle);
-            VehiclesList = ListTemplates(PathVehcileTemplates, ExtVehicleTemplates);
+            VehiclesList = DiagnosticDataFiles.ListNames(PathVehcileTemplates, ExtVehicleTemplates);
             RaisePropertyChanged("VehiclesList");
         }
 
         public void SetEngineTemplate(string strFilename)
         {
             SaveTemplate(strFilename, ServiceGroups.engine);
-            EnginesList = ListTemplates(PathEngineTemplates, ExtEngineTemplates);
+            EnginesList = DiagnosticDataFiles.ListNames(PathEngineTemplates, ExtEngineTemplates);
             RaisePropertyChanged("EnginesList");
         }
 
         public void SetTransmissionTemplate(string strFilename)
         {
             SaveTemplate(strFilename, ServiceGroups.transmission);
-            TransmissionsList = ListTemplates(PathTransmissionTemplates, ExtTransmissionTemplates);
+            TransmissionsList = DiagnosticDataFiles.ListNames(PathTransmissionTemplates, ExtTransmissionTemplates);
             RaisePropertyChanged("TransmissionsList");
         }
 
@@ -282,7 +282,7 @@ namespace VDT.DiagnosticLayer.ServiceData
         public void SetFullTemplate(string strFilename)
         {
             SaveTemplate(strFilename, null);
-            FullTemplateList = ListTemplates(PathFullTemplates, ExtFullTemplates);
+            FullTemplateList = DiagnosticDataFiles.ListNames(PathFullTemplates, ExtFullTemplates);
             RaisePropertyChanged("FullTemplateList");
         }
 
@@ -502,27 +502,6 @@ namespace VDT.DiagnosticLayer.ServiceData
         private static string TemplateFolder(string strGroup)
         {
             return Path.Combine(Settings.Instance.AllSettings.PathsAndFilesSets.PathServiceTemplates, strGroup);
-        }
-
-        private static List<string> ListTemplates(string strFolder, string strExtension)
-        {
-            List<string> lstNames = new List<string>();
-            try
-            {
-                if (Directory.Exists(strFolder))
-                {
-                    foreach (string strFile in Directory.GetFiles(strFolder, "*" + strExtension))
-                    {
-                        lstNames.Add(Path.GetFileNameWithoutExtension(strFile));
-                    }
-                    lstNames.Sort(StringComparer.OrdinalIgnoreCase);
-                }
-            }
-            catch (Exception ex)
-            {
-                new Logger().Log(ex);
-            }
-            return lstNames;
         }
 
         private void SetState(ref bool bField, bool bValue, string strName)

@@ -16,7 +16,7 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
     /// </summary>
     public class SettingsDPLink : INotifyPropertyChanged
     {
-        private static readonly List<WeakReference> lstLinks = new List<WeakReference>();
+        private static readonly WeakList<SettingsDPLink> lstLinks = new WeakList<SettingsDPLink>();
         private static bool bSettingsChangedFlag;
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -34,11 +34,7 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
 
         public SettingsDPLink()
         {
-            lock (lstLinks)
-            {
-                lstLinks.RemoveAll(w => !w.IsAlive);
-                lstLinks.Add(new WeakReference(this));
-            }
+            lstLinks.Add(this);
         }
 
         private static CallaRelSetting All
@@ -165,6 +161,20 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
             set { SetFlag(value, All.Kommunikation.UseSmartCase, v => All.Kommunikation.UseSmartCase = v, "UseSmartCase"); }
         }
 
+        /// <summary>Upload: read every ECU on the bus.</summary>
+        public bool MultiECUUpload
+        {
+            get { return All.Kommunikation.MultiECUUpload; }
+            set { SetFlag(value, All.Kommunikation.MultiECUUpload, v => All.Kommunikation.MultiECUUpload = v, "MultiECUUpload"); }
+        }
+
+        /// <summary>Upload: compress the .ecu files written.</summary>
+        public bool CompressECUFiles
+        {
+            get { return All.Kommunikation.CompressECUFiles; }
+            set { SetFlag(value, All.Kommunikation.CompressECUFiles, v => All.Kommunikation.CompressECUFiles = v, "CompressECUFiles"); }
+        }
+
         /// <summary>
         /// The user-defined filters of the data set dialogs; setting it replaces the whole list.
         /// </summary>
@@ -180,6 +190,26 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
                 }
                 Changed("UserDefinedDatasetSelectionFilter", false, false);
             }
+        }
+        #endregion
+
+        #region User data
+        public string UserFullName
+        {
+            get { return All.ApplicationSets.UserFullName; }
+            set { SetPath(value, All.ApplicationSets.UserFullName, v => All.ApplicationSets.UserFullName = v, "UserFullName"); }
+        }
+
+        public string UserPhone
+        {
+            get { return All.ApplicationSets.UserPhone; }
+            set { SetPath(value, All.ApplicationSets.UserPhone, v => All.ApplicationSets.UserPhone = v, "UserPhone"); }
+        }
+
+        public string UserVG
+        {
+            get { return All.ApplicationSets.UserVG; }
+            set { SetPath(value, All.ApplicationSets.UserVG, v => All.ApplicationSets.UserVG = v, "UserVG"); }
         }
         #endregion
 
@@ -294,19 +324,7 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
 
         private static void NotifyAll(string strProperty, bool bLanguage, bool bLanguageDesc, bool bSettings)
         {
-            List<SettingsDPLink> links = new List<SettingsDPLink>();
-            lock (lstLinks)
-            {
-                foreach (WeakReference reference in lstLinks)
-                {
-                    SettingsDPLink link = reference.Target as SettingsDPLink;
-                    if (link != null)
-                    {
-                        links.Add(link);
-                    }
-                }
-            }
-            foreach (SettingsDPLink link in links)
+            foreach (SettingsDPLink link in lstLinks.Alive(false))
             {
                 link.PropertyChanged?.Invoke(link, new PropertyChangedEventArgs(strProperty));
                 if (strProperty != "SettingsChangedFlag")

@@ -1,6 +1,4 @@
 // Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (plain: only what CallaRel uses): E200 measurement window 0Ch, the digital inputs.
-using System.ComponentModel;
-
 namespace VDT.DiagnosticLayer.Measurement.ISO9141
 {
     /// <summary>
@@ -9,9 +7,8 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
     /// "F4 d0 d1", d0 bits 0..7 = ABS, ASR, BS, BS2, FB_AUS, FB3, HSB, KD and d1 bits 0..3 =
     /// OELS, PU, RS, SICCA. Any other reply leaves every signal UnknownState.
     /// </summary>
-    public class MeasurementWindow0Ch : INotifyPropertyChanged
+    public class MeasurementWindow0Ch : ISO9141MeasurementWindow
     {
-        private string strMeasurementWindow;
         private string strDataSet;
         private string strDigInHiLo;
         private SignalStates enABS;
@@ -27,18 +24,16 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
         private SignalStates enRS;
         private SignalStates enSICCA;
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        public MeasurementWindow0Ch()
+            : base(2)
+        {
+        }
 
         /// <summary>Reply text of the window request; setting it decodes the signals.</summary>
         public string MeasurementWindow
         {
-            get { return strMeasurementWindow; }
-            set
-            {
-                strMeasurementWindow = value;
-                Decode(value);
-                NotifyPropertyChanged("MeasurementWindow");
-            }
+            get { return Reply; }
+            set { SetReply(value, "MeasurementWindow"); }
         }
 
         /// <summary>Reply text of the data-set read the page sends before polling.</summary>
@@ -127,15 +122,8 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
             set { enSICCA = value; NotifyPropertyChanged("SICCA"); }
         }
 
-        private void Decode(string strReply)
+        internal override void Decode(byte[] data)
         {
-            byte[] data = ReplyDecoder.ISO9141Data(strReply, 2);
-            if (data == null)
-            {
-                ABS = ASR = BS = BS2 = FB_AUS = FB3 = HSB = KD = SignalStates.UnknownState;
-                OELS = PU = RS = SICCA = SignalStates.UnknownState;
-                return;
-            }
             ABS = ReplyDecoder.Signal(data, 0, 0);
             ASR = ReplyDecoder.Signal(data, 0, 1);
             BS = ReplyDecoder.Signal(data, 0, 2);
@@ -148,15 +136,6 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
             PU = ReplyDecoder.Signal(data, 1, 1);
             RS = ReplyDecoder.Signal(data, 1, 2);
             SICCA = ReplyDecoder.Signal(data, 1, 3);
-        }
-
-        private void NotifyPropertyChanged(string strProperty)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(strProperty));
-            }
         }
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (plain: only what CallaRel uses): E200 measurement window 20h, the load transmitter.
-using System.ComponentModel;
-
 namespace VDT.DiagnosticLayer.Measurement.ISO9141
 {
     /// <summary>
@@ -10,9 +8,8 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
     /// d4 transmitter type, d5..d8 state codes 0..31 (one bit each). Any other reply leaves the
     /// values Idle, the kick-down UnknownState and no state code.
     /// </summary>
-    public class MeasurementWindow20h : INotifyPropertyChanged
+    public class MeasurementWindow20h : ISO9141MeasurementWindow
     {
-        private string strMeasurementWindow;
         private MeasurementValue objPosition = new MeasurementValue();
         private MeasurementValue objLevel = new MeasurementValue();
         private MeasurementValue objEngineTorque = new MeasurementValue();
@@ -20,18 +17,16 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
         private int iTyp;
         private MeasurementStateList objTransmitterState = new MeasurementStateList();
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        public MeasurementWindow20h()
+            : base(9)
+        {
+        }
 
         /// <summary>Reply text of the window request; setting it decodes the values.</summary>
         public string MeasurementWindow
         {
-            get { return strMeasurementWindow; }
-            set
-            {
-                strMeasurementWindow = value;
-                Decode(value);
-                NotifyPropertyChanged("MeasurementWindow");
-            }
+            get { return Reply; }
+            set { SetReply(value, "MeasurementWindow"); }
         }
 
         public MeasurementValue LoadTransmitterPosition
@@ -72,36 +67,14 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
             set { objTransmitterState = value; NotifyPropertyChanged("TransmitterState"); }
         }
 
-        private void Decode(string strReply)
+        internal override void Decode(byte[] data)
         {
-            byte[] data = ReplyDecoder.ISO9141Data(strReply, 9);
-            if (data == null)
-            {
-                LoadTransmitterPosition = new MeasurementValue();
-                LoadTransmitterLevel = new MeasurementValue();
-                LoadTransmitterEngineTorque = new MeasurementValue();
-                LoadTransmitterKickDown = SignalStates.UnknownState;
-                LoadTransmitterTyp = 0;
-                TransmitterState = new MeasurementStateList();
-                return;
-            }
-            LoadTransmitterPosition = ReplyDecoder.Value(data[0], 1.0, "%");
-            LoadTransmitterLevel = ReplyDecoder.Value(data[1], 1.0, "%");
-            LoadTransmitterEngineTorque = ReplyDecoder.Value(data[2], 1.0, "%");
+            LoadTransmitterPosition = ReplyDecoder.ByteValue(data, 0, 1.0, "%");
+            LoadTransmitterLevel = ReplyDecoder.ByteValue(data, 1, 1.0, "%");
+            LoadTransmitterEngineTorque = ReplyDecoder.ByteValue(data, 2, 1.0, "%");
             LoadTransmitterKickDown = ReplyDecoder.Signal(data, 3, 0);
-            LoadTransmitterTyp = data[4];
-            MeasurementStateList states = new MeasurementStateList();
-            states.StateList = ReplyDecoder.Codes(data, 5, 4);
-            TransmitterState = states;
-        }
-
-        private void NotifyPropertyChanged(string strProperty)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(strProperty));
-            }
+            LoadTransmitterTyp = data != null ? data[4] : 0;
+            TransmitterState = new MeasurementStateList { StateList = ReplyDecoder.Codes(data, 5, 4) };
         }
     }
 }

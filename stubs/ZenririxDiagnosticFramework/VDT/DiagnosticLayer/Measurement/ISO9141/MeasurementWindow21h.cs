@@ -8,19 +8,18 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
     /// MOGA and d1 bits 0..2 = MMR, TAA, OILLVL (in the order of the relay test's actuator
     /// kinds). Any other reply gives DataIsValid false and nothing controllable.
     /// </summary>
-    public class MeasurementWindow21h
+    public class MeasurementWindow21h : ISO9141MeasurementWindow
     {
-        private string strMeasurementWindow;
+        public MeasurementWindow21h()
+            : base(2)
+        {
+        }
 
         /// <summary>Reply text of the window request; setting it decodes the flags.</summary>
         public string MeasurementWindow
         {
-            get { return strMeasurementWindow; }
-            set
-            {
-                strMeasurementWindow = value;
-                Decode(value);
-            }
+            get { return Reply; }
+            set { SetReply(value, "MeasurementWindow"); }
         }
 
         /// <summary>The last reply was a positive window reply that was long enough.</summary>
@@ -38,21 +37,20 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
         public bool TAAIsControllable { get; private set; }
         public bool OILLVLIsControllable { get; private set; }
 
-        private void Decode(string strReply)
+        internal override void Decode(byte[] data)
         {
-            byte[] data = ReplyDecoder.ISO9141Data(strReply, 2);
             DataIsValid = data != null;
-            dRIsControllable = DataIsValid && ReplyDecoder.Bit(data, 0, 0);
-            TOELIsControllable = DataIsValid && ReplyDecoder.Bit(data, 0, 1);
-            dWIsControllable = DataIsValid && ReplyDecoder.Bit(data, 0, 2);
-            TLIsControllable = DataIsValid && ReplyDecoder.Bit(data, 0, 3);
-            dNEUTRIsControllable = DataIsValid && ReplyDecoder.Bit(data, 0, 4);
-            dHSBIsControllable = DataIsValid && ReplyDecoder.Bit(data, 0, 5);
-            FBHBIsControllable = DataIsValid && ReplyDecoder.Bit(data, 0, 6);
-            MOGAIsControllable = DataIsValid && ReplyDecoder.Bit(data, 0, 7);
-            MMRIsControllable = DataIsValid && ReplyDecoder.Bit(data, 1, 0);
-            TAAIsControllable = DataIsValid && ReplyDecoder.Bit(data, 1, 1);
-            OILLVLIsControllable = DataIsValid && ReplyDecoder.Bit(data, 1, 2);
+            dRIsControllable = ReplyDecoder.Bit(data, 0, 0);
+            TOELIsControllable = ReplyDecoder.Bit(data, 0, 1);
+            dWIsControllable = ReplyDecoder.Bit(data, 0, 2);
+            TLIsControllable = ReplyDecoder.Bit(data, 0, 3);
+            dNEUTRIsControllable = ReplyDecoder.Bit(data, 0, 4);
+            dHSBIsControllable = ReplyDecoder.Bit(data, 0, 5);
+            FBHBIsControllable = ReplyDecoder.Bit(data, 0, 6);
+            MOGAIsControllable = ReplyDecoder.Bit(data, 0, 7);
+            MMRIsControllable = ReplyDecoder.Bit(data, 1, 0);
+            TAAIsControllable = ReplyDecoder.Bit(data, 1, 1);
+            OILLVLIsControllable = ReplyDecoder.Bit(data, 1, 2);
         }
     }
 }

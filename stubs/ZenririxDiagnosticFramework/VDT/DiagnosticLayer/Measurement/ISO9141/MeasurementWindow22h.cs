@@ -1,6 +1,4 @@
 // Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (plain: only what CallaRel uses): E200 measurement window 22h, supply voltage, speed sensors and temperature.
-using System.ComponentModel;
-
 namespace VDT.DiagnosticLayer.Measurement.ISO9141
 {
     /// <summary>
@@ -11,9 +9,8 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
     /// the temperature state codes 0..15 (one bit each). Any other reply leaves the values Idle
     /// and no state code.
     /// </summary>
-    public class MeasurementWindow22h : INotifyPropertyChanged
+    public class MeasurementWindow22h : ISO9141MeasurementWindow
     {
-        private string strMeasurementWindow;
         private MeasurementValue objSupplyVoltage = new MeasurementValue();
         private MeasurementValue objMinSupplyVoltage = new MeasurementValue();
         private MeasurementValue objSpeedSensorN1 = new MeasurementValue();
@@ -24,18 +21,16 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
         private MeasurementValue objTemperatureMaxInCycle = new MeasurementValue();
         private MeasurementStateList objTemperatureState = new MeasurementStateList();
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        public MeasurementWindow22h()
+            : base(18)
+        {
+        }
 
         /// <summary>Reply text of the window request; setting it decodes the values.</summary>
         public string MeasurementWindow
         {
-            get { return strMeasurementWindow; }
-            set
-            {
-                strMeasurementWindow = value;
-                Decode(value);
-                NotifyPropertyChanged("MeasurementWindow");
-            }
+            get { return Reply; }
+            set { SetReply(value, "MeasurementWindow"); }
         }
 
         public MeasurementValue SupplyVoltage
@@ -93,42 +88,17 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
             set { objTemperatureState = value; NotifyPropertyChanged("TemperatureState"); }
         }
 
-        private void Decode(string strReply)
+        internal override void Decode(byte[] data)
         {
-            byte[] data = ReplyDecoder.ISO9141Data(strReply, 18);
-            if (data == null)
-            {
-                SupplyVoltage = new MeasurementValue();
-                MinSupplyVoltage = new MeasurementValue();
-                SpeedSensorN1 = new MeasurementValue();
-                SpeedSensorN2 = new MeasurementValue();
-                SpeedSensorN3 = new MeasurementValue();
-                Temperature = new MeasurementValue();
-                TemperatureMax = new MeasurementValue();
-                TemperatureMaxInCycle = new MeasurementValue();
-                TemperatureState = new MeasurementStateList();
-                return;
-            }
-            SupplyVoltage = ReplyDecoder.Value(ReplyDecoder.Word(data, 0), 100.0, "V");
-            MinSupplyVoltage = ReplyDecoder.Value(ReplyDecoder.Word(data, 2), 100.0, "V");
-            SpeedSensorN1 = ReplyDecoder.Value(ReplyDecoder.Word(data, 4), 1.0, "1/min");
-            SpeedSensorN2 = ReplyDecoder.Value(ReplyDecoder.Word(data, 6), 1.0, "1/min");
-            SpeedSensorN3 = ReplyDecoder.Value(ReplyDecoder.Word(data, 8), 1.0, "1/min");
-            Temperature = ReplyDecoder.Value(ReplyDecoder.SignedWord(data, 10), 1.0, "°C");
-            TemperatureMax = ReplyDecoder.Value(ReplyDecoder.SignedWord(data, 12), 1.0, "°C");
-            TemperatureMaxInCycle = ReplyDecoder.Value(ReplyDecoder.SignedWord(data, 14), 1.0, "°C");
-            MeasurementStateList states = new MeasurementStateList();
-            states.StateList = ReplyDecoder.Codes(data, 16, 2);
-            TemperatureState = states;
-        }
-
-        private void NotifyPropertyChanged(string strProperty)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(strProperty));
-            }
+            SupplyVoltage = ReplyDecoder.WordValue(data, 0, 100.0, "V");
+            MinSupplyVoltage = ReplyDecoder.WordValue(data, 2, 100.0, "V");
+            SpeedSensorN1 = ReplyDecoder.WordValue(data, 4, 1.0, "1/min");
+            SpeedSensorN2 = ReplyDecoder.WordValue(data, 6, 1.0, "1/min");
+            SpeedSensorN3 = ReplyDecoder.WordValue(data, 8, 1.0, "1/min");
+            Temperature = ReplyDecoder.SignedWordValue(data, 10, 1.0, "°C");
+            TemperatureMax = ReplyDecoder.SignedWordValue(data, 12, 1.0, "°C");
+            TemperatureMaxInCycle = ReplyDecoder.SignedWordValue(data, 14, 1.0, "°C");
+            TemperatureState = new MeasurementStateList { StateList = ReplyDecoder.Codes(data, 16, 2) };
         }
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (plain: only what CallaRel uses): E200 measurement window 24h, the gear range selector.
-using System.ComponentModel;
-
 namespace VDT.DiagnosticLayer.Measurement.ISO9141
 {
     /// <summary>
@@ -9,24 +7,21 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
     /// d0 bits 0..5 = D, N, R, Key1, Key2, Key3. Any other reply gives DataIsValid false and
     /// every signal UnknownState.
     /// </summary>
-    public class MeasurementWindow24h : INotifyPropertyChanged
+    public class MeasurementWindow24h : ISO9141MeasurementWindow
     {
-        private string strMeasurementWindow;
         private bool bDataIsValid;
         private GearRangeSelectorSignals objGearRangeSelector = new GearRangeSelectorSignals();
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        public MeasurementWindow24h()
+            : base(1)
+        {
+        }
 
         /// <summary>Reply text of the window request; setting it decodes the signals.</summary>
         public string MeasurementWindow
         {
-            get { return strMeasurementWindow; }
-            set
-            {
-                strMeasurementWindow = value;
-                Decode(value);
-                NotifyPropertyChanged("MeasurementWindow");
-            }
+            get { return Reply; }
+            set { SetReply(value, "MeasurementWindow"); }
         }
 
         /// <summary>The last reply was a positive window reply that was long enough.</summary>
@@ -42,30 +37,17 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
             set { objGearRangeSelector = value; NotifyPropertyChanged("GearRangeSelector"); }
         }
 
-        private void Decode(string strReply)
+        internal override void Decode(byte[] data)
         {
-            byte[] data = ReplyDecoder.ISO9141Data(strReply, 1);
             GearRangeSelectorSignals signals = new GearRangeSelectorSignals();
-            if (data != null)
-            {
-                signals.D = ReplyDecoder.Signal(data, 0, 0);
-                signals.N = ReplyDecoder.Signal(data, 0, 1);
-                signals.R = ReplyDecoder.Signal(data, 0, 2);
-                signals.Key1 = ReplyDecoder.Signal(data, 0, 3);
-                signals.Key2 = ReplyDecoder.Signal(data, 0, 4);
-                signals.Key3 = ReplyDecoder.Signal(data, 0, 5);
-            }
+            signals.D = ReplyDecoder.Signal(data, 0, 0);
+            signals.N = ReplyDecoder.Signal(data, 0, 1);
+            signals.R = ReplyDecoder.Signal(data, 0, 2);
+            signals.Key1 = ReplyDecoder.Signal(data, 0, 3);
+            signals.Key2 = ReplyDecoder.Signal(data, 0, 4);
+            signals.Key3 = ReplyDecoder.Signal(data, 0, 5);
             GearRangeSelector = signals;
             DataIsValid = data != null;
-        }
-
-        private void NotifyPropertyChanged(string strProperty)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(strProperty));
-            }
         }
     }
 }

@@ -1,6 +1,4 @@
 // Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (plain: only what CallaRel uses): E200 measurement window 27h, the transmission monitor.
-using System.ComponentModel;
-
 namespace VDT.DiagnosticLayer.Measurement.ISO9141
 {
     /// <summary>
@@ -14,9 +12,8 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
     /// reverse), d24 bits 0..7 = solenoid valves SK, DK, EK, PB, TB, RBG, RBK, WP, d25 bit 0 = WR.
     /// Any other reply gives DataIsValid false, Idle values and UnknownState signals.
     /// </summary>
-    public class MeasurementWindow27h : INotifyPropertyChanged
+    public class MeasurementWindow27h : ISO9141MeasurementWindow
     {
-        private string strMeasurementData;
         private bool bDataIsValid;
         private string strGanganzeigeFormated = "";
         private MeasurementValue objLastgeber = new MeasurementValue();
@@ -43,18 +40,16 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
         private SignalStates enWP;
         private SignalStates enWR;
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        public MeasurementWindow27h()
+            : base(26)
+        {
+        }
 
         /// <summary>Reply text of the window request; setting it decodes the values.</summary>
         public string MeasurementData
         {
-            get { return strMeasurementData; }
-            set
-            {
-                strMeasurementData = value;
-                Decode(value);
-                NotifyPropertyChanged("MeasurementData");
-            }
+            get { return Reply; }
+            set { SetReply(value, "MeasurementData"); }
         }
 
         /// <summary>The last reply was a positive window reply that was long enough.</summary>
@@ -209,54 +204,24 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
             set { enWR = value; NotifyPropertyChanged("WR"); }
         }
 
-        private void Decode(string strReply)
+        internal override void Decode(byte[] data)
         {
-            byte[] data = ReplyDecoder.ISO9141Data(strReply, 26);
-            if (data == null)
-            {
-                Lastgeber = new MeasurementValue();
-                Bremsgeber = new MeasurementValue();
-                Abtriebsdrehzahl = new MeasurementValue();
-                AbtriebsdrehzahlBeschleunigung = new MeasurementValue();
-                Motordrehzahl = new MeasurementValue();
-                MotordrehzahlBeschleunigung = new MeasurementValue();
-                Turbinendrehzahl = new MeasurementValue();
-                TurbinendrehzahlBeschleunigung = new MeasurementValue();
-                ADWandlerSpannungIntegrierer1 = new MeasurementValue();
-                ADWandlerSpannungIntegrierer2 = new MeasurementValue();
-                DruckwertIntegrierer1 = new MeasurementValue();
-                DruckwertIntegrierer2 = new MeasurementValue();
-                Ganganzeige = new MeasurementValue();
-                ABS = SignalStates.UnknownState;
-                SK = SignalStates.UnknownState;
-                DK = SignalStates.UnknownState;
-                EK = SignalStates.UnknownState;
-                PB = SignalStates.UnknownState;
-                TB = SignalStates.UnknownState;
-                RBG = SignalStates.UnknownState;
-                RBK = SignalStates.UnknownState;
-                WP = SignalStates.UnknownState;
-                WR = SignalStates.UnknownState;
-                GanganzeigeFormated = "";
-                DataIsValid = false;
-                return;
-            }
-            Lastgeber = ReplyDecoder.Value(data[0], 1.0, "%");
-            Bremsgeber = ReplyDecoder.Value(data[1], 1.0, "%");
+            Lastgeber = ReplyDecoder.ByteValue(data, 0, 1.0, "%");
+            Bremsgeber = ReplyDecoder.ByteValue(data, 1, 1.0, "%");
             ABS = ReplyDecoder.Signal(data, 2, 0);
-            Abtriebsdrehzahl = ReplyDecoder.Value(ReplyDecoder.Word(data, 3), 1.0, "1/min");
-            AbtriebsdrehzahlBeschleunigung = ReplyDecoder.Value(ReplyDecoder.SignedWord(data, 5), 1.0, "1/min/s");
-            Motordrehzahl = ReplyDecoder.Value(ReplyDecoder.Word(data, 7), 1.0, "1/min");
-            MotordrehzahlBeschleunigung = ReplyDecoder.Value(ReplyDecoder.SignedWord(data, 9), 1.0, "1/min/s");
-            Turbinendrehzahl = ReplyDecoder.Value(ReplyDecoder.Word(data, 11), 1.0, "1/min");
-            TurbinendrehzahlBeschleunigung = ReplyDecoder.Value(ReplyDecoder.SignedWord(data, 13), 1.0, "1/min/s");
-            ADWandlerSpannungIntegrierer1 = ReplyDecoder.Value(ReplyDecoder.Word(data, 15), 1000.0, "V");
-            ADWandlerSpannungIntegrierer2 = ReplyDecoder.Value(ReplyDecoder.Word(data, 17), 1000.0, "V");
-            DruckwertIntegrierer1 = ReplyDecoder.Value(ReplyDecoder.Word(data, 19), 1000.0, "bar");
-            DruckwertIntegrierer2 = ReplyDecoder.Value(ReplyDecoder.Word(data, 21), 1000.0, "bar");
-            int iGear = (sbyte)data[23];
-            Ganganzeige = ReplyDecoder.Value(iGear, 1.0, "");
-            GanganzeigeFormated = iGear == 0 ? "N" : (iGear < 0 ? "R" + (-iGear).ToString() : iGear.ToString());
+            Abtriebsdrehzahl = ReplyDecoder.WordValue(data, 3, 1.0, "1/min");
+            AbtriebsdrehzahlBeschleunigung = ReplyDecoder.SignedWordValue(data, 5, 1.0, "1/min/s");
+            Motordrehzahl = ReplyDecoder.WordValue(data, 7, 1.0, "1/min");
+            MotordrehzahlBeschleunigung = ReplyDecoder.SignedWordValue(data, 9, 1.0, "1/min/s");
+            Turbinendrehzahl = ReplyDecoder.WordValue(data, 11, 1.0, "1/min");
+            TurbinendrehzahlBeschleunigung = ReplyDecoder.SignedWordValue(data, 13, 1.0, "1/min/s");
+            ADWandlerSpannungIntegrierer1 = ReplyDecoder.WordValue(data, 15, 1000.0, "V");
+            ADWandlerSpannungIntegrierer2 = ReplyDecoder.WordValue(data, 17, 1000.0, "V");
+            DruckwertIntegrierer1 = ReplyDecoder.WordValue(data, 19, 1000.0, "bar");
+            DruckwertIntegrierer2 = ReplyDecoder.WordValue(data, 21, 1000.0, "bar");
+            int iGear = data != null ? (sbyte)data[23] : 0;
+            Ganganzeige = data != null ? ReplyDecoder.Value(iGear, 1.0, "") : new MeasurementValue();
+            GanganzeigeFormated = data == null ? "" : (iGear == 0 ? "N" : (iGear < 0 ? "R" + (-iGear).ToString() : iGear.ToString()));
             SK = ReplyDecoder.Signal(data, 24, 0);
             DK = ReplyDecoder.Signal(data, 24, 1);
             EK = ReplyDecoder.Signal(data, 24, 2);
@@ -266,16 +231,7 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
             RBK = ReplyDecoder.Signal(data, 24, 6);
             WP = ReplyDecoder.Signal(data, 24, 7);
             WR = ReplyDecoder.Signal(data, 25, 0);
-            DataIsValid = true;
-        }
-
-        private void NotifyPropertyChanged(string strProperty)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(strProperty));
-            }
+            DataIsValid = data != null;
         }
     }
 }

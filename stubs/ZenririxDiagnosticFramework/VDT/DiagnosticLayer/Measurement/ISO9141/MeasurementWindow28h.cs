@@ -1,5 +1,4 @@
 // Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (plain: only what CallaRel uses): E200 measurement window 28h, the brakes.
-using System.ComponentModel;
 using VDT.ApplicationFramework.CommunicationLayer;
 
 namespace VDT.DiagnosticLayer.Measurement.ISO9141
@@ -13,9 +12,8 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
     /// braking (one bit each). Any other reply gives Idle values, UnknownState signals, signal
     /// types 0 and no reason.
     /// </summary>
-    public class MeasurementWindow28h : INotifyPropertyChanged
+    public class MeasurementWindow28h : ISO9141MeasurementWindow
     {
-        private string strECUMeasurementWindow;
         private PreventativeReasons objReasonsRetarderBraking = new PreventativeReasons();
         private MeasurementValue objFootBrakeLevel = new MeasurementValue();
         private MeasurementValue objHandBrakeLevel = new MeasurementValue();
@@ -30,18 +28,16 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
         private SignalStates enHB3;
         private SignalStates enBrakingInFirstGear;
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        public MeasurementWindow28h()
+            : base(9)
+        {
+        }
 
         /// <summary>Reply text of the window request; setting it decodes the values.</summary>
         public string ECUMeasurementWindow
         {
-            get { return strECUMeasurementWindow; }
-            set
-            {
-                strECUMeasurementWindow = value;
-                Decode(value);
-                NotifyPropertyChanged("ECUMeasurementWindow");
-            }
+            get { return Reply; }
+            set { SetReply(value, "ECUMeasurementWindow"); }
         }
 
         /// <summary>Reasons (0..23) that currently prevent retarder braking.</summary>
@@ -125,32 +121,13 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
             set { enBrakingInFirstGear = value; NotifyPropertyChanged("BrakingInFirstGear"); }
         }
 
-        private void Decode(string strReply)
+        internal override void Decode(byte[] data)
         {
-            byte[] data = ReplyDecoder.ISO9141Data(strReply, 9);
-            PreventativeReasons reasons = new PreventativeReasons();
-            if (data == null)
-            {
-                FootBrakeLevel = new MeasurementValue();
-                HandBrakeLevel = new MeasurementValue();
-                RetarderBrakeLevel = new MeasurementValue();
-                FootBrakeSignalTyp = 0;
-                HandBrakeSignalTyp = 0;
-                FB1 = SignalStates.UnknownState;
-                FB2 = SignalStates.UnknownState;
-                FB3 = SignalStates.UnknownState;
-                HB1 = SignalStates.UnknownState;
-                HB2 = SignalStates.UnknownState;
-                HB3 = SignalStates.UnknownState;
-                BrakingInFirstGear = SignalStates.UnknownState;
-                ReasonsRetarderBraking = reasons;
-                return;
-            }
-            FootBrakeLevel = ReplyDecoder.Value(data[0], 1.0, "%");
-            FootBrakeSignalTyp = data[1];
-            HandBrakeLevel = ReplyDecoder.Value(data[2], 1.0, "%");
-            HandBrakeSignalTyp = data[3];
-            RetarderBrakeLevel = ReplyDecoder.Value(data[4], 1.0, "%");
+            FootBrakeLevel = ReplyDecoder.ByteValue(data, 0, 1.0, "%");
+            FootBrakeSignalTyp = data != null ? data[1] : 0;
+            HandBrakeLevel = ReplyDecoder.ByteValue(data, 2, 1.0, "%");
+            HandBrakeSignalTyp = data != null ? data[3] : 0;
+            RetarderBrakeLevel = ReplyDecoder.ByteValue(data, 4, 1.0, "%");
             FB1 = ReplyDecoder.Signal(data, 5, 0);
             FB2 = ReplyDecoder.Signal(data, 5, 1);
             FB3 = ReplyDecoder.Signal(data, 5, 2);
@@ -158,17 +135,7 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
             HB2 = ReplyDecoder.Signal(data, 5, 4);
             HB3 = ReplyDecoder.Signal(data, 5, 5);
             BrakingInFirstGear = ReplyDecoder.Signal(data, 5, 6);
-            reasons.PreventativeList = ReplyDecoder.Codes(data, 6, 3);
-            ReasonsRetarderBraking = reasons;
-        }
-
-        private void NotifyPropertyChanged(string strProperty)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(strProperty));
-            }
+            ReasonsRetarderBraking = new PreventativeReasons { PreventativeList = ReplyDecoder.Codes(data, 6, 3) };
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (plain: only what CallaRel uses): E200 measurement window 60h, the SP configuration.
 using System;
-using System.ComponentModel;
 
 namespace VDT.DiagnosticLayer.Measurement.ISO9141
 {
@@ -10,7 +9,7 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
     /// least one configuration byte, bit 0 of the first one being the PU switch. Any other reply
     /// gives DataIsValid false and PUSwitchState UnknownState.
     /// </summary>
-    public class MeasurementWindow60h : INotifyPropertyChanged
+    public class MeasurementWindow60h : ISO9141MeasurementWindow
     {
         /// <summary>
         /// Header of the write request. The maker's write service is unknown; the stand-in writes
@@ -19,23 +18,20 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
         /// </summary>
         private const string strWriteRequestHeader = "13 60";
 
-        private string strMeasurementWindow;
         private bool bDataIsValid;
         private SignalStates enPUSwitchState;
         private byte[] configuration;
 
-        public event PropertyChangedEventHandler PropertyChanged;
+        public MeasurementWindow60h()
+            : base(1)
+        {
+        }
 
         /// <summary>Reply text of the window request; setting it decodes the configuration.</summary>
         public string MeasurementWindow
         {
-            get { return strMeasurementWindow; }
-            set
-            {
-                strMeasurementWindow = value;
-                Decode(value);
-                NotifyPropertyChanged("MeasurementWindow");
-            }
+            get { return Reply; }
+            set { SetReply(value, "MeasurementWindow"); }
         }
 
         /// <summary>The last reply was a positive window reply that was long enough.</summary>
@@ -65,20 +61,11 @@ namespace VDT.DiagnosticLayer.Measurement.ISO9141
             return strWriteRequestHeader + " " + BitConverter.ToString(configuration).Replace("-", " ");
         }
 
-        private void Decode(string strReply)
+        internal override void Decode(byte[] data)
         {
-            configuration = ReplyDecoder.ISO9141Data(strReply, 1);
-            PUSwitchState = configuration != null ? ReplyDecoder.Signal(configuration, 0, 0) : SignalStates.UnknownState;
-            DataIsValid = configuration != null;
-        }
-
-        private void NotifyPropertyChanged(string strProperty)
-        {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(strProperty));
-            }
+            configuration = data;
+            PUSwitchState = ReplyDecoder.Signal(data, 0, 0);
+            DataIsValid = data != null;
         }
     }
 }

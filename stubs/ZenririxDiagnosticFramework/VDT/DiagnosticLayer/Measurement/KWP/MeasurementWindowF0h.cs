@@ -24,8 +24,7 @@ namespace VDT.DiagnosticLayer.Measurement.KWP
             set
             {
                 strECUResponse = value;
-                byte[] data = ReplyDecoder.DataAfterHeader(value, PositiveReplyHeader, 2);
-                VehicleActualSpeed = data != null ? ReplyDecoder.Value(ReplyDecoder.Word(data, 0), 1.0, "km/h") : new MeasurementValue();
+                VehicleActualSpeed = ReplyDecoder.WordValue(ReplyDecoder.DataAfterHeader(value, PositiveReplyHeader, 2), 0, 1.0, "km/h");
                 NotifyPropertyChanged("ECUResponse");
             }
         }
