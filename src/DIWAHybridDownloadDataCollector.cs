@@ -950,7 +950,7 @@ namespace CallaRel.Pages
                     // The filter pattern is the exact file name, for example "Software |A-B.hex".
                     this.FileOpenFilterSoftware = "Software |" + this.RequestedSoftwareName + ".hex";
 
-                    if (this.ActualInECUSCSoftwareName != null)
+                    if (this.ActualInECUSoftwareName != null)
                     {
                         if (this.RequestedSoftwareName != null)
                         {

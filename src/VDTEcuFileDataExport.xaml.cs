@@ -948,9 +948,8 @@ namespace CallaRel.Pages
                     // Only the given folder is searched here; subfolders are reached through the
                     // recursion below.
                     string[] ReportFiles = Directory.GetFiles(path, "*.ecu");
-                    // This is the parent of the scanned folder, e.g. scanning C:\a\b reports C:\a.
-                    // If GetFiles throws, it stays "".
-                    currentPath = System.IO.Path.GetDirectoryName(path);
+                    // The folder being scanned; if GetFiles throws, it stays "".
+                    currentPath = path;
                     if (ReportFiles != null)
                     {
                         foreach (string file in ReportFiles)

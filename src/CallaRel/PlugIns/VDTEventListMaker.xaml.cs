@@ -21,6 +21,8 @@ namespace CallaRel.PlugIns
     using VDT.DiagnosticLayer.EventINIFile;
     using VDT.DiagnosticLayer.EventTabFile;
     using VDT.DiagnosticLayer.Defines;
+    using VDT.BasicApplicationLayer.Excel;
+    using VDT.BasicApplicationLayer.Excel.ExcelDefines;
 
     /// <summary>
     /// The VDT page for the event list maker.

@@ -2,14 +2,11 @@
 namespace VDT.BasicApplicationLayer
 {
     /// <summary>
-    /// Language of the help and description texts (and of the runtime texts). GermanControl is
-    /// an alias of German.
+    /// Language of the help and description texts (and of the runtime texts).
     /// </summary>
     public enum LanguageCodesHelpDesc
     {
         German = 0,
-        English = 1,
-
-        GermanControl = German
+        English = 1
     }
 }

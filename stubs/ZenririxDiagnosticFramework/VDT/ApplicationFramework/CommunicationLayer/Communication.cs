@@ -126,10 +126,10 @@ namespace VDT.ApplicationFramework.CommunicationLayer
             return ECUHardwareTyp.noECU;
         }
 
-        /// <summary>Project of the connected ECU; the default value when none answers.</summary>
+        /// <summary>Project of the connected ECU; noProject when none answers.</summary>
         public ProjectTyp GetProjectInfo()
         {
-            return default(ProjectTyp);
+            return ProjectTyp.noProject;
         }
 
         /// <summary>Protocol of the connection; NONE when no ECU is connected.</summary>

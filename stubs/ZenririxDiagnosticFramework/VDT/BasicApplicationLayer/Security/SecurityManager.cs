@@ -39,11 +39,12 @@ namespace VDT.BasicApplicationLayer.Security
         }
 
         /// <summary>
-        /// Without a licence the program runs in its default mode.
+        /// The default mode shows some reset functions without their right; with no licence it is
+        /// never on, so every function goes through its access check.
         /// </summary>
         public bool IsDefaultMode
         {
-            get { return true; }
+            get { return false; }
         }
 
         public bool ServerMode

@@ -55,7 +55,7 @@ namespace VDT.BasicApplicationLayer.Settings
         /// <summary>
         /// The settings file: %APPDATA%\CallaRel\Settings.xml.
         /// </summary>
-        public static string SettingsFilename
+        private static string SettingsFilename
         {
             get
             {

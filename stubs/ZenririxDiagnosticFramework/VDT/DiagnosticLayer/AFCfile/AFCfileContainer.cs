@@ -11,18 +11,32 @@ namespace VDT.DiagnosticLayer.AFCfile
     /// In the stand-in's format an .afc file is this class written by XmlSerializer; the files are
     /// held in the *Content properties (base64 in the XML). AFCfileManager.ExtractAFCFile writes
     /// them to the temp folder and sets the *FullFileName properties (empty for a part the
-    /// container does not hold).
+    /// container does not hold). The rights a container grants are vouched for by the maker's
+    /// signature, which this format does not have: FlashWithoutRights, UserRightSingleFileProcess
+    /// and UserRightEvadeProcessChecks are read from no file and are always false.
     /// </summary>
     public class AFCfileContainer
     {
         /// <summary>User the container is made for; empty when it is for any user.</summary>
         public string UserMailAdr { get; set; } = "";
 
-        public bool FlashWithoutRights { get; set; }
+        [XmlIgnore]
+        public bool FlashWithoutRights
+        {
+            get { return false; }
+        }
 
-        public bool UserRightSingleFileProcess { get; set; }
+        [XmlIgnore]
+        public bool UserRightSingleFileProcess
+        {
+            get { return false; }
+        }
 
-        public bool UserRightEvadeProcessChecks { get; set; }
+        [XmlIgnore]
+        public bool UserRightEvadeProcessChecks
+        {
+            get { return false; }
+        }
 
         public bool IsE200FlashContainer { get; set; }
 

@@ -2,10 +2,13 @@
 namespace VDT.DiagnosticLayer.Defines
 {
     /// <summary>
-    /// Project (software family) of an ECU. Members in the order CallaRel first uses them.
+    /// Project (software family) of an ECU. noProject comes first, so the default value means that
+    /// no ECU answered (CallaRel compares with none of its members); the other members follow in the
+    /// order CallaRel first uses them.
     /// </summary>
     public enum ProjectTyp
     {
+        noProject,
         PRO,
         DFI,
         DIWAiV_SPST,

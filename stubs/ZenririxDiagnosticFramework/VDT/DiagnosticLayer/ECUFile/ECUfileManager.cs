@@ -127,7 +127,7 @@ namespace VDT.DiagnosticLayer.ECUFile
             objDataUpload.UploadDate = dtUpload;
             objDataUpload.ECUList.Add(ReadECU(strContent,
                 ParseEnum(objIni.GetValue("ALADIN", "TheHardware", ""), ECUHardwareTyp.noECU),
-                ParseEnum(objIni.GetValue("ALADIN", "ProjectTyp", ""), default(ProjectTyp)),
+                ParseEnum(objIni.GetValue("ALADIN", "ProjectTyp", ""), ProjectTyp.noProject),
                 null));
             objDataUpload.DataIsValid = true;
 

@@ -36,7 +36,7 @@ namespace VDT.BasicApplicationLayer.IO.Logging
         /// <summary>
         /// Folder of the log files: %APPDATA%\CallaRel\Log.
         /// </summary>
-        public static string LoggingFolder
+        private static string LoggingFolder
         {
             get
             {
