@@ -1049,8 +1049,8 @@ namespace CallaRel.Pages
         {
             try
             {
-                // AddedItems[0] throws when a selection is cleared, and that exception is logged
-                // here. The other list handlers have no such guard.
+                // AddedItems[0] throws when a selection is cleared (the list is replaced after a
+                // template is saved), and that exception is logged here.
                 TheServiceData.LoadCustomerTemplate(e.AddedItems[0].ToString());
             }
             catch (Exception ex)
@@ -1089,7 +1089,14 @@ namespace CallaRel.Pages
 
         private void MenuVehicleList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            TheServiceData.LoadVehicleTemplate(e.AddedItems[0].ToString());
+            try
+            {
+                TheServiceData.LoadVehicleTemplate(e.AddedItems[0].ToString());
+            }
+            catch (Exception ex)
+            {
+                objLogger.Log(ex);
+            }
         }
 
         private void MenuSaveEngineTemplate_Click(object sender, RoutedEventArgs e)
@@ -1100,12 +1107,26 @@ namespace CallaRel.Pages
 
         private void MenuEngineList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            TheServiceData.LoadEngineTemplate(e.AddedItems[0].ToString());
+            try
+            {
+                TheServiceData.LoadEngineTemplate(e.AddedItems[0].ToString());
+            }
+            catch (Exception ex)
+            {
+                objLogger.Log(ex);
+            }
         }
 
         private void MenuTransmissionList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            TheServiceData.LoadTransmissionTemplate(e.AddedItems[0].ToString());
+            try
+            {
+                TheServiceData.LoadTransmissionTemplate(e.AddedItems[0].ToString());
+            }
+            catch (Exception ex)
+            {
+                objLogger.Log(ex);
+            }
         }
 
         private void MenuSaveTransmissionTemplate_Click_1(object sender, RoutedEventArgs e)
@@ -1124,7 +1145,14 @@ namespace CallaRel.Pages
 
         private void MenuFullTemplateList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            TheServiceData.LoadFullTemplate(e.AddedItems[0].ToString());
+            try
+            {
+                TheServiceData.LoadFullTemplate(e.AddedItems[0].ToString());
+            }
+            catch (Exception ex)
+            {
+                objLogger.Log(ex);
+            }
         }
 
         private void Versions_Click(object sender, RoutedEventArgs e)
