@@ -60,6 +60,7 @@ namespace CallaRel.Pages
                     SingleFileButton.IsEnabled = false;
                     SingleFileHyperLink.IsEnabled = false;
                 }
+                SingleFileHyperLink.IsEnabled = true;
                 // The disabled image lies over the normal icon in the same cell. Opacity 0 hides
                 // it and 1 shows the greyed state.
                 SingleFileIconDisabled.Opacity = 0.0;

@@ -19,7 +19,6 @@ namespace VDT.BasicApplicationLayer.Settings
         private bool bUseBlueComInterface;
         private bool bUseSmartCase;
         private bool bUseRS232Interface;
-        private bool bUseISO9141;
         private bool bMultiECUUpload;
         private bool bCompressECUFiles;
         private bool bECUfileUseTimeName = true;
@@ -99,10 +98,10 @@ namespace VDT.BasicApplicationLayer.Settings
             set { Set(ref bUseRS232Interface, value); }
         }
 
+        /// <summary>True while ISO 9141 is one of the protocol priorities, so the two never disagree.</summary>
         public bool UseISO9141
         {
-            get { return bUseISO9141; }
-            set { Set(ref bUseISO9141, value); }
+            get { return HasProtocol(ComProtocolTyp.ISO9141); }
         }
 
         public bool MultiECUUpload
@@ -135,6 +134,14 @@ namespace VDT.BasicApplicationLayer.Settings
         public List<FileOpenFilter> UserDataSetFilter { get; set; } = new List<FileOpenFilter>();
 
         public KWPSetting KWP { get; set; } = new KWPSetting();
+
+        /// <summary>
+        /// Whether the protocol is one of ProtocolPriority1-3.
+        /// </summary>
+        internal bool HasProtocol(ComProtocolTyp objProtocol)
+        {
+            return ProtocolPriority1 == objProtocol || ProtocolPriority2 == objProtocol || ProtocolPriority3 == objProtocol;
+        }
 
         /// <summary>
         /// Raises CommunicationChangesSaved (called by Settings.SaveSettings).

@@ -110,6 +110,7 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
                 {
                     All.Kommunikation.ProtocolPriority1 = value;
                     Changed("ProtocolPriority1", false, false);
+                    ProtocolsChanged();
                 }
             }
         }
@@ -123,6 +124,7 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
                 {
                     All.Kommunikation.ProtocolPriority2 = value;
                     Changed("ProtocolPriority2", false, false);
+                    ProtocolsChanged();
                 }
             }
         }
@@ -136,8 +138,34 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
                 {
                     All.Kommunikation.ProtocolPriority3 = value;
                     Changed("ProtocolPriority3", false, false);
+                    ProtocolsChanged();
                 }
             }
+        }
+
+        /// <summary>Protocols: KWP2000 is one of the priorities (the page's check box handlers change the priorities).</summary>
+        public bool UseKWP
+        {
+            get { return All.Kommunikation.HasProtocol(ComProtocolTyp.KWP2000onCAN); }
+        }
+
+        /// <summary>Protocols: ISO 9141 is one of the priorities.</summary>
+        public bool UseISO9141
+        {
+            get { return All.Kommunikation.UseISO9141; }
+        }
+
+        /// <summary>Protocols: UDS is one of the priorities.</summary>
+        public bool UseUDS
+        {
+            get { return All.Kommunikation.HasProtocol(ComProtocolTyp.UDSonCAN); }
+        }
+
+        /// <summary>Connect when the program starts.</summary>
+        public bool UseAutoComStart
+        {
+            get { return All.Kommunikation.UseAutoComStart; }
+            set { SetFlag(value, All.Kommunikation.UseAutoComStart, v => All.Kommunikation.UseAutoComStart = v, "UseAutoComStart"); }
         }
 
         /// <summary>Diagnostic interface: RS232.</summary>
@@ -176,6 +204,26 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
         }
 
         /// <summary>
+        /// Upload: separator of the .ecu file name parts, as the text the settings page lists
+        /// for it (the value's Description); a text of no value is ignored.
+        /// </summary>
+        public string ECUfileSeperatorString
+        {
+            get { return DescriptionOf(All.Kommunikation.ECUfileSeperatorString); }
+            set
+            {
+                foreach (ECUfileSeperator objSeperator in Enum.GetValues(typeof(ECUfileSeperator)))
+                {
+                    if (DescriptionOf(objSeperator) == value && objSeperator != All.Kommunikation.ECUfileSeperatorString)
+                    {
+                        All.Kommunikation.ECUfileSeperatorString = objSeperator;
+                        Changed("ECUfileSeperatorString", false, false);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// The user-defined filters of the data set dialogs; setting it replaces the whole list.
         /// </summary>
         public List<FileOpenFilter> UserDefinedDatasetSelectionFilter
@@ -211,9 +259,24 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
             get { return All.ApplicationSets.UserVG; }
             set { SetPath(value, All.ApplicationSets.UserVG, v => All.ApplicationSets.UserVG = v, "UserVG"); }
         }
+
+        public bool WriteUserDataWithServiceDataAutomatic
+        {
+            get { return All.ApplicationSets.WriteUserDataWithServiceDataAutomatic; }
+            set { SetFlag(value, All.ApplicationSets.WriteUserDataWithServiceDataAutomatic, v => All.ApplicationSets.WriteUserDataWithServiceDataAutomatic = v, "WriteUserDataWithServiceDataAutomatic"); }
+        }
         #endregion
 
         #region Appearance and sound
+        /// <summary>
+        /// The aurora style of the main menu.
+        /// </summary>
+        public bool ActivateAurora
+        {
+            get { return All.ApplicationSets.ActivateAurora; }
+            set { SetFlag(value, All.ApplicationSets.ActivateAurora, v => All.ApplicationSets.ActivateAurora = v, "ActivateAurora"); }
+        }
+
         /// <summary>
         /// Background image of the main menu; a non-empty path switches the user image on.
         /// </summary>
@@ -239,6 +302,16 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
         {
             get { return All.ApplicationSets.IndividualSoundFile; }
             set { SetPath(value, All.ApplicationSets.IndividualSoundFile, v => All.ApplicationSets.IndividualSoundFile = v, "IndividualSoundFile"); }
+        }
+        #endregion
+
+        #region Reporting
+        /// <summary>
+        /// The event priorities (Prio1-8) that the event monitors show; the page binds each one.
+        /// </summary>
+        public EventMemoryFilterSetting EventMemoryFilter
+        {
+            get { return All.ReportingSets.EventMemoryFilter; }
         }
         #endregion
 
@@ -299,6 +372,27 @@ namespace VDT.BasicApplicationLayer.Settings.DPAccess
                 setter(value);
                 Changed(strProperty, false, false);
             }
+        }
+
+        /// <summary>
+        /// A protocol priority changed: the protocol check boxes that follow the priorities read
+        /// them again.
+        /// </summary>
+        private static void ProtocolsChanged()
+        {
+            foreach (string strProperty in new[] { "UseKWP", "UseISO9141", "UseUDS" })
+            {
+                NotifyAll(strProperty, false, false, false);
+            }
+        }
+
+        /// <summary>
+        /// The Description of an enum value, else its name.
+        /// </summary>
+        private static string DescriptionOf(Enum value)
+        {
+            DescriptionAttribute[] attributes = (DescriptionAttribute[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            return attributes.Length > 0 ? attributes[0].Description : value.ToString();
         }
 
         private void SetPath(string value, string current, Action<string> setter, string strProperty)
