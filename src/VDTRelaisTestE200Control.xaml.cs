@@ -641,8 +641,8 @@ namespace CallaRel.Pages
                         RelayCounter = RelayCounter + 1; 
                         RelayTestAvailable = true;
                         // Every listed relay control is 54 units high. Example: three present
-                        // slots plus ZW give RelayCounter 4, so the row is 216 high. Controls
-                        // beyond that count stay in the StackPanel but fall outside the row.
+                        // slots plus ZW give RelayCounter 4, so the row is 216 high. The controls
+                        // of relays whose DataIsValid is false are collapsed.
                         RelayRow.Height = new GridLength(RelayCounter * 54);
                         ButtonsRow.Height = new GridLength(80);
                         MessageTicker.Clear();

@@ -5,10 +5,15 @@ using System.Windows.Controls;
 namespace ZenririxDiagnosticThemes
 {
     /// <summary>
-    /// Picture of a relay for the relay test. The stand-in has no template; it only carries the state.
+    /// Picture of a relay for the relay test. The stand-in's template is a plain text line of the state.
     /// </summary>
     public class AnimatedRelay : Control
     {
+        public AnimatedRelay()
+        {
+            Template = VisualParts.TextTemplate(typeof(AnimatedRelay), "IsSwitchedOn", "Switched on: {0}");
+        }
+
         public static readonly DependencyProperty IsSwitchedOnProperty =
             DependencyProperty.Register("IsSwitchedOn", typeof(bool), typeof(AnimatedRelay), new FrameworkPropertyMetadata(false));
 

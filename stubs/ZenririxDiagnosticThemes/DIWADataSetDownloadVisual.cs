@@ -13,7 +13,7 @@ namespace ZenririxDiagnosticThemes
 
         public DIWADataSetDownloadVisual()
         {
-            objLoaderBar = AddFileChoice("Loader", (s, e) => Raise(LoaderSelection, e));
+            objLoaderBar = AddFileChoice("Loader", "RequestedLoaderName", (s, e) => Raise(LoaderSelection, e));
         }
 
         /// <summary>

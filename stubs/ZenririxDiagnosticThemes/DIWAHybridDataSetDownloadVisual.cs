@@ -14,8 +14,8 @@ namespace ZenririxDiagnosticThemes
 
         public DIWAHybridDataSetDownloadVisual()
         {
-            objLoaderBar = AddFileChoice("Loader", (s, e) => Raise(LoaderSelection, e));
-            objSCSoftwareBar = AddFileChoice("SC software", (s, e) => Raise(SCSoftwareSelection, e));
+            objLoaderBar = AddFileChoice("Loader", "RequestedLoaderName", (s, e) => Raise(LoaderSelection, e));
+            objSCSoftwareBar = AddFileChoice("SC software", "RequestedSCSoftwareName", (s, e) => Raise(SCSoftwareSelection, e));
         }
 
         /// <summary>

@@ -1,17 +1,21 @@
 // Stand-in for the maker's WPF control library ZenririxDiagnosticThemes (plain: only what CallaRel uses).
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace ZenririxDiagnosticThemes
 {
     /// <summary>
     /// What the download panels of the download pages share: software choice, download, full forced download,
     /// progress of software and data set, and messages. A panel adds the choices of its other files before these.
-    /// The stand-in is made of plain buttons, a check box, progress bars and a message list.
+    /// The stand-in is made of plain buttons, a check box, progress bars and a message list, under text lines that show
+    /// the names and warnings of the page's data collector (the DataContext); Download is enabled only while its
+    /// LoadListReady is true.
     /// </summary>
     public abstract class DataSetDownloadVisual : UserControl
     {
         private readonly NewsTicker objTicker = new NewsTicker();
+        private readonly StackPanel objNames = new StackPanel();
         private readonly StackPanel objFileButtons = VisualParts.Row();
         private readonly StackPanel objFileBars = new StackPanel();
         private readonly ProgressBar objSoftwareBar;
@@ -19,10 +23,27 @@ namespace ZenririxDiagnosticThemes
 
         internal DataSetDownloadVisual()
         {
+            VisualParts.AddBoundText(objNames, "SelectedDataSetName", "Data set: {0}");
+            VisualParts.AddBoundText(objNames, "RequestedSoftwareName", "Software: {0}");
+            StackPanel warnings = new StackPanel();
+            string[,] astrWarnings = { { "WarningHardwareCheck", "hardware" }, { "WarningProjektCheck", "project" },
+                { "WarningPartNoCheck", "part number" }, { "WarningPrototypCheck", "prototype" }, { "WarningLoaderCheck", "loader" } };
+            for (int i = 0; i < astrWarnings.GetLength(0); i++)
+            {
+                Binding visible = new Binding(astrWarnings[i, 0]);
+                visible.Converter = new BooleanToVisibilityConverter();
+                visible.FallbackValue = Visibility.Collapsed;
+                TextBlock warning = new TextBlock();
+                warning.Text = "Warning: " + astrWarnings[i, 1];
+                warning.Margin = new Thickness(2);
+                warning.SetBinding(VisibilityProperty, visible);
+                warnings.Children.Add(warning);
+            }
+
             StackPanel buttons = VisualParts.Row();
             buttons.Children.Add(objFileButtons);
             VisualParts.AddButton(buttons, "Software ...", (s, e) => Raise(SoftwareSelection, e));
-            VisualParts.AddButton(buttons, "Download", (s, e) => Raise(Download, e));
+            VisualParts.AddButton(buttons, "Download", (s, e) => Raise(Download, e)).SetBinding(IsEnabledProperty, "LoadListReady");
             VisualParts.AddCheckBox(buttons, "Full forced download",
                 (s, e) => Raise(FullForcedDownloadChecked, e),
                 (s, e) => Raise(FullForcedDownloadUnChecked, e));
@@ -32,7 +53,7 @@ namespace ZenririxDiagnosticThemes
             objSoftwareBar = VisualParts.AddProgressBar(bars, "Software");
             objDataSetBar = VisualParts.AddProgressBar(bars, "Data set");
 
-            Content = VisualParts.Stack(buttons, bars, objTicker);
+            Content = VisualParts.Stack(objNames, warnings, buttons, bars, objTicker);
         }
 
         #region Events
@@ -123,10 +144,12 @@ namespace ZenririxDiagnosticThemes
         #endregion
 
         /// <summary>
-        /// Adds the choice of one more file (its button and progress bar) before the software's, in the order of the calls.
+        /// Adds the choice of one more file (its button and progress bar) before the software's, in the order of the calls,
+        /// and a line with its name, the collector's property at strNamePath.
         /// </summary>
-        internal ProgressBar AddFileChoice(string strFile, RoutedEventHandler click)
+        internal ProgressBar AddFileChoice(string strFile, string strNamePath, RoutedEventHandler click)
         {
+            VisualParts.AddBoundText(objNames, strNamePath, strFile + ": {0}");
             VisualParts.AddButton(objFileButtons, strFile + " ...", click);
             return VisualParts.AddProgressBar(objFileBars, strFile);
         }

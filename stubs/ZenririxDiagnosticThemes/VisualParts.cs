@@ -1,11 +1,13 @@
 // Stand-in for the maker's WPF control library ZenririxDiagnosticThemes (plain: only what CallaRel uses).
+using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace ZenririxDiagnosticThemes
 {
     /// <summary>
-    /// Builds the plain parts (buttons, check box, progress bars) that the stand-in visuals are made of.
+    /// Builds the plain parts (buttons, check box, progress bars, text lines, templates) that the stand-in visuals are made of.
     /// </summary>
     internal static class VisualParts
     {
@@ -53,6 +55,41 @@ namespace ZenririxDiagnosticThemes
             bar.Margin = new Thickness(2);
             panel.Children.Add(bar);
             return bar;
+        }
+
+        /// <summary>
+        /// Adds a text line that shows the property at the path of the DataContext in the format ("{0}" is the value).
+        /// </summary>
+        public static void AddBoundText(Panel panel, string path, string format)
+        {
+            Binding binding = new Binding(path);
+            binding.StringFormat = format;
+            TextBlock text = new TextBlock();
+            text.Margin = new Thickness(2);
+            text.SetBinding(TextBlock.TextProperty, binding);
+            panel.Children.Add(text);
+        }
+
+        /// <summary>
+        /// Builds the plain template of a control of the type owner: one text line per pair of a property path
+        /// and its format ("{0}" is the value).
+        /// </summary>
+        public static ControlTemplate TextTemplate(Type owner, params string[] pathsAndFormats)
+        {
+            FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
+            for (int i = 0; i < pathsAndFormats.Length; i += 2)
+            {
+                Binding binding = new Binding(pathsAndFormats[i]);
+                binding.RelativeSource = RelativeSource.TemplatedParent;
+                binding.StringFormat = pathsAndFormats[i + 1];
+                FrameworkElementFactory text = new FrameworkElementFactory(typeof(TextBlock));
+                text.SetBinding(TextBlock.TextProperty, binding);
+                panel.AppendChild(text);
+            }
+
+            ControlTemplate template = new ControlTemplate(owner);
+            template.VisualTree = panel;
+            return template;
         }
 
         /// <summary>

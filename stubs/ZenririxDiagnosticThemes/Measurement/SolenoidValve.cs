@@ -5,10 +5,15 @@ using System.Windows.Controls;
 namespace ZenririxDiagnosticThemes.Measurement
 {
     /// <summary>
-    /// Picture of one solenoid valve. The stand-in has no template; it only carries the state.
+    /// Picture of one solenoid valve. The stand-in's template is a plain text line of the state.
     /// </summary>
     public class SolenoidValve : Control
     {
+        public SolenoidValve()
+        {
+            Template = VisualParts.TextTemplate(typeof(SolenoidValve), "State", "{0}");
+        }
+
         /// <summary>
         /// State of a solenoid valve as the measurement pages show it.
         /// </summary>

@@ -6,10 +6,15 @@ namespace ZenririxDiagnosticThemes.Measurement
 {
     /// <summary>
     /// Picture of the torque converter for the flush function: filling level and a time text.
-    /// The stand-in has no template; it only carries the values.
+    /// The stand-in's template is plain text lines of the values.
     /// </summary>
     public class TransmissionConverterControl : Control
     {
+        public TransmissionConverterControl()
+        {
+            Template = VisualParts.TextTemplate(typeof(TransmissionConverterControl), "FillingLevel", "Filling level: {0} %", "TimeLabel", "{0}");
+        }
+
         public static readonly DependencyProperty FillingLevelProperty =
             DependencyProperty.Register("FillingLevel", typeof(int), typeof(TransmissionConverterControl), new FrameworkPropertyMetadata(0));
 
