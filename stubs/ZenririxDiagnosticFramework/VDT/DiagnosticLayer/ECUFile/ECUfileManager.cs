@@ -16,7 +16,8 @@ namespace VDT.DiagnosticLayer.ECUFile
     /// An .ecu file is either the XML container that ECUFileCreator writes or, as older files are,
     /// one ECU's content as INI text. The stand-in's layout of a content:
     /// <code>
-    /// [ALADIN]        TheHardware, ProjectTyp (enum names; used when no container gives them)
+    /// [ALADIN]        TheHardware (ECUHardwareTyp name), TheObject (project name as the program writes it,
+    ///                 see ProjectOfName); used when no container gives them
     /// [IdentMem]      SerialNumber, Mileage (e.g. "120000 km"), OperatingHours, TransmissionSerial, BusNumber, Operator
     /// [EventMem]      Event1, Event2, ... (one line per stored event)
     /// [ServiceData]   GetriebeSeriennummer, ... (see ServiceDataManager)
@@ -127,7 +128,7 @@ namespace VDT.DiagnosticLayer.ECUFile
             objDataUpload.UploadDate = dtUpload;
             objDataUpload.ECUList.Add(ReadECU(strContent,
                 ParseEnum(objIni.GetValue("ALADIN", "TheHardware", ""), ECUHardwareTyp.noECU),
-                ParseEnum(objIni.GetValue("ALADIN", "ProjectTyp", ""), ProjectTyp.noProject),
+                ProjectOfName(objIni.GetValue("ALADIN", "TheObject", "")),
                 null));
             objDataUpload.DataIsValid = true;
 
@@ -221,7 +222,7 @@ namespace VDT.DiagnosticLayer.ECUFile
             return strValue.Length == 0 ? Constants.strNotAvailable : strValue;
         }
 
-        private static int Number(string strValue)
+        internal static int Number(string strValue)
         {
             int iValue;
             Match m = rxNumber.Match(strValue ?? "");
@@ -230,6 +231,16 @@ namespace VDT.DiagnosticLayer.ECUFile
                 return iValue;
             }
             return Constants.i32NotAvailable;
+        }
+
+        /// <summary>
+        /// The project of a name the program writes into [ALADIN] TheObject: "DIWA.3"
+        /// (VDTEventMonitorE200Control) is KWP_DIWA3_E200; any other name, such as "VIAB"
+        /// (VDTUpload), is noProject.
+        /// </summary>
+        private static ProjectTyp ProjectOfName(string strName)
+        {
+            return strName.Trim() == "DIWA.3" ? ProjectTyp.KWP_DIWA3_E200 : ProjectTyp.noProject;
         }
 
         private static T ParseEnum<T>(string strValue, T objDefault) where T : struct
