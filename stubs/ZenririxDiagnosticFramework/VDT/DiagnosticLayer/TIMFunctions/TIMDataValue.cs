@@ -115,6 +115,12 @@ namespace VDT.DiagnosticLayer.TIMFunctions
             }
         }
 
+        /// <summary>The value's length in bytes.</summary>
+        internal int ByteCount
+        {
+            get { return arrBytes.Length; }
+        }
+
         /// <summary>Empties the value (all bytes FF).</summary>
         internal void Reset()
         {

@@ -3,20 +3,24 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
+using Microsoft.Win32;
 using VDT.BasicApplicationLayer.IO;
+using VDT.DiagnosticLayer.ECUFile;
 
 namespace VDT.DiagnosticLayer.TIMFunctions
 {
     /// <summary>
     /// The values of a DIWA transmission identification memory (TIM). GetTIMhexString gives the
-    /// values' bytes in the order of the properties below. The maker's layout of the data read from
-    /// an ECU or TIM is unknown, so SetTIMhexString interprets none and returns false, and .ecu
-    /// files hold no TIM data (LoadTIMDataFromECUFile returns false). Local copies are XML files in
-    /// the user's application data ("CallaRel\TIM").
+    /// values' bytes in the order of the properties below and SetTIMhexString takes them back.
+    /// Local copies are XML files in the user's application data ("CallaRel\TIM"), one key per value
+    /// with its bytes in hex; an .ecu file holds the same keys and values in the section [TIM] of
+    /// an ECU's content.
     /// </summary>
     public class TIM_DIWA_Basic_DataObject
     {
         private const string strLocalFilename = "TIMData.xml";
+        private const string strECUFileSection = "TIM";
 
         public TIM_DIWA_Basic_DataObject()
         {
@@ -106,12 +110,28 @@ namespace VDT.DiagnosticLayer.TIMFunctions
         }
 
         /// <summary>
-        /// Takes data read from an ECU or TIM. Not interpreted by the stand-in (see the class
-        /// remarks): the values stay as they are and the result is false.
+        /// Takes data read from an ECU or TIM in the layout of GetTIMhexString (spaces between the
+        /// bytes may be left out). Data of another length or no hex leaves the values as they are: false.
         /// </summary>
         public bool SetTIMhexString(string strHex)
         {
-            return false;
+            string strBytes = (strHex ?? "").Replace(" ", "");
+            int iByteCount = 0;
+            foreach (KeyValuePair<string, TIMDataValue> value in Values())
+            {
+                iByteCount += value.Value.ByteCount;
+            }
+            if (strBytes.Length != iByteCount * 2 || !Regex.IsMatch(strBytes, "^[0-9A-Fa-f]*$"))
+            {
+                return false;
+            }
+            int iIndex = 0;
+            foreach (KeyValuePair<string, TIMDataValue> value in Values())
+            {
+                value.Value.HexValue = strBytes.Substring(iIndex, value.Value.ByteCount * 2);
+                iIndex += value.Value.ByteCount * 2;
+            }
+            return true;
         }
 
         /// <summary>
@@ -151,6 +171,53 @@ namespace VDT.DiagnosticLayer.TIMFunctions
             {
                 return false;
             }
+            Take(lstItems);
+            return true;
+        }
+
+        /// <summary>
+        /// Takes the TIM values of an .ecu file the user chooses: those of the first ECU whose
+        /// content has the section [TIM]. False when the file holds none; when the user chooses no
+        /// file the values stay as they are (true).
+        /// </summary>
+        public bool LoadTIMDataFromECUFile()
+        {
+            OpenFileDialog dlgOpen = new OpenFileDialog();
+            dlgOpen.DefaultExt = ".ecu";
+            dlgOpen.Filter = "ECU files|*.ecu";
+            if (dlgOpen.ShowDialog() != true)
+            {
+                return true;
+            }
+            ECUFileData objFileData = new ECUfileManager(dlgOpen.FileName).GetECUData();
+            if (objFileData.DataIsValid)
+            {
+                foreach (ECUFileData.ECUFileDataUpload objUpload in objFileData.ECUFileDataUploads)
+                {
+                    foreach (ECUFileData.ECUFileDataUpload.ECU objECU in objUpload.ECUList)
+                    {
+                        List<IniItem> lstItems = new CIniFileAccess(objECU.Content, false).GetAllValues(strECUFileSection);
+                        if (lstItems.Count > 0)
+                        {
+                            Take(lstItems);
+                            return true;
+                        }
+                    }
+                }
+            }
+            return false;
+        }
+
+        private static string LocalFolder
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CallaRel", "TIM"); }
+        }
+
+        /// <summary>
+        /// Takes the values named by the items' keys (hex bytes as in HexValue).
+        /// </summary>
+        private void Take(List<IniItem> lstItems)
+        {
             Dictionary<string, TIMDataValue> dicValues = new Dictionary<string, TIMDataValue>();
             foreach (KeyValuePair<string, TIMDataValue> value in Values())
             {
@@ -164,20 +231,6 @@ namespace VDT.DiagnosticLayer.TIMFunctions
                     objValue.HexValue = item.Value;
                 }
             }
-            return true;
-        }
-
-        /// <summary>
-        /// Takes the TIM values of an .ecu file. The stand-in's .ecu files hold none: false.
-        /// </summary>
-        public bool LoadTIMDataFromECUFile()
-        {
-            return false;
-        }
-
-        private static string LocalFolder
-        {
-            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CallaRel", "TIM"); }
         }
 
         private bool Save(string strFilename)
