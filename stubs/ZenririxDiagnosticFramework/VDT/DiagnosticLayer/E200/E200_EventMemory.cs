@@ -18,10 +18,10 @@ namespace VDT.DiagnosticLayer.E200
     {
         private const string strSection = "EventMem";
 
-        internal E200_EventMemory(CIniFileAccess objContent = null)
+        internal E200_EventMemory(CIniFileAccess objContent)
         {
             int iCount;
-            if (!int.TryParse(objContent?.GetValue(strSection, "EventAnz", ""), NumberStyles.None, CultureInfo.InvariantCulture, out iCount))
+            if (!int.TryParse(objContent.GetValue(strSection, "EventAnz", ""), NumberStyles.None, CultureInfo.InvariantCulture, out iCount))
             {
                 return;
             }

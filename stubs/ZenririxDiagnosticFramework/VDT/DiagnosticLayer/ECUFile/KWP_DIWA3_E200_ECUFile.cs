@@ -13,7 +13,7 @@ namespace VDT.DiagnosticLayer.ECUFile
     {
         internal KWP_DIWA3_E200_ECUFile(CIniFileAccess objContent)
         {
-            EventMemoryData = new E200_EventMemory();
+            EventMemoryData = new E200_EventMemory(objContent);
             AdaptionData = new DIWAAdaptionData();
             AdaptionData.Values = objContent.GetAllValues(DIWAAdaptionData.strSection);
         }
