@@ -1,13 +1,14 @@
 // Stand-in for the maker's framework assembly ZenririxDiagnosticFramework (plain: only what CallaRel uses): one value of the service data.
 using System;
+using System.ComponentModel;
 
 namespace VDT.DiagnosticLayer.ServiceData
 {
     /// <summary>
     /// One value of the service data (text). Setting it tells the ServiceDataManager, which
-    /// reports "ValueChanged".
+    /// reports "ValueChanged", and raises PropertyChanged "Value" for the field bound to it.
     /// </summary>
-    public class ServiceDataItem
+    public class ServiceDataItem : INotifyPropertyChanged
     {
         private string strValue = string.Empty;
         private readonly Action actChanged;
@@ -19,6 +20,8 @@ namespace VDT.DiagnosticLayer.ServiceData
             actChanged = actValueChanged;
         }
 
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public string Value
         {
             get { return strValue; }
@@ -28,6 +31,10 @@ namespace VDT.DiagnosticLayer.ServiceData
                 if (strNew != strValue)
                 {
                     strValue = strNew;
+                    if (PropertyChanged != null)
+                    {
+                        PropertyChanged(this, new PropertyChangedEventArgs("Value"));
+                    }
                     if (actChanged != null)
                     {
                         actChanged();

@@ -15,8 +15,8 @@ namespace VDT.DiagnosticLayer.ServiceData
     /// The service data of a transmission: the values below, saved as templates and kept in .ecu
     /// files.
     /// <para>Templates: one folder per group below the service template folder of the settings
-    /// (Customer, Vehicle, Engine, Transmission, Full); a template is the group's values as XML (a list of
-    /// name/value pairs written by XmlSerializer). The lists name the templates of each folder.</para>
+    /// (Customer, Vehicle, Engine, Transmission, Full; made when missing); a template is the group's values as XML (a list of
+    /// name/value pairs written by XmlSerializer; the full template holds all groups). The lists name the templates of each folder.</para>
     /// <para>.ecu files and uploads: the values are the section [ServiceData] of an ECU's content,
     /// one line "name=value" each.</para>
     /// <para>The ECU: the maker's layout of the service data in the ECU's memory is unknown, so
@@ -45,6 +45,18 @@ namespace VDT.DiagnosticLayer.ServiceData
             GetriebeSeriennummer = NewItem("GetriebeSeriennummer", ServiceGroups.transmission);
             GetriebeBauart = NewItem("GetriebeBauart", ServiceGroups.transmission);
             GetriebeTyp = NewItem("GetriebeTyp", ServiceGroups.transmission);
+            NewItems(ServiceGroups.vehicle, "FahrzeugHersteller", "FahrzeugTypbezeichnung", "FahrzeugBauart", "FahrzeugMaxgewicht",
+                "FahrzeugMaximalgeschwindigkeit", "FahrzeugInbetriebnamedatum", "FahrzeugEinsatz", "FahrzeugReifenTyp",
+                "FahrzeugAchsuebersetzung", "KundeGewaerleistungscode", "FahrzeugVIN");
+            NewItems(ServiceGroups.engine, "MotorHersteller", "MotorTyp", "MotorMaxDrehmoment", "MotorLeistung", "MotorNenndrehzahl",
+                "MotorHubraum", "MotorAbgasnorm", "MotorAnzahlZylinder");
+            NewItems(ServiceGroups.transmission, "GetriebeBaumuster", "GetriebeWinkeltriebSeriennummer", "GetriebeOelHersteller", "GetriebeOelTyp");
+            NewItems(ServiceGroups.customer, "Kunde", "KundeLand", "KundeStadt", "KundeAnsprechpartner", "KundeTelefon", "KundeEMail",
+                "KundeDepot", "KundeKennzeichen", "KundeBusnummer");
+            NewItems(ServiceGroups.service, "ServiceEinbauortSteuerung", "ServiceDiagnosebuchse", "ServiceGPRSTelNummer", "ServiceKommentar");
+            NewItems(ServiceGroups.hybrid, "HybridUmrichterSeriennummer", "HybridEMotorSeriennummer", "HybridRackSeriennummer",
+                "HybridEBOXSeriennummer", "HybridSupcap1Seriennummer", "HybridSupcap2Seriennummer", "HybridSupcap3Seriennummer",
+                "HybridSupcap4Seriennummer", "HybridSupcap5Seriennummer");
 
             CustomersList = DiagnosticDataFiles.ListNames(PathCustomerTemplates, ExtCustomerTemplates);
             VehiclesList = DiagnosticDataFiles.ListNames(PathVehcileTemplates, ExtVehicleTemplates);
@@ -59,6 +71,12 @@ namespace VDT.DiagnosticLayer.ServiceData
         public event PropertyChangedEventHandler PropertyChanged;
 
         #region values
+
+        /// <summary>The value of that name (the name of its label on the service data page), e.g. "FahrzeugVIN".</summary>
+        public ServiceDataItem this[string strName]
+        {
+            get { return lstItems.Find(i => i.Name == strName); }
+        }
 
         public ServiceDataItem ServiceGesellschaft { get; private set; }
 
@@ -433,6 +451,14 @@ namespace VDT.DiagnosticLayer.ServiceData
             return objItem;
         }
 
+        private void NewItems(ServiceGroups objGroup, params string[] astrNames)
+        {
+            foreach (string strName in astrNames)
+            {
+                NewItem(strName, objGroup);
+            }
+        }
+
         private static ECUFileData.ECUFileDataUpload.ECU GetECU(ECUFileData objData, int iUpload, int iECU)
         {
             if (objData == null || !objData.DataIsValid || objData.ECUFileDataUploads == null
@@ -501,7 +527,9 @@ namespace VDT.DiagnosticLayer.ServiceData
 
         private static string TemplateFolder(string strGroup)
         {
-            return Path.Combine(Settings.Instance.AllSettings.PathsAndFilesSets.PathServiceTemplates, strGroup);
+            string strFolder = Path.Combine(Settings.Instance.AllSettings.PathsAndFilesSets.PathServiceTemplates, strGroup);
+            Directory.CreateDirectory(strFolder);
+            return strFolder;
         }
 
         private void SetState(ref bool bField, bool bValue, string strName)
