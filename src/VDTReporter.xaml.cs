@@ -6,6 +6,7 @@ namespace CallaRel.Pages
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Windows;
+    using System.Windows.Threading;
     using Microsoft.Win32;
     using VDT.ApplicationFramework;
     using VDT.BasicApplicationLayer.Defines;
@@ -277,6 +278,13 @@ namespace CallaRel.Pages
             FloatingViewerFrame.Visibility = bReportView ? Visibility.Collapsed : Visibility.Visible;
             ReportViewerFrame.Visibility = bReportView ? Visibility.Visible : Visibility.Collapsed;
             ButtonNavigation.Visibility = bReportView ? Visibility.Visible : Visibility.Collapsed;
+
+            // The viewer sizes its navigation rows from its height, which was 0 while its frame was
+            // collapsed, so the report is handed on again once the frame has its layout.
+            if (bReportView && objReportViewer.Report != null)
+            {
+                Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => objReportViewer.Report = objReportViewer.Report));
+            }
         }
 
         #endregion Toolbar
