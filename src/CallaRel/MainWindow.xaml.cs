@@ -1030,20 +1030,11 @@ namespace CallaRel
                     this.Height = 786;
                 }
                 System.Windows.Forms.Screen[] screens = System.Windows.Forms.Screen.AllScreens;
-                int minTop = 0;
-                int minLeft = 0;
                 screenMaxHeight = 4000;
                 screenMaxWidth = 2000;
 
                 foreach (var item in screens)
                 {
-                    // minTop collects the smallest screen Left and minLeft the smallest screen
-                    // Top, so the names are crossed; the bounds check below uses them in that
-                    // crossed sense.
-                    if (item.Bounds.Left < minTop)
-                        minTop = item.Bounds.Left;
-                    if (item.Bounds.Top < minLeft)
-                        minLeft = item.Bounds.Top;
                     // screenMaxHeight and screenMaxWidth keep the smallest screen size, capped at
                     // 4000 and 2000, and Window_SizeChanged later uses them as the upper limit for
                     // a non-maximized window.
@@ -1054,18 +1045,15 @@ namespace CallaRel
 
                 }
                 
-                // OutOfScreen stays true while the window origin lies inside the range spanned by
-                // the smallest screen; it turns false when the origin is outside, and false makes
+                // OutOfScreen turns true when the window origin lies inside the bounds of any
+                // screen; it stays false when the origin is outside all of them, and false makes
                 // the window reset to maximized at 0,0.
-                bool OutOfScreen = true;
-                if (Left < minTop)
-                    OutOfScreen = false;
-                if (Left > minTop + screenMaxWidth)
-                    OutOfScreen = false;
-                if (Top < minLeft)
-                    OutOfScreen = false;
-                if (Top > minLeft + screenMaxHeight)
-                    OutOfScreen = false;
+                bool OutOfScreen = false;
+                foreach (var item in screens)
+                {
+                    if (Left >= item.Bounds.Left && Left <= item.Bounds.Right && Top >= item.Bounds.Top && Top <= item.Bounds.Bottom)
+                        OutOfScreen = true;
+                }
 
                 if (!OutOfScreen)
                 {
