@@ -527,7 +527,7 @@ namespace CallaRel.PlugIns
             // Window Title is App Name - Page Title
             objGlobalDPLink.WindowTitle = objAppInfo.ApplicationName + " - " + Title;
             // The lists must exist before SetSoftwareListForComboBox reads them. If loading threw,
-            // they stay null and the Count check there fails.
+            // any list not yet created is left empty.
             LoadAvailableSoftwareVersions();
             // Navigation away stops the running workers so a late result does not navigate or open
             // a file from a page that is no longer shown.
@@ -611,9 +611,15 @@ namespace CallaRel.PlugIns
             }
             catch (Exception ex)
             {
-                // Errors are only logged. The page stays usable, but the version lists may be
-                // null.
+                // Errors are only logged. The page stays usable, and any version list not yet
+                // created is left empty.
                 this.objLogger.Log(ex);
+                this.SoftwareVersionsE300 = this.SoftwareVersionsE300 ?? new List<string>();
+                this.SoftwareVersionsE3001 = this.SoftwareVersionsE3001 ?? new List<string>();
+                this.SoftwareVersionsE310 = this.SoftwareVersionsE310 ?? new List<string>();
+                this.SoftwareVersionsE305 = this.SoftwareVersionsE305 ?? new List<string>();
+                this.SoftwareVersionsM300 = this.SoftwareVersionsM300 ?? new List<string>();
+                this.SoftwareVersionsDiwaHybrid = this.SoftwareVersionsDiwaHybrid ?? new List<string>();
             }
         }
 
