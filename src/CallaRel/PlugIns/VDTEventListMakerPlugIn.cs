@@ -6,8 +6,8 @@ namespace CallaRel.PlugIns
 {
     /// <summary>
     /// Descriptor that registers the event list maker page with the plug-in host. The page is
-    /// created once, together with this descriptor, and MainInterface always hands back that same
-    /// instance.
+    /// created together with this descriptor and again on Restart, and MainInterface hands back
+    /// the current instance.
     /// </summary>
     public class VDTEventListMakerPlugIn : IPlugin
     {
@@ -17,14 +17,14 @@ namespace CallaRel.PlugIns
         private string myName = "Event List maker";
         private string myDescription = "Simple Event List Maker";
         /// <summary>
-        /// Built when the descriptor is constructed, so every caller of MainInterface shares this
+        /// Built when the descriptor is constructed and rebuilt by Restart, so every caller of MainInterface shares this
         /// one page and its state.
         /// </summary>
         private VDTPage myMainInterface = new VDTEventListMaker();
 
         public void Restart()
         {
-            new VDTEventListMaker();
+            myMainInterface = new VDTEventListMaker();
         }
 
 

@@ -4,8 +4,8 @@ using System.Windows.Controls;
 namespace CallaRel.PlugIns
 {
     /// <summary>
-    /// Descriptor that registers the flow document page with the plug-in host. A single page is
-    /// created with the descriptor, and MainInterface always returns that same instance.
+    /// Descriptor that registers the flow document page with the plug-in host. The page is
+    /// created with the descriptor and again on Restart, and MainInterface returns the current one.
     /// </summary>
     public class VDTFlowDocumentPlugIn : IPlugin
     {
@@ -15,13 +15,14 @@ namespace CallaRel.PlugIns
         private string myName = "Flow document";
         private string myDescription = "Simple flow document";
         /// <summary>
-        /// Constructed together with the descriptor, so the host always receives this one page.
+        /// Constructed together with the descriptor and again by Restart, so the host receives the
+        /// current page.
         /// </summary>
         private VDTPage myMainInterface = new VDTFlowDocument();
 
         public void Restart()
         {
-            new VDTFlowDocument();
+            myMainInterface = new VDTFlowDocument();
         }
 
 

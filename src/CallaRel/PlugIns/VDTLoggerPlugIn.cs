@@ -4,8 +4,8 @@ using System.Windows.Controls;
 namespace CallaRel.PlugIns
 {
     /// <summary>
-    /// Descriptor that registers the logger page with the plug-in host. The page is built once with
-    /// this descriptor, and MainInterface always returns it.
+    /// Descriptor that registers the logger page with the plug-in host. The page is built with
+    /// this descriptor and again on Restart, and MainInterface returns the current one.
     /// </summary>
     public class VDTLoggerPlugIn : IPlugin
     {
@@ -15,14 +15,14 @@ namespace CallaRel.PlugIns
         private string myName = "Logger";
         private string myDescription = "Simple Logger";
         /// <summary>
-        /// Created at descriptor construction, so every caller of MainInterface shares this page
-        /// and its loaded file list.
+        /// Created at descriptor construction and again by Restart, so every caller of MainInterface
+        /// shares the current page and its loaded file list.
         /// </summary>
         private VDTPage myMainInterface = new VDTLogger();
 
         public void Restart()
         {
-            new VDTLogger();
+            myMainInterface = new VDTLogger();
         }
 
 
