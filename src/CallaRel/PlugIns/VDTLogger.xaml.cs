@@ -237,6 +237,8 @@ namespace CallaRel.PlugIns
             string strHelpFilename = "";
             // If the key is not found, TryGetValue sets the out value to null, which then goes to
             // Navigate.
+            if (AvailableLogFiles.SelectedValue == null)
+                return;
             AvailableLogFilesList.TryGetValue(AvailableLogFiles.SelectedValue.ToString(), out strHelpFilename);
 
             theBrowser.Navigate(strHelpFilename);
