@@ -79,6 +79,7 @@ namespace CallaRel
 
         #region configruation changes
         bool bSettingsChanged = false;
+        bool bRestartAfterStop = false;
         void Kommunikation_CommunicationSetsChanged(object sender, EventArgs e)
         {
             bSettingsChanged = true;
@@ -99,16 +100,23 @@ namespace CallaRel
                     (CommunicationState == VDT.ApplicationFramework.CommunicationLayer.CommunicationState.requestInProgress) ||
                     (CommunicationState == VDT.ApplicationFramework.CommunicationLayer.CommunicationState.readProgrammingInfo))
                 {
-                    // Stop and StartCom each just start their own BackgroundWorker and return, so
-                    // StartCom does not wait for the stop to finish. If the start worker is still
-                    // busy from an earlier call, this start is skipped without notice.
+                    // Stop just starts its own BackgroundWorker and returns. While that worker is
+                    // still busy, the start is left to its completion handler. If the start worker
+                    // is still busy from an earlier call, this start is skipped without notice.
                     Stop();
                     // DoEvents works through pending messages between the two calls, including the
                     // stop worker's completion if it has already arrived. This is the Windows
                     // Forms pump used inside WPF, so it can also run other queued handlers in the
                     // middle of this method.
                     System.Windows.Forms.Application.DoEvents();
-                    StartCom();
+                    if (StopComWorker != null && StopComWorker.IsBusy)
+                    {
+                        bRestartAfterStop = true;
+                    }
+                    else
+                    {
+                        StartCom();
+                    }
                 }
             }
         }
@@ -1418,6 +1426,11 @@ namespace CallaRel
         void StopComWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             CommunicationButton.IsEnabled = true;
+            if (bRestartAfterStop)
+            {
+                bRestartAfterStop = false;
+                StartCom();
+            }
         }
         void StopComWorker_DoWork(object sender, DoWorkEventArgs e)
         {
