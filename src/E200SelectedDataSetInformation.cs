@@ -321,9 +321,9 @@ namespace CallaRel.Pages
                     }
                 
                     DataSetContent = DownloadHelper.GetHexContentFromFile(FullFilename, true);
-                    // An empty hex string means the file gave no usable content. Then only
-                    // IsSelected is cleared; the content, part number, prototype and in-ECU flags
-                    // are not set in this case.
+                    // An empty hex string means the file gave no usable content. Then IsSelected
+                    // is cleared and the content, part number, prototype and in-ECU flags get the
+                    // same blocking values as in ResetALL.
                     if (DataSetContent != "")
                     {
                         IsSelected = true;
@@ -399,6 +399,10 @@ namespace CallaRel.Pages
                     else
                     {
                         IsSelected = false;
+                        ContentIsValid = false;
+                        PartNumberIsValid = false;
+                        IsPrototyp = true;
+                        SelectedDataSetIsInECU = true;
                     }
                 }
                 else
