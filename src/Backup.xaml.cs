@@ -340,6 +340,7 @@ namespace CallaRel.Pages
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            SingleTestStopRequested.Set();
         }
         #endregion
 
@@ -840,11 +841,6 @@ namespace CallaRel.Pages
             Communication objCommunication = new Communication();
             BackgroundWorker worker = sender as BackgroundWorker;
 
-            // Resetting the flag here as well as in StartSingleTest clears any stop set between
-            // the two calls; a stop clicked during the 1.2 s setup delays below is therefore not
-            // lost, because this reset comes first.
-            SingleTestStopRequested.Reset();
-
             // The delays around the deactivate request give the control unit time to settle;
             // removing them may produce replies that fail CheckDeactivateActors.
             Thread.Sleep(1200);
@@ -1151,8 +1147,6 @@ namespace CallaRel.Pages
 
             Communication objCommunication = new Communication();
             BackgroundWorker worker = sender as BackgroundWorker;
-
-            AutoTestStopRequested.Reset();
 
             // SK and SKM are only tested on 4-gear units, matching the buttons disabled when the
             // gear count is not 4.

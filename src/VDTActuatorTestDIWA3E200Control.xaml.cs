@@ -703,7 +703,6 @@ namespace CallaRel.Pages
 
                 objCommunication = new Communication();
                 BackgroundWorker worker = sender as BackgroundWorker;
-                this.SingleTestStopRequested.Reset();
                 worker.ReportProgress(1);
 
                 // The reset request is sent first and repeated until CheckDeactivateActors
@@ -2302,6 +2301,7 @@ namespace CallaRel.Pages
 
         private void TheRoot_Unloaded(object sender, RoutedEventArgs e)
         {
+            this.SingleTestStopRequested.Set();
             return;
         } 
         #endregion RootControl
