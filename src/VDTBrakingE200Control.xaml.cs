@@ -42,6 +42,9 @@ namespace CallaRel.Pages
 
         private string TXTPreventReasonsRetarderBraking = "Kein Retarderbetrieb wegen:";
 
+        private static int loadedPanelCount = 0;
+        private bool isCountedAsLoaded = false;
+
         
         
         #endregion
@@ -92,13 +95,40 @@ namespace CallaRel.Pages
             // dictionary while it is still null; the resulting exception is caught and logged by
             // the handler.
             this.GetMessageTexts();
+
+            if (!this.isCountedAsLoaded)
+            {
+                this.isCountedAsLoaded = true;
+                loadedPanelCount++;
+            }
+            try
+            {
+                if (internalStateMachine == null)
+                {
+                    internalStateMachine = new BrakingTestStateMachine();
+                }
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            }
+            catch (Exception ex)
+            {
+                this.objLogger.Log(ex);
+            }
         }
         
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Stops polling and clears the shared machine; without this the worker keeps polling
-            // the unit after the panel is gone.
-            StopInternalStateMachine();
+            // The shared machine is stopped and cleared once no loaded panel remains; without
+            // this the worker keeps polling the unit after the panels are gone.
+            if (this.isCountedAsLoaded)
+            {
+                this.isCountedAsLoaded = false;
+                loadedPanelCount--;
+            }
+            if (loadedPanelCount <= 0)
+            {
+                StopInternalStateMachine();
+            }
         }
 
         #endregion
@@ -315,10 +345,10 @@ namespace CallaRel.Pages
                         #region ECUInfo
 
                         // The long answer wins only when it starts with "f4", compared
-                        // case-insensitively; a long result shorter than two characters throws
-                        // here, and nothing in this loop catches it, so the worker ends.
+                        // case-insensitively; a missing or shorter long result falls through.
                         if (objResultLong != null && objResultLong.ResultState >= 0
-                            && objResultLong.Result.Substring(0, 2).ToLower() =="f4")
+                            && objResultLong.Result != null
+                            && objResultLong.Result.StartsWith("f4", StringComparison.OrdinalIgnoreCase))
                         {
                             currentResult = objResultLong.Result;
                         }
@@ -361,10 +391,9 @@ namespace CallaRel.Pages
 
                     Result = Result.Trim();
 
-                    // Unlike the check in the poll loop, this comparison is case-sensitive and
-                    // runs after Trim, so an answer starting with lowercase "f4" gets an empty
-                    // measurement.
-                    if (Result.Substring(0, 2) == "F4")
+                    // Like the check in the poll loop, this comparison ignores case; it runs
+                    // after Trim.
+                    if (Result.StartsWith("F4", StringComparison.OrdinalIgnoreCase))
                     {
                         objArgsBatteryCalculation.MeasurementData.ECUMeasurementWindow = Result;
                         return objArgsBatteryCalculation;

@@ -76,6 +76,14 @@ namespace CallaRel.Pages
             // Starts hidden; the row is only sized once a poll reports a known warning.
             GridRowTemperatureState.Height = new GridLength(0);
             GetMessageTexts();
+
+            // create new state machine again, if it was stopped on unload
+            if (internalStateMachine == null)
+            {
+                internalStateMachine = new MonitorStateMachine();
+            }
+            internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
@@ -175,7 +183,8 @@ namespace CallaRel.Pages
                 if (internalStateMachine != null)
                 {
                     internalStateMachine.StopMachine();
-                    // Nulled so the next control construction creates and starts a fresh machine.
+                    // Nulled so the next control construction or load creates and starts a fresh
+                    // machine.
                     internalStateMachine = null;
                 }
             }
@@ -277,13 +286,20 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        CommunicationResult objLocRes = objLocCom.DataPoll(null, this.MesswertFensterRequest);
-                        System.Threading.Thread.Sleep(10);
-                        MeasurementWindow_22h_EventArgs objLocArgs = this.CheckMeasurementResult(objLocRes);
-                        System.Threading.Thread.Sleep(10);
-                        // ReportProgress marshals the args to the thread that started the worker;
-                        // the percentage value 10 has no meaning here.
-                        sendingWorker.ReportProgress(10, objLocArgs);
+                        try
+                        {
+                            CommunicationResult objLocRes = objLocCom.DataPoll(null, this.MesswertFensterRequest);
+                            System.Threading.Thread.Sleep(10);
+                            MeasurementWindow_22h_EventArgs objLocArgs = this.CheckMeasurementResult(objLocRes);
+                            System.Threading.Thread.Sleep(10);
+                            // ReportProgress marshals the args to the thread that started the worker;
+                            // the percentage value 10 has no meaning here.
+                            sendingWorker.ReportProgress(10, objLocArgs);
+                        }
+                        catch (Exception ex)
+                        {
+                            new Logger().Log(ex);
+                        }
                         System.Threading.Thread.Sleep(this.MeasurementFrameRate);
                     }
 
