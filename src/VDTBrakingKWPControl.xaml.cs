@@ -607,7 +607,7 @@ namespace CallaRel.Pages
             }
             /// <summary>
             /// Formats a value as uppercase hex split into byte pairs. 0x1A2B gives "1A 2B". An odd
-            /// number of digits is split from the left, so 0x123 gives "12 3".
+            /// number of digits gets a leading zero, so 0x123 gives "01 23".
             /// </summary>
             private string Int2Hex(int value)
             {
@@ -615,6 +615,7 @@ namespace CallaRel.Pages
                 int j = 0;
 
                 string ds = value.ToString("X2");
+                if (ds.Length % 2 != 0) ds = "0" + ds;
                 foreach (char DigitString in ds)
                 {
                     s = s + DigitString;
@@ -943,6 +944,8 @@ namespace CallaRel.Pages
         /// constructor creates it and later instances only add handlers.
         /// </summary>
         private static MonitorStatemachine internalStateMachine = null;
+        private static int loadedInstances = 0;
+        private bool countedAsLoaded = false;
         public static readonly DependencyProperty MeasurementWindowProperty = DependencyProperty.Register("MeasurementWindow", typeof(StandardMeasurementValueWindowDIWA), typeof(VDTBrakingKWPControl));
 
         private Logger objLogger;
@@ -993,10 +996,31 @@ namespace CallaRel.Pages
             MessageTickerANSReasons.Clear();
             GridRowANSResons.Height = new GridLength(0);
             GetMessageTexts();
+            if (!countedAsLoaded)
+            {
+                countedAsLoaded = true;
+                loadedInstances++;
+            }
+            if (internalStateMachine == null)
+            {
+                internalStateMachine = new MonitorStatemachine();
+            }
+            internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            internalStateMachine.event_ProgressStepsDigitalIO_EventHandler -= new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
+            internalStateMachine.event_ProgressStepsDigitalIO_EventHandler += new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
         }
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            StopInternalStateMachine();
+            if (countedAsLoaded)
+            {
+                countedAsLoaded = false;
+                loadedInstances--;
+            }
+            if (loadedInstances <= 0)
+            {
+                StopInternalStateMachine();
+            }
         }
 
         /// <summary>
