@@ -121,8 +121,9 @@ namespace CallaRel.Pages
                         if (this.objLastConnectedECU == null || this.objLastConnectedECU != VDTPage.objGlobalDPLink.CommunicationEcuInformation)
                         {
                             // Clearing first keeps at most one panel in FunctionsGrid; the
-                            // previous panel's state machine is not stopped here, so its field
-                            // stays set until StopCommunicationLayer runs.
+                            // previous panel's state machine is stopped and its field cleared
+                            // before the new panel is built.
+                            this.StopCommunicationLayer();
                             this.FunctionsGrid.Children.Clear();
 
                             if (VDTPage.objGlobalDPLink.CommunicationEcuInformation.Protokoll == ComProtocolTyp.KWP)
@@ -324,6 +325,7 @@ namespace CallaRel.Pages
             try
             {
                 this.StopCommunicationLayer();
+                this.objLastConnectedECU = null;
                 this.ComCheckerRow.Height = new GridLength(30);
                 this.FunctionsGrid.Children.Clear();
             }
