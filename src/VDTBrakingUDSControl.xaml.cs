@@ -83,6 +83,8 @@ namespace CallaRel.Pages
         /// creates it and later pages only attach their handlers to it.
         /// </summary>
         private static MonitorStatemachine internalStateMachine = null;
+        private static int loadedPageCount = 0;
+        private bool isPageLoaded = false;
         private string TXTPreventReasonsANS = "Kein ANS wegen:";
         private string TXTPreventReasonsRetarderBraking = "Kein Retarderbetrieb wegen:";
         private Dictionary<int, string> TXTPreventativeReasonANS_Reasons;
@@ -569,11 +571,35 @@ namespace CallaRel.Pages
             this.MessageTickerANSReasons.Clear();
             this.GridRowANSResons.Height = new GridLength(0);
             this.GetMessageTexts();
+            if (!isPageLoaded)
+            {
+                isPageLoaded = true;
+                loadedPageCount++;
+            }
+            // A reloaded page polls again: the poller is recreated if it was stopped, and the
+            // handlers are attached once.
+            if (internalStateMachine == null)
+            {
+                internalStateMachine = new MonitorStatemachine();
+            }
+            internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            internalStateMachine.event_ProgressStepsDigitalIO_EventHandler -= new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
+            internalStateMachine.event_ProgressStepsDigitalIO_EventHandler += new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            this.StopInternalStateMachine();
+            // The shared poller is stopped only when no loaded page is left.
+            if (isPageLoaded)
+            {
+                isPageLoaded = false;
+                loadedPageCount--;
+            }
+            if (loadedPageCount <= 0)
+            {
+                this.StopInternalStateMachine();
+            }
         }
 
         private void GetMessageTexts()
