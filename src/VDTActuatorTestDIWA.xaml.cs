@@ -321,6 +321,7 @@ namespace CallaRel.Pages
         private void HideSolenoidTestControl()
         {
             EnableNavigation();
+            this.objLastConnectedECU = null;
             this.ComCheckerRow.Height = new GridLength(30);
             this.FunctionsGrid.Children.Clear();
             if (this.TheControlKWP != null)

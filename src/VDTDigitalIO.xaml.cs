@@ -138,6 +138,7 @@ namespace CallaRel.Pages
                 {
                     ComChecker.Text = TXTComNotStarted;
                     this.HideDigitalIOControl();
+                    objLastConnectedECU = null;
                 }
                 else if (objGlobalDPLink.CommunicationState == VDT.ApplicationFramework.CommunicationLayer.CommunicationState.StateStarted)
                 {

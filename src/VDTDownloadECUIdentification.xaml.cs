@@ -91,6 +91,7 @@ namespace CallaRel.Pages
             {
                 ((DownloadECUIdentification)this.Resources["ActualECUObject"]).ResetObjekt();
                 ((DownloadECUIdentification)this.Resources["ActualECUObject"]).EOLconfiguration = strTXTEOLnotAvailable;
+                objLastConnectedECU = null;
             }
             else
             {

@@ -315,6 +315,7 @@ namespace CallaRel.Pages
             // This is the common teardown: it unlocks navigation, restores the status row and
             // removes every test control.
             this.EnableNavigation();
+            this.objLastConnectedECU = null;
             // 30 matches the ComCheckerRow height in the XAML, so the status text is visible again
             // after teardown.
             this.ComCheckerRow.Height = new GridLength(30); // normal height for the checker text 
