@@ -28,6 +28,11 @@ namespace CallaRel.Pages
         /// </summary>
         private static DigitalIOStateMachine internalStateMachine = null;
 
+        /// <summary>
+        /// Number of currently loaded control instances using the shared state machine.
+        /// </summary>
+        private static int loadedInstances = 0;
+
         #endregion
 
         #region : Class Properties :
@@ -81,11 +86,34 @@ namespace CallaRel.Pages
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            loadedInstances++;
+            try
+            {
+                if (internalStateMachine == null)
+                {
+                    internalStateMachine = new DigitalIOStateMachine();
+                }
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            }
+            catch (Exception ex)
+            {
+                objLogger.Log(ex);
+            }
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            this.StopInternalStateMachine();
+            if (internalStateMachine != null)
+            {
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            }
+            loadedInstances--;
+            if (loadedInstances <= 0)
+            {
+                loadedInstances = 0;
+                this.StopInternalStateMachine();
+            }
         }
 
         /// <summary>
