@@ -47,10 +47,12 @@ namespace CallaRel.Pages
 
         /// <summary>
         /// Static, so every instance of this control shares one state machine. A new control reuses
-        /// a running machine and adds its own handlers to it. Unloading any instance stops the
-        /// machine and clears it for all instances.
+        /// a running machine and adds its own handlers to it. Unloading the last loaded instance
+        /// stops the machine and clears it for all instances.
         /// </summary>
         private static DigitalIOStateMachine internalStateMachine = null;
+        private static int loadedInstances = 0;
+        private bool isLoaded = false;
 
         private Logger objLogger;
 
@@ -81,13 +83,41 @@ namespace CallaRel.Pages
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                if (!isLoaded)
+                {
+                    isLoaded = true;
+                    loadedInstances++;
+                }
+                if (internalStateMachine == null)
+                {
+                    internalStateMachine = new DigitalIOStateMachine();
+                }
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+                internalStateMachine.event_ProgressStepsDigitalIO_EventHandler -= new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+                internalStateMachine.event_ProgressStepsDigitalIO_EventHandler += new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
+            }
+            catch (Exception ex)
+            {
+                objLogger.Log(ex);
+            }
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Unloading stops the shared machine. Code that still holds a reference keeps a worker
-            // that leaves its loop at the next cycle.
-            StopInternalStateMachine();
+            // Unloading the last loaded instance stops the shared machine. Code that still holds a
+            // reference keeps a worker that leaves its loop at the next cycle.
+            if (isLoaded)
+            {
+                isLoaded = false;
+                loadedInstances--;
+            }
+            if (loadedInstances <= 0)
+            {
+                StopInternalStateMachine();
+            }
         }
 
         private void internalStateMachine_event_ProgressStepsDigitalIO_EventHandler(object sender, ProgressStepsDigitalIO e)
@@ -152,6 +182,7 @@ namespace CallaRel.Pages
                 MeasurementWindow.OutputStates.STRT_ENBL = e.MeasurementData.OutputStates.STRT_ENBL;
                 MeasurementWindow.OutputStates.TACHO_SIG = e.MeasurementData.OutputStates.TACHO_SIG;
                 MeasurementWindow.OutputStates.TEMP_SIG = e.MeasurementData.OutputStates.TEMP_SIG;
+                MeasurementWindow.EOLconfiguration = e.MeasurementData.EOLconfiguration;
             }
             catch (Exception ex)
             {
@@ -938,6 +969,10 @@ namespace CallaRel.Pages
             {
                 string result = "";
                 string strHex = value.ToString("X2");
+                if (strHex.Length % 2 != 0)
+                {
+                    strHex = "0" + strHex;
+                }
                 int byteCount = 0;
                 foreach (char c in strHex)
                 {
