@@ -559,6 +559,11 @@ namespace CallaRel.Pages
         /// </summary>
         private static DigitalIOStateMachine internalStateMachine = null;
 
+        /// <summary>
+        /// The machine this control's handlers are attached to.
+        /// </summary>
+        private DigitalIOStateMachine subscribedStateMachine = null;
+
         #endregion
 
         #region UI Handling
@@ -580,6 +585,7 @@ namespace CallaRel.Pages
                 // and a control that was unloaded stays subscribed.
                 internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
                 internalStateMachine.event_ProgressStepsDigitalIO_EventHandler += new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
+                this.subscribedStateMachine = internalStateMachine;
             }
             catch (Exception ex)
             {
@@ -594,6 +600,23 @@ namespace CallaRel.Pages
         /// <param name="e"></param>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                if ((internalStateMachine == null))
+                {
+                    internalStateMachine = new DigitalIOStateMachine();
+                }
+                if (this.subscribedStateMachine != internalStateMachine)
+                {
+                    internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+                    internalStateMachine.event_ProgressStepsDigitalIO_EventHandler += new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
+                    this.subscribedStateMachine = internalStateMachine;
+                }
+            }
+            catch (Exception ex)
+            {
+                objLogger.Log(ex);
+            }
         }
 
         /// <summary>
@@ -681,6 +704,7 @@ namespace CallaRel.Pages
                 this.MeasurementWindow.OutputStates.STRT_ENBL = e.MeasurementData.OutputStates.STRT_ENBL;
                 this.MeasurementWindow.OutputStates.TACHO_SIG = e.MeasurementData.OutputStates.TACHO_SIG;
                 this.MeasurementWindow.OutputStates.TEMP_SIG = e.MeasurementData.OutputStates.TEMP_SIG;
+                this.MeasurementWindow.EOLconfiguration = e.MeasurementData.EOLconfiguration;
 
             }
             catch (Exception ex)
