@@ -91,11 +91,17 @@ namespace CallaRel.Pages
             // of the page adds another handler on the global link.
             VDTPage.objGlobalDPLink.CommunicationChanged += new RoutedEventHandler(objGlobalDPLink_CommunicationChanged);
 
-            // Events binden
+            // Events binden; the DownloadVisual handlers are detached first so each stays attached
+            // only once.
+            this.DownloadVisual.LoaderSelection -= new RoutedEventHandler(DownloadVisual_LoaderSelection);
             this.DownloadVisual.LoaderSelection += new RoutedEventHandler(DownloadVisual_LoaderSelection);
+            this.DownloadVisual.SoftwareSelection -= new RoutedEventHandler(DownloadVisual_SoftwareSelection);
             this.DownloadVisual.SoftwareSelection += new RoutedEventHandler(DownloadVisual_SoftwareSelection);
+            this.DownloadVisual.Download -= new RoutedEventHandler(DownloadVisual_Download);
             this.DownloadVisual.Download += new RoutedEventHandler(DownloadVisual_Download);
+            this.DownloadVisual.FullForcedDownloadChecked -= new RoutedEventHandler(DownloadVisual_FullForcedDownloadChecked);
             this.DownloadVisual.FullForcedDownloadChecked += new RoutedEventHandler(DownloadVisual_FullForcedDownloadChecked);
+            this.DownloadVisual.FullForcedDownloadUnChecked -= new RoutedEventHandler(DownloadVisual_FullForcedDownloadUnChecked);
             this.DownloadVisual.FullForcedDownloadUnChecked += new RoutedEventHandler(DownloadVisual_FullForcedDownloadUnChecked);
             ((DIWADownloadDataCollector)this.Resources["DownloadDataCollection"]).PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(VDTDownload_PropertyChanged);
 
@@ -315,10 +321,19 @@ namespace CallaRel.Pages
                     // and failure.
                     PlaySounds.PlayInform();
 
-                    // If e.Result is not a CommunicationResult, or DoWork threw so that reading
-                    // e.Result throws, the exception lands in the catch below. In that case
-                    // neither message is shown and LastDownloadResult keeps its old value.
-                    CommunicationResult work = e.Result as CommunicationResult;
+                    // If e.Result is not a CommunicationResult, or DoWork threw, the error message
+                    // is shown and the next download is a full run.
+                    CommunicationResult work = (e.Error == null) ? e.Result as CommunicationResult : null;
+                    if (work == null)
+                    {
+                        if (e.Error != null)
+                            this.objLogger.Log(e.Error);
+                        DownloadVisual.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.DISABLE;
+                        DownloadVisual.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.DISABLE);
+                        DownloadVisual.NewMessage(this.strTXTDownloadError, ZenririxDiagnosticThemes.StateIcons.DISABLE);
+                        this.LastDownloadResult = 0;
+                        return;
+                    }
 
                     // Any ResultState of zero or more counts as success. Negative values are
                     // errors, and -1003 and -1004 also choose the resume path of the next
