@@ -133,10 +133,14 @@ namespace CallaRel.Pages
             GetMessageTexts();
             // set window title
             VDTPage.objGlobalDPLink.WindowTitle = objAppInfo.ApplicationName + " - " + base.Title;
-            // register event handler for VDTVisuals
+            // register event handler for VDTVisuals; detached first so each stays attached only once
+            DownloadVisual.SoftwareSelection -= DownloadVisual_SoftwareSelection;
             DownloadVisual.SoftwareSelection += DownloadVisual_SoftwareSelection;
+            DownloadVisual.Download -= DownloadVisual_Download;
             DownloadVisual.Download += DownloadVisual_Download;
+            DownloadVisual.FullForcedDownloadChecked -= DownloadVisual_FullForcedDownloadChecked;
             DownloadVisual.FullForcedDownloadChecked += DownloadVisual_FullForcedDownloadChecked;
+            DownloadVisual.FullForcedDownloadUnChecked -= DownloadVisual_FullForcedDownloadUnChecked;
             DownloadVisual.FullForcedDownloadUnChecked += DownloadVisual_FullForcedDownloadUnChecked;
 
             // get DownloadDataCollection
@@ -382,8 +386,16 @@ namespace CallaRel.Pages
             try
             {
                 PlaySounds.PlayInform();
-                // If DoWork threw, reading e.Result throws here, and that exception ends in the
-                // catch below, so the visual keeps its last state.
+                if (e.Error != null)
+                {
+                    objLogger.Log(e.Error);
+                    DownloadVisual.CommunicationVisualState = CommunicationVisualStates.Error;
+                    DownloadVisual.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Error);
+                    DownloadVisual.NewMessage(this.strTXTDownloadError, ZenririxDiagnosticThemes.StateIcons.Error);
+                    LastDownloadResult = 0;
+                    return;
+                }
+                // If DoWork threw, the error state is shown above and e.Result is not read.
                 CommunicationResult result = e.Result as CommunicationResult;
 
                 // A ResultState of 0 or more counts as success; negative values are error codes.
