@@ -70,9 +70,9 @@ namespace CallaRel.Pages
         }
 
         /// <summary>
-        /// Event handlers are attached here, so every Loaded event attaches them again. The dataset
-        /// file is set only after the identification has been read, so the collector checks it
-        /// against the current ECU values.
+        /// Event handlers are attached here; the DownloadVisual handlers are detached first so a
+        /// second Loaded event does not attach them twice. The dataset file is set only after the
+        /// identification has been read, so the collector checks it against the current ECU values.
         /// </summary>
         private void VDTPage_Loaded(object sender, RoutedEventArgs e)
         {
@@ -82,11 +82,16 @@ namespace CallaRel.Pages
             objGlobalDPLink.WindowTitle = objAppInfo.ApplicationName + " - " + Title;
             objGlobalDPLink.CommunicationChanged += new RoutedEventHandler(objGlobalDPLink_CommunicationChanged);
 
+            DownloadVisual.LoaderSelection -= new RoutedEventHandler(DownloadVisual_LoaderSelection);
             DownloadVisual.LoaderSelection += new RoutedEventHandler(DownloadVisual_LoaderSelection);
+            DownloadVisual.SoftwareSelection -= new RoutedEventHandler(DownloadVisual_SoftwareSelection);
             DownloadVisual.SoftwareSelection += new RoutedEventHandler(DownloadVisual_SoftwareSelection);
+            DownloadVisual.Download -= new RoutedEventHandler(DownloadVisual_Download);
             DownloadVisual.Download += new RoutedEventHandler(DownloadVisual_Download);
 
+            DownloadVisual.FullForcedDownloadChecked -= new RoutedEventHandler(DownloadVisual_FullForcedDownloadChecked);
             DownloadVisual.FullForcedDownloadChecked += new RoutedEventHandler(DownloadVisual_FullForcedDownloadChecked);
+            DownloadVisual.FullForcedDownloadUnChecked -= new RoutedEventHandler(DownloadVisual_FullForcedDownloadUnChecked);
             DownloadVisual.FullForcedDownloadUnChecked += new RoutedEventHandler(DownloadVisual_FullForcedDownloadUnChecked);
 
             ((DIWADownloadDataCollectorUDS)this.Resources["DownloadDataCollection"]).PropertyChanged += new PropertyChangedEventHandler(VDTDownload_PropertyChanged);
@@ -292,10 +297,19 @@ namespace CallaRel.Pages
             try
             {
                 PlaySounds.PlayInform();
-                // If DoWork threw, reading e.Result throws, and a missing or wrong result makes
-                // res null. Both end up in the catch below and are only logged, so no message is
-                // shown.
-                CommunicationResult res = e.Result as CommunicationResult;
+                // If DoWork threw, or a missing or wrong result makes res null, the run is shown
+                // as failed and the next start sends everything requested.
+                CommunicationResult res = (e.Error == null) ? e.Result as CommunicationResult : null;
+                if (res == null)
+                {
+                    if (e.Error != null)
+                        objLogger.Log(e.Error);
+                    DownloadVisual.CommunicationVisualState = CommunicationVisualStates.Error;
+                    DownloadVisual.UpdateMessage(StateIcons.Error);
+                    DownloadVisual.NewMessage(strTXTDownloadError, StateIcons.Error);
+                    LastDownloadResult = default(int);
+                    return;
+                }
                 // Zero and positive states count as success and negative states as failure. A
                 // negative state is kept in LastDownloadResult and changes what the next start
                 // sends.
