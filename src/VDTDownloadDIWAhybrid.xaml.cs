@@ -71,14 +71,21 @@ namespace CallaRel.Pages
             GetMessageTexts();
 
             // Subscriptions are made in Loaded, not in the constructor, so they are attached again
-            // each time the page is loaded.
+            // each time the page is loaded. The DownloadVisual handlers are detached first so
+            // each stays attached only once.
             objGlobalDPLink.WindowTitle = objAppInfo.ApplicationName + " - " + this.Title;
             objGlobalDPLink.CommunicationChanged += new RoutedEventHandler(objGlobalDPLink_CommunicationChanged);
+            DownloadVisual.LoaderSelection -= new RoutedEventHandler(DownloadVisual_LoaderSelection);
             DownloadVisual.LoaderSelection += new RoutedEventHandler(DownloadVisual_LoaderSelection);
+            DownloadVisual.SoftwareSelection -= new RoutedEventHandler(DownloadVisual_SoftwareSelection);
             DownloadVisual.SoftwareSelection += new RoutedEventHandler(DownloadVisual_SoftwareSelection);
+            DownloadVisual.SCSoftwareSelection -= new RoutedEventHandler(DownloadVisual_SCSoftwareSelection);
             DownloadVisual.SCSoftwareSelection += new RoutedEventHandler(DownloadVisual_SCSoftwareSelection);
+            DownloadVisual.Download -= new RoutedEventHandler(DownloadVisual_Download);
             DownloadVisual.Download += new RoutedEventHandler(DownloadVisual_Download);
+            DownloadVisual.FullForcedDownloadChecked -= new RoutedEventHandler(DownloadVisual_FullForcedDownloadChecked);
             DownloadVisual.FullForcedDownloadChecked += new RoutedEventHandler(DownloadVisual_FullForcedDownloadChecked);
+            DownloadVisual.FullForcedDownloadUnChecked -= new RoutedEventHandler(DownloadVisual_FullForcedDownloadUnChecked);
             DownloadVisual.FullForcedDownloadUnChecked += new RoutedEventHandler(DownloadVisual_FullForcedDownloadUnChecked);
 
             (this.Resources["DownloadDataCollection"] as DIWAHybridDownloadDataCollector).PropertyChanged += new PropertyChangedEventHandler(VDTDownloadDIWAhybrid_PropertyChanged);
@@ -263,8 +270,9 @@ namespace CallaRel.Pages
                 VDT.BasicApplicationLayer.Sound.PlaySounds.PlayInform();
 
                 // A ResultState of zero or above counts as success, and a negative value counts as
-                // failure.
-                if ((e.Result as CommunicationResult).ResultState >= 0)
+                // failure. A worker that threw or gave no result also counts as failure.
+                CommunicationResult objResult = (e.Error == null) ? e.Result as CommunicationResult : null;
+                if ((objResult != null) && (objResult.ResultState >= 0))
                 {
                     DownloadVisual.CommunicationVisualState = CommunicationVisualStates.Idle;
                     // The running step line is marked done before the success line is added.
@@ -303,6 +311,8 @@ namespace CallaRel.Pages
                 {
                     // On failure the page stays put, so the user can read the step messages and
                     // start again.
+                    if (e.Error != null)
+                        objLogger.Log(e.Error);
                     DownloadVisual.CommunicationVisualState = CommunicationVisualStates.Error;
                     DownloadVisual.UpdateMessage(StateIcons.CriticalError);
                     DownloadVisual.NewMessage(strTXTDownloadError, StateIcons.CriticalError);
