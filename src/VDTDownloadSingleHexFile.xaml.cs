@@ -424,7 +424,7 @@ namespace CallaRel.Pages
             progressargs.BlockID = (int)BlockIDs.DownloadStart;
             lbgw.ReportProgress(10, progressargs);
             // e.Result stays null if the content is empty or an exception is logged here; the
-            // completion handler then fails on result.ResultState and only logs.
+            // completion handler then shows a download error.
             e.Result = lCommunication.Download(lbgw, _DownloadObject, true, false);
           }
         }
@@ -586,6 +586,15 @@ namespace CallaRel.Pages
       try
       {
         CommunicationResult result = e.Result as CommunicationResult;
+        if (result == null)
+        {
+          HexFileNewsTicker.UpdateMessage(StateIcons.Error);
+          HexFileNewsTicker.NewMessage(this.strTXTDownloadError, StateIcons.Error);
+          HexFileNewsTicker.NewMessage("File: " + System.IO.Path.GetFileName(strSingleHexFilename), StateIcons.Error);
+          HexFileNewsTicker.CommunicationVisualState = CommunicationVisualStates.Error;
+          Progressor.Value = 0;
+          return;
+        }
 
         // A result state of zero or more counts as success; negative codes are shown together with
         // their message text.
