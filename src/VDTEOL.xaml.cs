@@ -70,9 +70,9 @@ namespace CallaRel.Pages
         {
             try
             {
-                // Only navigation to a page of another type is guarded, so moving to a new VDTEOL
-                // instance never prompts.
-                if (e.Content.GetType() != typeof(VDTEOL))
+                // Only navigation to a page of another type, or to a target not yet known, is
+                // guarded, so moving to a new VDTEOL instance never prompts.
+                if (e.Content == null || e.Content.GetType() != typeof(VDTEOL))
                 {
                     if (ControlGrid.Visibility == Visibility.Visible)
                     {
@@ -243,6 +243,7 @@ namespace CallaRel.Pages
             ControlGrid.Visibility = Visibility.Hidden;
             MessageGrid.Visibility = Visibility.Visible;
             this.NavigateHome.Visibility = Visibility.Visible;
+            objLastConnectedECU = null;
         }
         #endregion
 
