@@ -473,6 +473,7 @@ namespace CallaRel.Pages
                         //Check count of EOL_Group_List
                         if (EOlgroupList.Count <= 0)
                         {
+                            objMinOneGroupIsWriteable.Value = false;
                             ProgressBox.Text = TXTnoEOLData;
                             EOlgroupList = null;
                             theEOLConfiguration = null;
