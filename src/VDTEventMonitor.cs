@@ -273,6 +273,7 @@ namespace CallaRel.Pages
         {
             // Picks the control by the remembered unit's protocol; the earlier monitor is removed
             // from the grid and the message area is hidden.
+            this.StopCom();
             if (this.objLastConnectedECU.Protokoll == ComProtocolTyp.ctPROT_KWP)
             {
                 this.TheControlKWP = new VDTEventMonitorKWPControl();
