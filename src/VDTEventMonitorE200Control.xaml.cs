@@ -721,9 +721,8 @@ namespace CallaRel.Pages
                                 // content is read.
                                 ecudesc.SetValue("EventMem", "EventAnz", "E200H5");
 
-                                // The count token is parsed as decimal, not hex, so "0A" throws
-                                // and the result is an invalid memory.
-                                int NumberOfEntries = Convert.ToInt32(arrResults[1]); // 01
+                                // The count token is parsed as hex, so "0A" gives ten entries.
+                                int NumberOfEntries = Convert.ToInt32(arrResults[1], 16); // 01
                                 ecudesc.SetValue("EventMem", "EventAnz", NumberOfEntries.ToString());
                                 ecudesc.SetValue("EventMem", "EventX", Result);
 
