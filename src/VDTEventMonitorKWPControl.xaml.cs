@@ -520,6 +520,7 @@ namespace CallaRel.Pages
                                     // Fehler in der Datenkommunikation
                                     devData.DataIsValid = true;
                                     devData.ECUresponseIsPositive = false;
+                                    LastEventMemResult = "";
                                     LocalWorker.ReportProgress(PollEventProgressID, devData);
                                 }
                                 else
@@ -580,6 +581,7 @@ namespace CallaRel.Pages
                                         devData.DataIsValid = true;
                                         devData.ECUresponseIsPositive = true;
                                         devData.EventMemoryInformation = new List<EventInformation>();
+                                        LastEventMemResult = "";
                                         LocalWorker.ReportProgress(PollEventProgressID, devData);
                                     }
                                 }
@@ -588,6 +590,7 @@ namespace CallaRel.Pages
                             {
                                 // Timeout, keine Antwort auf die Info-Abfrage
                                 devData.DataIsValid = false;
+                                LastEventMemResult = "";
                                 LocalWorker.ReportProgress(PollEventProgressID, devData);
                             }
                         }
