@@ -603,7 +603,7 @@ namespace CallaRel.Pages
 													int iFMI = (int)(FMI_A * 256) + FMI_B;
 
 													//get event info from ini file
-													EventINIDesciprtionData objEventINIData = eventINImanager.GetEventINIData(iFMI, ECUHardwareTyp.DIM51_VDTExpertSingleTritonic, ProjectTyp.Demodaten);
+													EventINIDesciprtionData objEventINIData = eventINImanager.GetEventINIData(iFMI, objActualHardware, objActualProjekt);
 
 													EventInformation objEventInfo = new EventInformation();
 
@@ -776,6 +776,7 @@ namespace CallaRel.Pages
 											{
 												//something is wrong with the result (not 4 triple characters)
 												ev.DataIsValid = false;
+												LastEventMemResult = "";
 												worker.ReportProgress(PollEventProgressID, ev);
 											}
 										}
@@ -786,6 +787,7 @@ namespace CallaRel.Pages
 											ev.DataIsValid = true;
 											ev.NrOfEvents = 0;
 											ev.EventMemoryInformation = new List<EventInformation>();
+											LastEventMemResult = "";
 											worker.ReportProgress(PollEventProgressID, ev);
 										}
 									}
@@ -793,6 +795,7 @@ namespace CallaRel.Pages
 									{
 										//something is wrong with the result (not positive)
 										ev.DataIsValid = false;
+										LastEventMemResult = "";
 										worker.ReportProgress(PollEventProgressID, ev);
 									}
 								}
@@ -802,6 +805,7 @@ namespace CallaRel.Pages
 									objLogger.Log(ex);
 
 									ev.DataIsValid = false;
+									LastEventMemResult = "";
 									worker.ReportProgress(PollEventProgressID, ev);
 								}
 							}
@@ -809,6 +813,7 @@ namespace CallaRel.Pages
 							{
 								//something is wrong with the result (pure disconnect...)
 								ev.DataIsValid = false;
+								LastEventMemResult = "";
 								worker.ReportProgress(PollEventProgressID, ev);
 							}
 						}
