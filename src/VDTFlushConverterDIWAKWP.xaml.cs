@@ -230,6 +230,7 @@ namespace CallaRel.Pages
             TheControl = null;
 
             TheConditionCheck = null;
+            objLastConnectedECU = null;
 
         }
         #endregion Local Page behavior
