@@ -642,33 +642,41 @@ namespace CallaRel.Pages
                         {
                         // The request strings are passed as they stand. The reply is judged only
                         // by its first two characters in CheckMeasurementResult_24h.
-                        CommunicationResult result_24h = objCommunication.DataPoll(null, this.MesswertFensterRequest_24h);
-                        System.Threading.Thread.Sleep(10); // etwas Zeit damit keine Race-Conditions entstehen
+                        try
+                            {
+                            CommunicationResult result_24h = objCommunication.DataPoll(null, this.MesswertFensterRequest_24h);
+                            System.Threading.Thread.Sleep(10); // etwas Zeit damit keine Race-Conditions entstehen
 
-                        MeasurementWindow24h MeasurementResult_24h = CheckMeasurementResult_24h(result_24h);
+                            MeasurementWindow24h MeasurementResult_24h = CheckMeasurementResult_24h(result_24h);
 
-                        CommunicationResult result_22h = objCommunication.DataPoll(null, this.MesswertFensterRequest_22h);
-                        System.Threading.Thread.Sleep(10); // etwas Zeit damit keine Race-Conditions entstehen
+                            CommunicationResult result_22h = objCommunication.DataPoll(null, this.MesswertFensterRequest_22h);
+                            System.Threading.Thread.Sleep(10); // etwas Zeit damit keine Race-Conditions entstehen
 
-                        MeasurementWindow22h MeasurementResult_22h = CheckMeasurementResult_22h(result_22h);//-->und wieder deaktivieren
+                            MeasurementWindow22h MeasurementResult_22h = CheckMeasurementResult_22h(result_22h);//-->und wieder deaktivieren
 
-                        CommunicationResult resultDeactivateActors = objCommunication.DataPoll(null, this.DeactivateActorsRequest);
-                        System.Threading.Thread.Sleep(10); // etwas Zeit damit keine Race-Conditions entstehen
+                            CommunicationResult resultDeactivateActors = objCommunication.DataPoll(null, this.DeactivateActorsRequest);
+                            System.Threading.Thread.Sleep(10); // etwas Zeit damit keine Race-Conditions entstehen
 
-                        string CheckResultDeactivateActors = CheckDeactivateActors(resultDeactivateActors);
+                            string CheckResultDeactivateActors = CheckDeactivateActors(resultDeactivateActors);
 
 
 
-                        MeasurementWindow_EventArgs args = new MeasurementWindow_EventArgs();
-                        args.MeasurementData_22h = MeasurementResult_22h;
-                        args.MeasurementData_24h = MeasurementResult_24h;
-                        args.DeactivateActorsResult = CheckResultDeactivateActors;
+                            MeasurementWindow_EventArgs args = new MeasurementWindow_EventArgs();
+                            args.MeasurementData_22h = MeasurementResult_22h;
+                            args.MeasurementData_24h = MeasurementResult_24h;
+                            args.DeactivateActorsResult = CheckResultDeactivateActors;
 
-                        System.Threading.Thread.Sleep(10); // etwas Zeit damit keine Race-Conditions entstehen
-                        // The progress value 10 is not read by the handler. Only the UserState
-                        // matters, and it carries a new args object every cycle, so the UI thread
-                        // never shares an object with the worker.
-                        objThisWorker.ReportProgress(10, args);
+                            System.Threading.Thread.Sleep(10); // etwas Zeit damit keine Race-Conditions entstehen
+                            // The progress value 10 is not read by the handler. Only the UserState
+                            // matters, and it carries a new args object every cycle, so the UI thread
+                            // never shares an object with the worker.
+                            objThisWorker.ReportProgress(10, args);
+                            }
+                        catch (Exception exp)
+                            {
+                            Logger objLogger = new Logger();
+                            objLogger.Log(exp);
+                            }
                         // Pause between cycles. With three 10 ms pauses before it plus the 700 ms
                         // frame rate, one cycle takes at least about 740 ms, not counting the time
                         // the controller takes to answer.

@@ -183,23 +183,27 @@ namespace CallaRel.Pages {
                 do {
                     if (StopMachineRequested.IsSet) EndlessRun = false;
                     else {
-                        VDT.ApplicationFramework.CommunicationLayer.CommunicationResult resultKWP = KWPCommunicationObjekt.DataPoll(null, MesswertFensterRequest_24h);
-                        System.Threading.Thread.Sleep(10);
-                        VDT.DiagnosticLayer.Measurement.ISO9141.MeasurementWindow24h result24h = CheckMeasurementResult_24h(resultKWP);
+                        try {
+                            VDT.ApplicationFramework.CommunicationLayer.CommunicationResult resultKWP = KWPCommunicationObjekt.DataPoll(null, MesswertFensterRequest_24h);
+                            System.Threading.Thread.Sleep(10);
+                            VDT.DiagnosticLayer.Measurement.ISO9141.MeasurementWindow24h result24h = CheckMeasurementResult_24h(resultKWP);
 
-                        // The reply to the deactivate request is not checked; it is sent on every
-                        // pass whether or not the measurement read succeeded.
-                        KWPCommunicationObjekt.DataPoll(null, DeactivateActorsRequest);
-                        System.Threading.Thread.Sleep(10);
+                            // The reply to the deactivate request is not checked; it is sent on every
+                            // pass whether or not the measurement read succeeded.
+                            KWPCommunicationObjekt.DataPoll(null, DeactivateActorsRequest);
+                            System.Threading.Thread.Sleep(10);
 
-                        // read End
-                        MeasurementWindow_EventArgs Data = new MeasurementWindow_EventArgs();
-                        Data.MeasurementData_24h = result24h;
-                        System.Threading.Thread.Sleep(10);
-                        // ProgressChanged is raised on the context that called RunWorkerAsync.
-                        // Here that is the UI thread that ran UserControl_Loaded, so the handlers
-                        // may touch the page.
-                        Worker.ReportProgress(10, Data);
+                            // read End
+                            MeasurementWindow_EventArgs Data = new MeasurementWindow_EventArgs();
+                            Data.MeasurementData_24h = result24h;
+                            System.Threading.Thread.Sleep(10);
+                            // ProgressChanged is raised on the context that called RunWorkerAsync.
+                            // Here that is the UI thread that ran UserControl_Loaded, so the handlers
+                            // may touch the page.
+                            Worker.ReportProgress(10, Data);
+                        } catch (Exception exc) {
+                            new VDT.BasicApplicationLayer.IO.Logging.Logger().Log(exc);
+                        }
                         System.Threading.Thread.Sleep(MeasurementFrameRate);
                     }
                 }

@@ -334,47 +334,54 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        CommunicationResult objResultShort =
-                            objCommunication.DataPoll(null, MesswertFensterRequestShort);
-                        CommunicationResult objResultLong = 
-                            objCommunication.DataPoll(null, MesswertFensterRequestLong);
-
-                        System.Threading.Thread.Sleep(10);
-                        string currentResult = "";
-
-                        #region ECUInfo
-
-                        // The long answer wins only when it starts with "f4", compared
-                        // case-insensitively; a missing or shorter long result falls through.
-                        if (objResultLong != null && objResultLong.ResultState >= 0
-                            && objResultLong.Result != null
-                            && objResultLong.Result.StartsWith("f4", StringComparison.OrdinalIgnoreCase))
+                        try
                         {
-                            currentResult = objResultLong.Result;
-                        }
-                        else if (objResultShort != null && objResultShort.ResultState >= 0)
-                        {
-                            currentResult = objResultShort.Result;
-                        }
-                        else
-                        {
-                            // Marker for "neither poll succeeded"; it is never published and
-                            // leaves oldResult unchanged, so the next good answer is compared with
-                            // the last good one.
-                            currentResult = "errorfalseerror";
-                        }
+                            CommunicationResult objResultShort =
+                                objCommunication.DataPoll(null, MesswertFensterRequestShort);
+                            CommunicationResult objResultLong = 
+                                objCommunication.DataPoll(null, MesswertFensterRequestLong);
 
-                        #endregion
-
-                        // Identical answers are not published again, so the panel is only updated
-                        // when the unit's reply changes.
-                        if (oldResult != currentResult && currentResult != "errorfalseerror")
-                        {
-                            oldResult = currentResult;
-                            MeasurementWindow_28h_EventArgs objCalculationArgs = CheckMeasurementResult(currentResult);
                             System.Threading.Thread.Sleep(10);
+                            string currentResult = "";
 
-                            objBackgroundWorker.ReportProgress(10, objCalculationArgs);
+                            #region ECUInfo
+
+                            // The long answer wins only when it starts with "f4", compared
+                            // case-insensitively; a missing or shorter long result falls through.
+                            if (objResultLong != null && objResultLong.ResultState >= 0
+                                && objResultLong.Result != null
+                                && objResultLong.Result.StartsWith("f4", StringComparison.OrdinalIgnoreCase))
+                            {
+                                currentResult = objResultLong.Result;
+                            }
+                            else if (objResultShort != null && objResultShort.ResultState >= 0)
+                            {
+                                currentResult = objResultShort.Result;
+                            }
+                            else
+                            {
+                                // Marker for "neither poll succeeded"; it is never published and
+                                // leaves oldResult unchanged, so the next good answer is compared with
+                                // the last good one.
+                                currentResult = "errorfalseerror";
+                            }
+
+                            #endregion
+
+                            // Identical answers are not published again, so the panel is only updated
+                            // when the unit's reply changes.
+                            if (oldResult != currentResult && currentResult != "errorfalseerror")
+                            {
+                                oldResult = currentResult;
+                                MeasurementWindow_28h_EventArgs objCalculationArgs = CheckMeasurementResult(currentResult);
+                                System.Threading.Thread.Sleep(10);
+
+                                objBackgroundWorker.ReportProgress(10, objCalculationArgs);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            new Logger().Log(ex);
                         }
 
                         System.Threading.Thread.Sleep(MeasurementFrameRate);

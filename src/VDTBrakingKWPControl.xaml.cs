@@ -580,25 +580,33 @@ namespace CallaRel.Pages
                         ProgressEvent.ActualState = ProgressStepDigitalIO.readMeasurementWindows;
                         worker.ReportProgress(1, ProgressEvent);
 
-                        CommunicationResult Result = objCommunication.DataPoll(null, MesswertFensterRequest);
-                        System.Threading.Thread.Sleep(10);
-                        // Only a reply that differs from the previous one is decoded and reported,
-                        // so the UI is not refreshed with identical data every 700 ms.
-                        if (LastResult != Result.Result)
+                        try
                         {
-                            LastResult = Result.Result;
-                            // FlexPorts is filled once before the loop and reused on every cycle.
-                            MeasurementWindow_KWP1_EventArgs EventArgs = CheckMeasurementResult(Result, FlexPorts);
-                            if (objEOL != null)
-                            {
-                                EventArgs.MeasurementData.EOLconfiguration = objEOL;
-                            }
+                            CommunicationResult Result = objCommunication.DataPoll(null, MesswertFensterRequest);
                             System.Threading.Thread.Sleep(10);
-                            // Progress code 10 carries measurement data and code 1 carries step
-                            // changes. BackgroundWorker raises ProgressChanged on the thread that
-                            // started it, so the handlers run on the UI thread when the worker is
-                            // started from there.
-                            worker.ReportProgress(10, EventArgs);
+                            // Only a reply that differs from the previous one is decoded and reported,
+                            // so the UI is not refreshed with identical data every 700 ms.
+                            if (LastResult != Result.Result)
+                            {
+                                LastResult = Result.Result;
+                                // FlexPorts is filled once before the loop and reused on every cycle.
+                                MeasurementWindow_KWP1_EventArgs EventArgs = CheckMeasurementResult(Result, FlexPorts);
+                                if (objEOL != null)
+                                {
+                                    EventArgs.MeasurementData.EOLconfiguration = objEOL;
+                                }
+                                System.Threading.Thread.Sleep(10);
+                                // Progress code 10 carries measurement data and code 1 carries step
+                                // changes. BackgroundWorker raises ProgressChanged on the thread that
+                                // started it, so the handlers run on the UI thread when the worker is
+                                // started from there.
+                                worker.ReportProgress(10, EventArgs);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger objLogger = new Logger();
+                            objLogger.Log(ex);
                         }
                         System.Threading.Thread.Sleep(MeasurementFrameRate);//Testzeit
                     }

@@ -224,23 +224,31 @@ namespace CallaRel.Pages
                         args1.ActualState = ProgressStepDigitalIO.readMeasurementWindows;
                         worker.ReportProgress(1, args1);
 
-                        //Pollt alle angeschlossenen Geräte auf diese Anfrage
-                        CommunicationResult i = objCommunication.DataPoll(null, MesswertFensterRequest);
-                        Thread.Sleep(10);
-
-                        // A change is reported only when the raw response text differs from the
-                        // previous one; identical consecutive answers raise no event, so
-                        // subscribers see updates only on change.
-                        if (LastResult != i.Result)
+                        try
                         {
-                            LastResult = i.Result;
-                            MeasurementWindow_UDS_EventArgs args2 = CheckMeasurementResult(i, FLEXzuordnung);
-                            if (objEOLconfiguration != null)
-                            {
-                                args2.MeasurementData.EOLconfiguration = objEOLconfiguration;
-                            }
+                            //Pollt alle angeschlossenen Geräte auf diese Anfrage
+                            CommunicationResult i = objCommunication.DataPoll(null, MesswertFensterRequest);
                             Thread.Sleep(10);
-                            worker.ReportProgress(10, args2);
+
+                            // A change is reported only when the raw response text differs from the
+                            // previous one; identical consecutive answers raise no event, so
+                            // subscribers see updates only on change.
+                            if (LastResult != i.Result)
+                            {
+                                LastResult = i.Result;
+                                MeasurementWindow_UDS_EventArgs args2 = CheckMeasurementResult(i, FLEXzuordnung);
+                                if (objEOLconfiguration != null)
+                                {
+                                    args2.MeasurementData.EOLconfiguration = objEOLconfiguration;
+                                }
+                                Thread.Sleep(10);
+                                worker.ReportProgress(10, args2);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger objLogger = new Logger();
+                            objLogger.Log(ex);
                         }
                         // Together with the two 10 ms sleeps this gives roughly one poll every 720
                         // ms, plus the time DataPoll itself takes.

@@ -307,18 +307,26 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        CommunicationResult cResult = objComm.DataPoll(null, MesswertFensterRequest);
-                        Thread.Sleep(10);
-
-                        // A result is reported only when it differs from the previous one. This
-                        // cuts down UI updates while the inputs stay unchanged.
-                        if (CheckValueLoc != cResult.Result)
+                        try
                         {
-                            CheckValueLoc = cResult.Result;
-                            ArgsLocal.MeasurementData.MeasurementWindow = CheckValueLoc;
-                            // The same ArgsLocal object is passed on every report. The UI handler
-                            // reads a shared instance that the worker will change in later cycles.
-                            thisWorker.ReportProgress(10, ArgsLocal);
+                            CommunicationResult cResult = objComm.DataPoll(null, MesswertFensterRequest);
+                            Thread.Sleep(10);
+
+                            // A result is reported only when it differs from the previous one. This
+                            // cuts down UI updates while the inputs stay unchanged.
+                            if (CheckValueLoc != cResult.Result)
+                            {
+                                CheckValueLoc = cResult.Result;
+                                ArgsLocal.MeasurementData.MeasurementWindow = CheckValueLoc;
+                                // The same ArgsLocal object is passed on every report. The UI handler
+                                // reads a shared instance that the worker will change in later cycles.
+                                thisWorker.ReportProgress(10, ArgsLocal);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            VDT.BasicApplicationLayer.IO.Logging.Logger objLogger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
+                            objLogger.Log(ex);
                         }
 
                         Thread.Sleep(MeasurementFrameRate);

@@ -689,27 +689,34 @@ namespace CallaRel.Pages
                         myState.ActualState = ProgressStepDigitalIO.readMeasurementWindows;
                         myWorker.ReportProgress(1, myState);
 
-                        CommunicationResult Result = objCommunication.DataPoll(null, MesswertFensterRequest);
-
-                        Thread.Sleep(10);
-
-                        // Events are raised only when the raw response text changes. A window that
-                        // stays the same is not re-sent to the UI.
-                        if (LastResult != Result.Result)
+                        try
                         {
-                            LastResult = Result.Result;
-
-                            MeasurementWindow_KWP1_EventArgs calcParams = CheckMeasurementResult(Result, FlexPorts);
-                            if (objEol != null)
-                            {
-                                calcParams.MeasurementData.EOLconfiguration = objEol;
-                            }
+                            CommunicationResult Result = objCommunication.DataPoll(null, MesswertFensterRequest);
 
                             Thread.Sleep(10);
 
-                            // Handed off through ReportProgress so subscribers run in
-                            // ProgressChanged instead of on the worker thread.
-                            myWorker.ReportProgress(10, calcParams); // Zur Behandlung durch den EventHandler     
+                            // Events are raised only when the raw response text changes. A window that
+                            // stays the same is not re-sent to the UI.
+                            if (LastResult != Result.Result)
+                            {
+                                LastResult = Result.Result;
+
+                                MeasurementWindow_KWP1_EventArgs calcParams = CheckMeasurementResult(Result, FlexPorts);
+                                if (objEol != null)
+                                {
+                                    calcParams.MeasurementData.EOLconfiguration = objEol;
+                                }
+
+                                Thread.Sleep(10);
+
+                                // Handed off through ReportProgress so subscribers run in
+                                // ProgressChanged instead of on the worker thread.
+                                myWorker.ReportProgress(10, calcParams); // Zur Behandlung durch den EventHandler     
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            new Logger().Log(ex);
                         }
                         
                         // The pause between polls. Together with the two 10 ms sleeps, one

@@ -223,22 +223,30 @@ namespace CallaRel.Pages
                         worker.ReportProgress(1, DataSetStep);
 
                         #region Measurement
-                        CommunicationResult meResult = Kom.DataPoll(null, MesswertFensterRequest);
-                        Thread.Sleep(10);
-                        // Results identical to the previous one are not decoded or reported, so
-                        // the page only updates when the raw response string changes.
-                        if (LastResult != meResult.Result)
+                        try
                         {
-                            LastResult = meResult.Result;
-                            MeasurementWindow_UDS_EventArgs e1 = CheckMeasurementResult(meResult, Zuordnung);
-                            // The EOL configuration is read once before the loop and attached to
-                            // every reported window; it is not refreshed while polling.
-                            if ((EOLDaten != null))
-                                e1.MeasurementData.EOLconfiguration = EOLDaten;
+                            CommunicationResult meResult = Kom.DataPoll(null, MesswertFensterRequest);
                             Thread.Sleep(10);
-                            // Percentage 10 is used as a message tag for measurement data, not as
-                            // a percentage.
-                            worker.ReportProgress(10, e1);
+                            // Results identical to the previous one are not decoded or reported, so
+                            // the page only updates when the raw response string changes.
+                            if (LastResult != meResult.Result)
+                            {
+                                LastResult = meResult.Result;
+                                MeasurementWindow_UDS_EventArgs e1 = CheckMeasurementResult(meResult, Zuordnung);
+                                // The EOL configuration is read once before the loop and attached to
+                                // every reported window; it is not refreshed while polling.
+                                if ((EOLDaten != null))
+                                    e1.MeasurementData.EOLconfiguration = EOLDaten;
+                                Thread.Sleep(10);
+                                // Percentage 10 is used as a message tag for measurement data, not as
+                                // a percentage.
+                                worker.ReportProgress(10, e1);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            VDT.BasicApplicationLayer.IO.Logging.Logger Log = new VDT.BasicApplicationLayer.IO.Logging.Logger();
+                            Log.Log(ex);
                         }
                         #endregion
                         // 450 ms pause plus the two 10 ms sleeps gives one poll about every 470

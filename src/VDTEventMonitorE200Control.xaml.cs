@@ -592,51 +592,58 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        if (DeleteAllEventsRequested.IsSet)
+                        try
                         {
-                            // The delete runs on this worker thread, like all requests, before the
-                            // next read. The counters and last result are reset so the read that
-                            // follows right away in this same turn is always decoded and reported.
-                            objComm.SendRequest(worker, Reqeust_DeletEventMem);
-                            DeleteAllEventsRequested.Reset();
-                            this.PollCounter = 0;
-                            this.PollEvaluateCounter = 0;
-                            this.LastEventMemResult = "";
-                            // This reaches the UI thread through ProgressChanged. The handler
-                            // there frees the delete button again.
-                            worker.ReportProgress(DeleteEventMemProgressID);
-                        }
-
-                        // PollCounter counts from 0 to PollingScaler-1, so the unit is read every
-                        // 4 × 500 ms = 2 s.
-                        if (PollCounter == 0) // Alle 2 Sekunden
-                        {
-                            EventMemory objEventMemory = new EventMemory();
-                            CommunicationResult objCommResult = objComm.DataPoll(worker, Request_ReadEventStatus);
-                            if (objCommResult.ResultState >= 0) // OK
+                            if (DeleteAllEventsRequested.IsSet)
                             {
-                                // The result is decoded and passed to the UI only when the raw
-                                // answer changed, or when PollEvaluateCounter has reached 8, which
-                                // is 8 loop turns of 500 ms = 4 s. Since reads only happen every 2
-                                // s, an unchanged memory is re-sent on every second read.
-                                if (LastEventMemResult != objCommResult.Result //speicher hat sich geändert
-                                    || PollEvaluateCounter >= 8) // mindestens nach 8*500ms (4sekunden immer auslesen)
-                                {
-                                    objEventMemory = GetEventMemory(objCommResult.Result.Trim());
-                                    worker.ReportProgress(PollEventProgressID, objEventMemory);
+                                // The delete runs on this worker thread, like all requests, before the
+                                // next read. The counters and last result are reset so the read that
+                                // follows right away in this same turn is always decoded and reported.
+                                objComm.SendRequest(worker, Reqeust_DeletEventMem);
+                                DeleteAllEventsRequested.Reset();
+                                this.PollCounter = 0;
+                                this.PollEvaluateCounter = 0;
+                                this.LastEventMemResult = "";
+                                // This reaches the UI thread through ProgressChanged. The handler
+                                // there frees the delete button again.
+                                worker.ReportProgress(DeleteEventMemProgressID);
+                            }
 
-                                    LastEventMemResult = objCommResult.Result;
-                                    PollEvaluateCounter = 0;
+                            // PollCounter counts from 0 to PollingScaler-1, so the unit is read every
+                            // 4 × 500 ms = 2 s.
+                            if (PollCounter == 0) // Alle 2 Sekunden
+                            {
+                                EventMemory objEventMemory = new EventMemory();
+                                CommunicationResult objCommResult = objComm.DataPoll(worker, Request_ReadEventStatus);
+                                if (objCommResult.ResultState >= 0) // OK
+                                {
+                                    // The result is decoded and passed to the UI only when the raw
+                                    // answer changed, or when PollEvaluateCounter has reached 8, which
+                                    // is 8 loop turns of 500 ms = 4 s. Since reads only happen every 2
+                                    // s, an unchanged memory is re-sent on every second read.
+                                    if (LastEventMemResult != objCommResult.Result //speicher hat sich geändert
+                                        || PollEvaluateCounter >= 8) // mindestens nach 8*500ms (4sekunden immer auslesen)
+                                    {
+                                        objEventMemory = GetEventMemory(objCommResult.Result.Trim());
+                                        worker.ReportProgress(PollEventProgressID, objEventMemory);
+
+                                        LastEventMemResult = objCommResult.Result;
+                                        PollEvaluateCounter = 0;
+                                    }
+                                }
+                                else // Fehlerhafte Verbindung
+                                {
+                                    // On a failed request the UI always gets an invalid memory, with
+                                    // no change check. LastEventMemResult is kept, so the next good
+                                    // answer is compared with the last good one.
+                                    objEventMemory.DataIsValid = false;
+                                    worker.ReportProgress(PollEventProgressID, objEventMemory);
                                 }
                             }
-                            else // Fehlerhafte Verbindung
-                            {
-                                // On a failed request the UI always gets an invalid memory, with
-                                // no change check. LastEventMemResult is kept, so the next good
-                                // answer is compared with the last good one.
-                                objEventMemory.DataIsValid = false;
-                                worker.ReportProgress(PollEventProgressID, objEventMemory);
-                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            new Logger().Log(ex);
                         }
 
                         PollEvaluateCounter++;

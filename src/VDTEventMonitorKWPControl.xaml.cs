@@ -464,135 +464,143 @@ namespace CallaRel.Pages
                         // Only one queued command runs per loop pass, in this order: reset, then
                         // clear all, then delete single. A command that loses stays set and runs
                         // on a later pass.
-                        if (ResetECURequested.IsSet)
+                        try
                         {
-                            // The flag is cleared only after the command call returns. A second
-                            // click during the call sets an already-set flag, so it does not queue
-                            // a second command.
-                            objCommunication.ResetECU();
-                            ResetECURequested.Reset();
-                            // Setting PollCounter to 0 makes the poll below run in this same pass,
-                            // so the result of the command shows up at once. Clearing
-                            // LastEventMemResult makes that poll report even when the ECU answer
-                            // text has not changed.
-                            PollCounter = 0;
-                            LastEventMemResult = "";
-                            LocalWorker.ReportProgress(ResetECUProgressID);
-                        }
-                        else if (DeleteAllEventsRequested.IsSet)
-                        {
-                            objCommunication.SendRequest(LocalWorker, Reqeust_DeletEventMem);
-                            DeleteAllEventsRequested.Reset();
-                            PollCounter = 0;
-                            LastEventMemResult = "";
-                            LocalWorker.ReportProgress(DeleteEventMemProgressID);
-                        }
-                        else if (DeleteSingleEventRequested.IsSet)
-                        {
-                            objCommunication.SendRequest(LocalWorker, DeleteSingleEventRequest);
-                            DeleteSingleEventRequested.Reset();
-                            PollCounter = 0;
-                            LastEventMemResult = "";
-                            LocalWorker.ReportProgress(DeleteSingleEventProgressID);
-                        }
-
-                        // With PollingCycle 500 and PollingScaler 4, the counter runs 0,1,2,3 and
-                        // then wraps. So the ECU is polled on every fourth pass, about every 2 s,
-                        // unless a command resets the counter.
-                        if (PollCounter == 0)
-                        {
-                            EventMemory devData = new EventMemory();
-                            CommunicationResult comRes = objCommunication.DataPoll(LocalWorker, Request_ReadEventStatus);
-                            objActualHardware = objCommunication.GetHardwareInfo();
-                            objActualProjekt = objCommunication.GetProjectInfo();
-                            // A negative ResultState counts as no answer. That case is reported as
-                            // DataIsValid false, and the control then shows
-                            // strTXTErrorEventMemory.
-                            if (comRes.ResultState >= 0)
+                            if (ResetECURequested.IsSet)
                             {
-                                devData.DataIsValid = true;
-                                List<string> DTReques_KWP_List = CheckDTSList(comRes.Result);
-                                // A null list means the reply did not start with "58" or could not
-                                // be parsed. It is reported as valid data with a negative ECU
-                                // response, and the grid then shows the error text.
-                                if (DTReques_KWP_List == null)
+                                // The flag is cleared only after the command call returns. A second
+                                // click during the call sets an already-set flag, so it does not queue
+                                // a second command.
+                                objCommunication.ResetECU();
+                                ResetECURequested.Reset();
+                                // Setting PollCounter to 0 makes the poll below run in this same pass,
+                                // so the result of the command shows up at once. Clearing
+                                // LastEventMemResult makes that poll report even when the ECU answer
+                                // text has not changed.
+                                PollCounter = 0;
+                                LastEventMemResult = "";
+                                LocalWorker.ReportProgress(ResetECUProgressID);
+                            }
+                            else if (DeleteAllEventsRequested.IsSet)
+                            {
+                                objCommunication.SendRequest(LocalWorker, Reqeust_DeletEventMem);
+                                DeleteAllEventsRequested.Reset();
+                                PollCounter = 0;
+                                LastEventMemResult = "";
+                                LocalWorker.ReportProgress(DeleteEventMemProgressID);
+                            }
+                            else if (DeleteSingleEventRequested.IsSet)
+                            {
+                                objCommunication.SendRequest(LocalWorker, DeleteSingleEventRequest);
+                                DeleteSingleEventRequested.Reset();
+                                PollCounter = 0;
+                                LastEventMemResult = "";
+                                LocalWorker.ReportProgress(DeleteSingleEventProgressID);
+                            }
+
+                            // With PollingCycle 500 and PollingScaler 4, the counter runs 0,1,2,3 and
+                            // then wraps. So the ECU is polled on every fourth pass, about every 2 s,
+                            // unless a command resets the counter.
+                            if (PollCounter == 0)
+                            {
+                                EventMemory devData = new EventMemory();
+                                CommunicationResult comRes = objCommunication.DataPoll(LocalWorker, Request_ReadEventStatus);
+                                objActualHardware = objCommunication.GetHardwareInfo();
+                                objActualProjekt = objCommunication.GetProjectInfo();
+                                // A negative ResultState counts as no answer. That case is reported as
+                                // DataIsValid false, and the control then shows
+                                // strTXTErrorEventMemory.
+                                if (comRes.ResultState >= 0)
                                 {
-                                    // Fehler in der Datenkommunikation
                                     devData.DataIsValid = true;
-                                    devData.ECUresponseIsPositive = false;
-                                    LastEventMemResult = "";
-                                    LocalWorker.ReportProgress(PollEventProgressID, devData);
-                                }
-                                else
-                                {
-                                    devData.ECUresponseIsPositive = true;
-                                    devData.NrOfEvents = DTReques_KWP_List.Count;
-                                    if (DTReques_KWP_List.Count > 0)
+                                    List<string> DTReques_KWP_List = CheckDTSList(comRes.Result);
+                                    // A null list means the reply did not start with "58" or could not
+                                    // be parsed. It is reported as valid data with a negative ECU
+                                    // response, and the grid then shows the error text.
+                                    if (DTReques_KWP_List == null)
                                     {
-                                        // A non-empty list is reported only when the raw answer,
-                                        // hardware type or project has changed since the last
-                                        // report. Unchanged polls send nothing, so the grid and
-                                        // its selection stay as they are. Every entry request runs
-                                        // again only when something has changed.
-                                        if (LastEventMemResult != comRes.Result || objLastActualHardware != objActualHardware || objLastActualProjekt != objActualProjekt)
-                                        {
-                                            #region Letztes Abfrage-Ergebnis aktualisieren
-
-                                            objLastActualProjekt = objActualProjekt;
-                                            objLastActualHardware = objActualHardware;
-                                            LastEventMemResult = comRes.Result;
-
-                                            #endregion Letztes Abfrage-Ergebnis aktualisieren
-
-                                            int EventCounter = 1;
-                                            foreach (string strFehlerRequest in DTReques_KWP_List)
-                                            {
-                                                CommunicationResult comResAe = objCommunication.SendRequest(LocalWorker, strFehlerRequest);
-                                                EventInformation objEvent = CheckEventEntry(comResAe);
-                                                // Only priorities 1 to 8 with their filter switch on
-                                                // are shown. EventNumber counts only the shown
-                                                // events. So if events 1 and 3 are shown and event 2
-                                                // is filtered out, they are numbered 1 and 2.
-                                                if (((objEvent.Priority == 1) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio1))
-                                                    || ((objEvent.Priority == 2) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio2))
-                                                    || ((objEvent.Priority == 3) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio3))
-                                                    || ((objEvent.Priority == 4) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio4))
-                                                    || ((objEvent.Priority == 5) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio5))
-                                                    || ((objEvent.Priority == 6) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio6))
-                                                    || ((objEvent.Priority == 7) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio7))
-                                                    || ((objEvent.Priority == 8) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio8))
-                                                    )
-                                                {
-                                                    objEvent.EventNumber = EventCounter;
-                                                    EventCounter++;
-                                                    devData.EventMemoryInformation.Add(objEvent);
-                                                }
-                                            }
-                                            LocalWorker.ReportProgress(PollEventProgressID, devData);
-                                        }
-                                    }
-                                    // An empty list is reported on every poll and is not compared
-                                    // with LastEventMemResult. It gets a fresh list, so the grid
-                                    // shows "no entry".
-                                    if (DTReques_KWP_List.Count == 0)
-                                    {
-                                        // Kein Element im Ereignisspeicher
-                                        devData.NrOfEvents = 0;
+                                        // Fehler in der Datenkommunikation
                                         devData.DataIsValid = true;
-                                        devData.ECUresponseIsPositive = true;
-                                        devData.EventMemoryInformation = new List<EventInformation>();
+                                        devData.ECUresponseIsPositive = false;
                                         LastEventMemResult = "";
                                         LocalWorker.ReportProgress(PollEventProgressID, devData);
                                     }
+                                    else
+                                    {
+                                        devData.ECUresponseIsPositive = true;
+                                        devData.NrOfEvents = DTReques_KWP_List.Count;
+                                        if (DTReques_KWP_List.Count > 0)
+                                        {
+                                            // A non-empty list is reported only when the raw answer,
+                                            // hardware type or project has changed since the last
+                                            // report. Unchanged polls send nothing, so the grid and
+                                            // its selection stay as they are. Every entry request runs
+                                            // again only when something has changed.
+                                            if (LastEventMemResult != comRes.Result || objLastActualHardware != objActualHardware || objLastActualProjekt != objActualProjekt)
+                                            {
+                                                #region Letztes Abfrage-Ergebnis aktualisieren
+
+                                                objLastActualProjekt = objActualProjekt;
+                                                objLastActualHardware = objActualHardware;
+                                                LastEventMemResult = comRes.Result;
+
+                                                #endregion Letztes Abfrage-Ergebnis aktualisieren
+
+                                                int EventCounter = 1;
+                                                foreach (string strFehlerRequest in DTReques_KWP_List)
+                                                {
+                                                    CommunicationResult comResAe = objCommunication.SendRequest(LocalWorker, strFehlerRequest);
+                                                    EventInformation objEvent = CheckEventEntry(comResAe);
+                                                    // Only priorities 1 to 8 with their filter switch on
+                                                    // are shown. EventNumber counts only the shown
+                                                    // events. So if events 1 and 3 are shown and event 2
+                                                    // is filtered out, they are numbered 1 and 2.
+                                                    if (((objEvent.Priority == 1) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio1))
+                                                        || ((objEvent.Priority == 2) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio2))
+                                                        || ((objEvent.Priority == 3) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio3))
+                                                        || ((objEvent.Priority == 4) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio4))
+                                                        || ((objEvent.Priority == 5) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio5))
+                                                        || ((objEvent.Priority == 6) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio6))
+                                                        || ((objEvent.Priority == 7) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio7))
+                                                        || ((objEvent.Priority == 8) && (Settings.Instance.AllSettings.ReportingSets.EventMemoryFilter.Prio8))
+                                                        )
+                                                    {
+                                                        objEvent.EventNumber = EventCounter;
+                                                        EventCounter++;
+                                                        devData.EventMemoryInformation.Add(objEvent);
+                                                    }
+                                                }
+                                                LocalWorker.ReportProgress(PollEventProgressID, devData);
+                                            }
+                                        }
+                                        // An empty list is reported on every poll and is not compared
+                                        // with LastEventMemResult. It gets a fresh list, so the grid
+                                        // shows "no entry".
+                                        if (DTReques_KWP_List.Count == 0)
+                                        {
+                                            // Kein Element im Ereignisspeicher
+                                            devData.NrOfEvents = 0;
+                                            devData.DataIsValid = true;
+                                            devData.ECUresponseIsPositive = true;
+                                            devData.EventMemoryInformation = new List<EventInformation>();
+                                            LastEventMemResult = "";
+                                            LocalWorker.ReportProgress(PollEventProgressID, devData);
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    // Timeout, keine Antwort auf die Info-Abfrage
+                                    devData.DataIsValid = false;
+                                    LastEventMemResult = "";
+                                    LocalWorker.ReportProgress(PollEventProgressID, devData);
                                 }
                             }
-                            else
-                            {
-                                // Timeout, keine Antwort auf die Info-Abfrage
-                                devData.DataIsValid = false;
-                                LastEventMemResult = "";
-                                LocalWorker.ReportProgress(PollEventProgressID, devData);
-                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger objLogger = new Logger();
+                            objLogger.Log(ex);
                         }
                         PollCounter++;
                         if (PollCounter >= PollingScaler)

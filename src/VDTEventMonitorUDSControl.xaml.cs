@@ -512,6 +512,8 @@ namespace CallaRel.Pages
 					else
 					{
 						//check for reset
+						try
+						{
 						if (ResetECURequested.IsSet == true)
 						{
 							objCom.ResetECU();
@@ -816,6 +818,12 @@ namespace CallaRel.Pages
 								LastEventMemResult = "";
 								worker.ReportProgress(PollEventProgressID, ev);
 							}
+						}
+						}
+						catch (Exception ex)
+						{
+							Logger objLogger = new Logger();
+							objLogger.Log(ex);
 						}
 
 						this.PollCounter = this.PollCounter + 1;

@@ -174,12 +174,20 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        // KWP MeasurmentValue request
-                        CommunicationResult res = Comm.DataPoll(null, MesswertFensterRequest);
-                        Thread.Sleep(10);
-                        MeasurementWindow_24h_EventArgs data = CheckMeasurementResult(res);
-                        Thread.Sleep(10);
-                        worker.ReportProgress(10, data);
+                        try
+                        {
+                            // KWP MeasurmentValue request
+                            CommunicationResult res = Comm.DataPoll(null, MesswertFensterRequest);
+                            Thread.Sleep(10);
+                            MeasurementWindow_24h_EventArgs data = CheckMeasurementResult(res);
+                            Thread.Sleep(10);
+                            worker.ReportProgress(10, data);
+                        }
+                        catch (Exception objException)
+                        {
+                            VDT.BasicApplicationLayer.IO.Logging.Logger objLogger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
+                            objLogger.Log(objException);
+                        }
                         Thread.Sleep(MeasurementFrameRate);
 
                     }

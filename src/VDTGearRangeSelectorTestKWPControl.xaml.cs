@@ -161,14 +161,22 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        CommunicationResult objProtocolResult = objComm.DataPoll((BackgroundWorker)null, MesswertFensterRequest);
-                        System.Threading.Thread.Sleep(10);
+                        try
+                        {
+                            CommunicationResult objProtocolResult = objComm.DataPoll((BackgroundWorker)null, MesswertFensterRequest);
+                            System.Threading.Thread.Sleep(10);
 
-                        MeasurementWindow_KWP1_EventArgs objResults = CheckMeasurementResult(objProtocolResult);
-                        System.Threading.Thread.Sleep(10);
-                        // Every pass reports, even a failed one; a failed pass reports a fresh,
-                        // empty measurement window.
-                        objWorker.ReportProgress(10, objResults);
+                            MeasurementWindow_KWP1_EventArgs objResults = CheckMeasurementResult(objProtocolResult);
+                            System.Threading.Thread.Sleep(10);
+                            // Every pass reports, even a failed one; a failed pass reports a fresh,
+                            // empty measurement window.
+                            objWorker.ReportProgress(10, objResults);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger objLogger = new Logger();
+                            objLogger.Log(ex);
+                        }
                         System.Threading.Thread.Sleep(MeasurementFrameRate);
                     }
                 }

@@ -278,13 +278,21 @@ namespace CallaRel.Pages
                         break;
                     }
 
-                    VDT.ApplicationFramework.CommunicationLayer.CommunicationResult objCommunicationResult = objCommunication.DataPoll(null, this.MesswertFensterRequest);
-                    Thread.Sleep(10);
-                    MeasurementWindow_UDS_EventArgs args = CheckMeasurementResult(objCommunicationResult);
-                    Thread.Sleep(10);
-                    // Hands the result to the UI thread through ProgressChanged. The value 10 is
-                    // not read.
-                    EndlessWorker.ReportProgress(10, args);
+                    try
+                    {
+                        VDT.ApplicationFramework.CommunicationLayer.CommunicationResult objCommunicationResult = objCommunication.DataPoll(null, this.MesswertFensterRequest);
+                        Thread.Sleep(10);
+                        MeasurementWindow_UDS_EventArgs args = CheckMeasurementResult(objCommunicationResult);
+                        Thread.Sleep(10);
+                        // Hands the result to the UI thread through ProgressChanged. The value 10 is
+                        // not read.
+                        EndlessWorker.ReportProgress(10, args);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger objLogger = new Logger();
+                        objLogger.Log(ex);
+                    }
                     Thread.Sleep(this.MeasurementFrameRate);
                 } while (EndlessRun);
             }

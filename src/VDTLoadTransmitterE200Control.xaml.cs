@@ -289,11 +289,19 @@ namespace CallaRel.Pages
 						EndlessRun = false;
 						continue;
 					}
-					CommunicationResult objCommunicationResult = objCommunication.DataPoll(null, MesswertFensterRequest);
-					Thread.Sleep(10);
-					MeasurementWindow_20h_EventArgs objCalculated = CheckMeasurementResult(objCommunicationResult);
-					Thread.Sleep(10);
-					worker.ReportProgress(10, objCalculated);
+					try
+					{
+						CommunicationResult objCommunicationResult = objCommunication.DataPoll(null, MesswertFensterRequest);
+						Thread.Sleep(10);
+						MeasurementWindow_20h_EventArgs objCalculated = CheckMeasurementResult(objCommunicationResult);
+						Thread.Sleep(10);
+						worker.ReportProgress(10, objCalculated);
+					}
+					catch (Exception ex)
+					{
+						Logger objLogger = new Logger();
+						objLogger.Log(ex);
+					}
 					Thread.Sleep(MeasurementFrameRate);
 				} while (EndlessRun);
 			}

@@ -271,11 +271,19 @@ namespace CallaRel.Pages
                         break;
                     }
 
-                    VDT.ApplicationFramework.CommunicationLayer.CommunicationResult objCommunicationResult = objCommunication.DataPoll(null, this.MesswertFensterRequest);
-                    Thread.Sleep(10);
-                    MeasurementWindow_UDS_EventArgs args = CheckMeasurementResult(objCommunicationResult);
-                    Thread.Sleep(10);
-                    EndlessWorker.ReportProgress(10, args);
+                    try
+                    {
+                        VDT.ApplicationFramework.CommunicationLayer.CommunicationResult objCommunicationResult = objCommunication.DataPoll(null, this.MesswertFensterRequest);
+                        Thread.Sleep(10);
+                        MeasurementWindow_UDS_EventArgs args = CheckMeasurementResult(objCommunicationResult);
+                        Thread.Sleep(10);
+                        EndlessWorker.ReportProgress(10, args);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger objLogger = new Logger();
+                        objLogger.Log(ex);
+                    }
                     Thread.Sleep(this.MeasurementFrameRate);
                 } while (EndlessRun);
             }

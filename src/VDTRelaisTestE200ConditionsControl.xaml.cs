@@ -291,32 +291,40 @@ namespace CallaRel.Pages
                     {
                         // The order is 24h window, then 22h window, then the actor switch-off.
                         // Each request is followed by a 10 ms pause before the next one.
-                        CommunicationResult resutl_24h = support.DataPoll(null, this.MesswertFensterRequest_24h);
-                        System.Threading.Thread.Sleep(10);
+                        try
+                        {
+                            CommunicationResult resutl_24h = support.DataPoll(null, this.MesswertFensterRequest_24h);
+                            System.Threading.Thread.Sleep(10);
 
-                        var window_24h = this.CheckMeasurementResult_24h(resutl_24h);
+                            var window_24h = this.CheckMeasurementResult_24h(resutl_24h);
 
-                        CommunicationResult resutl_22h = support.DataPoll(null, this.MesswertFensterRequest_22h);
-                        System.Threading.Thread.Sleep(10);
-                        var window_22h = this.CheckMeasurementResult_22h(resutl_22h);
+                            CommunicationResult resutl_22h = support.DataPoll(null, this.MesswertFensterRequest_22h);
+                            System.Threading.Thread.Sleep(10);
+                            var window_22h = this.CheckMeasurementResult_22h(resutl_22h);
 
-                        CommunicationResult result_DeactivateActors = support.DataPoll(null, this.DeactivateActorsRequest);
-                        System.Threading.Thread.Sleep(10);
-                        String strDeactivateActorsResult = this.CheckDeactivateActors(result_DeactivateActors);
+                            CommunicationResult result_DeactivateActors = support.DataPoll(null, this.DeactivateActorsRequest);
+                            System.Threading.Thread.Sleep(10);
+                            String strDeactivateActorsResult = this.CheckDeactivateActors(result_DeactivateActors);
 
-                        VDTRelaisTestE200ConditionsControl.MeasurementWindow_EventArgs mwEA = new VDTRelaisTestE200ConditionsControl.MeasurementWindow_EventArgs();
+                            VDTRelaisTestE200ConditionsControl.MeasurementWindow_EventArgs mwEA = new VDTRelaisTestE200ConditionsControl.MeasurementWindow_EventArgs();
 
 
 
-                        mwEA.MeasurementData_22h = window_22h;
-                        mwEA.MeasurementData_24h = window_24h;
-                        mwEA.DeactivateActorsResult = strDeactivateActorsResult;
+                            mwEA.MeasurementData_22h = window_22h;
+                            mwEA.MeasurementData_24h = window_24h;
+                            mwEA.DeactivateActorsResult = strDeactivateActorsResult;
 
-                        System.Threading.Thread.Sleep(10);
+                            System.Threading.Thread.Sleep(10);
 
-                        // The percentage value is not read by EndlessWorker_ProgressChanged; only
-                        // UserState carries data.
-                        worker.ReportProgress(10, mwEA);
+                            // The percentage value is not read by EndlessWorker_ProgressChanged; only
+                            // UserState carries data.
+                            worker.ReportProgress(10, mwEA);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger rpt = new Logger();
+                            rpt.Log(ex);
+                        }
                         // Together with the four 10 ms pauses, one cycle takes about 700 + 40 =
                         // 740 ms plus the time spent communicating.
                         System.Threading.Thread.Sleep(this.MeasurementFrameRate);

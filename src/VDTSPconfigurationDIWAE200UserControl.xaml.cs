@@ -324,37 +324,45 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        if (ReadDataRequested.IsSet)
+                        try
                         {
-                            CommunicationResult _err = diag.DataPoll(null, MesswertFensterRequest);
-                            Thread.Sleep(10);
-                            MeasurementWindow_60h_EventArgs? EventReadSPData = CheckMeasurementResult(_err);
-                            Thread.Sleep(10);
-                            worker.ReportProgress(10, EventReadSPData);
-                            // Reset only after the result has been reported. A ReadData call made
-                            // while this read runs is merged into it, not queued.
-                            ReadDataRequested.Reset();
+                            if (ReadDataRequested.IsSet)
+                            {
+                                CommunicationResult _err = diag.DataPoll(null, MesswertFensterRequest);
+                                Thread.Sleep(10);
+                                MeasurementWindow_60h_EventArgs? EventReadSPData = CheckMeasurementResult(_err);
+                                Thread.Sleep(10);
+                                worker.ReportProgress(10, EventReadSPData);
+                                // Reset only after the result has been reported. A ReadData call made
+                                // while this read runs is merged into it, not queued.
+                                ReadDataRequested.Reset();
+                            }
+                            else if (WriteDataRequested.IsSet)
+                            {
+                                // The direct reply to the write is discarded. Success is judged only
+                                // by re-reading the window afterwards and comparing it with what was
+                                // sent.
+                                _ = diag.DataPoll(null, WriteDataRequest);
+                                Thread.Sleep(10);
+                                CommunicationResult _err = diag.DataPoll(null, MesswertFensterRequest);
+                                Thread.Sleep(10);
+                                MeasurementWindow_60h_Write_EventArgs? EventReadSPData = CheckWriteMeasurementResult(_err, WriteDataRequest);
+                                worker.ReportProgress(30, EventReadSPData);
+                                WriteDataRequested.Reset();
+                            }
+                            else
+                            {
+                                CommunicationResult _err = diag.DataPoll(null, MesswertFensterRequest);
+                                Thread.Sleep(10);
+                                MeasurementWindow_60h_EventArgs? EventReadSPData = CheckMeasurementResult(_err);
+                                Thread.Sleep(10);
+                                worker.ReportProgress(20, EventReadSPData);
+                            }
                         }
-                        else if (WriteDataRequested.IsSet)
+                        catch (Exception _Error)
                         {
-                            // The direct reply to the write is discarded. Success is judged only
-                            // by re-reading the window afterwards and comparing it with what was
-                            // sent.
-                            _ = diag.DataPoll(null, WriteDataRequest);
-                            Thread.Sleep(10);
-                            CommunicationResult _err = diag.DataPoll(null, MesswertFensterRequest);
-                            Thread.Sleep(10);
-                            MeasurementWindow_60h_Write_EventArgs? EventReadSPData = CheckWriteMeasurementResult(_err, WriteDataRequest);
-                            worker.ReportProgress(30, EventReadSPData);
-                            WriteDataRequested.Reset();
-                        }
-                        else
-                        {
-                            CommunicationResult _err = diag.DataPoll(null, MesswertFensterRequest);
-                            Thread.Sleep(10);
-                            MeasurementWindow_60h_EventArgs? EventReadSPData = CheckMeasurementResult(_err);
-                            Thread.Sleep(10);
-                            worker.ReportProgress(20, EventReadSPData);
+                            Logger log = new();
+                            log.Log(_Error);
                         }
                         // Sets the roughly one-second cadence of the background poll. Requests
                         // raised during the sleep are picked up on the next pass.

@@ -781,51 +781,59 @@ namespace CallaRel.Pages
                         EndlessRun = false;
                     else
                     {
-                        _ZENRIRIX_IPclient.StartCommunication();
-                        if (ReadDataRequested.IsSet)
+                        try
                         {
-                            // The order of these six requests is a contract:
-                            // EndlessWorker_ProgressChanged reads ResultList[0] to [5] by position
-                            // and pairs each index with the request text it expects. Adding,
-                            // removing or reordering a request here means changing both places.
-                            System.Collections.Generic.List<string> Message = new System.Collections.Generic.List<string>();
-                            Message.Add("21 0B");//get SP position V24, OPEN, GND
-                            Message.Add("21 4B");// get SP config V24, OPEN
-                            Message.Add("BA 4B");// get Klassik config V24
-                            Message.Add("BB 4B");// get Klassik config OPEN
-                            Message.Add("BC 4B");// get Klassik config GND
-                            Message.Add("21 3E");// get SensoTop 
-                            CommunicationResult iResults = _ZENRIRIX_IPclient.SendRequest(iWorker, Message);
-                            // send a callback of the read event
-                            iWorker.ReportProgress(SendReadEvent, iResults);
-                            // The flag is cleared only after the results have been handed off, so
-                            // ReadData calls made while this read runs do not queue a second read.
-                            ReadDataRequested.Reset();
+                            _ZENRIRIX_IPclient.StartCommunication();
+                            if (ReadDataRequested.IsSet)
+                            {
+                                // The order of these six requests is a contract:
+                                // EndlessWorker_ProgressChanged reads ResultList[0] to [5] by position
+                                // and pairs each index with the request text it expects. Adding,
+                                // removing or reordering a request here means changing both places.
+                                System.Collections.Generic.List<string> Message = new System.Collections.Generic.List<string>();
+                                Message.Add("21 0B");//get SP position V24, OPEN, GND
+                                Message.Add("21 4B");// get SP config V24, OPEN
+                                Message.Add("BA 4B");// get Klassik config V24
+                                Message.Add("BB 4B");// get Klassik config OPEN
+                                Message.Add("BC 4B");// get Klassik config GND
+                                Message.Add("21 3E");// get SensoTop 
+                                CommunicationResult iResults = _ZENRIRIX_IPclient.SendRequest(iWorker, Message);
+                                // send a callback of the read event
+                                iWorker.ReportProgress(SendReadEvent, iResults);
+                                // The flag is cleared only after the results have been handed off, so
+                                // ReadData calls made while this read runs do not queue a second read.
+                                ReadDataRequested.Reset();
+                            }
+                            else if (WriteDataRequested.IsSet)
+                            {
+                                // The write request is followed by two reads in the same exchange.
+                                // Their answers become the read-back that the write callback compares
+                                // against the sent request.
+                                System.Collections.Generic.List<string> Message = new System.Collections.Generic.List<string>();
+                                // WriteData stores WriteDataRequest before it sets the flag, so the
+                                // value read here belongs to the latest WriteData call.
+                                Message.Add(WriteDataRequest);// set SP config
+                                Message.Add("21 0B");//get SP position 
+                                Message.Add("21 4B");// get SP config
+                                CommunicationResult iResults = _ZENRIRIX_IPclient.SendRequest(null, Message);
+                                // send a callback of the write event
+                                iWorker.ReportProgress(SendWriteEvent, iResults);
+                                WriteDataRequested.Reset();
+                            }
+                            else
+                            {
+                                System.Collections.Generic.List<string> Message = new System.Collections.Generic.List<string>();
+                                Message.Add("21 0B");//get SP position 
+                                Message.Add("21 3E");// get SensoTop 
+                                CommunicationResult iResults = _ZENRIRIX_IPclient.DataPoll(null, Message);
+                                // send a callback of the poll event
+                                iWorker.ReportProgress(SendPollEvent, iResults);
+                            }
                         }
-                        else if (WriteDataRequested.IsSet)
+                        catch (Exception ex)
                         {
-                            // The write request is followed by two reads in the same exchange.
-                            // Their answers become the read-back that the write callback compares
-                            // against the sent request.
-                            System.Collections.Generic.List<string> Message = new System.Collections.Generic.List<string>();
-                            // WriteData stores WriteDataRequest before it sets the flag, so the
-                            // value read here belongs to the latest WriteData call.
-                            Message.Add(WriteDataRequest);// set SP config
-                            Message.Add("21 0B");//get SP position 
-                            Message.Add("21 4B");// get SP config
-                            CommunicationResult iResults = _ZENRIRIX_IPclient.SendRequest(null, Message);
-                            // send a callback of the write event
-                            iWorker.ReportProgress(SendWriteEvent, iResults);
-                            WriteDataRequested.Reset();
-                        }
-                        else
-                        {
-                            System.Collections.Generic.List<string> Message = new System.Collections.Generic.List<string>();
-                            Message.Add("21 0B");//get SP position 
-                            Message.Add("21 3E");// get SensoTop 
-                            CommunicationResult iResults = _ZENRIRIX_IPclient.DataPoll(null, Message);
-                            // send a callback of the poll event
-                            iWorker.ReportProgress(SendPollEvent, iResults);
+                            Logger logError = new Logger();
+                            logError.Log(ex);
                         }
                         // This fixed pause sets the poll rate and also delays how soon a new read,
                         // write or stop request is noticed.

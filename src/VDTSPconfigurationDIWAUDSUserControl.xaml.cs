@@ -548,46 +548,54 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        comm.StartCommunication();
-
-                        // Only one job runs per cycle: a pending read takes priority over a
-                        // pending write, and polling happens only when neither is pending.
-                        if (ReadDataRequested.IsSet)
+                        try
                         {
-                            List<String> RequestList = new List<string>();
-                            RequestList.Add("22 20 0B");
-                            RequestList.Add("22 21 0B");
-                            RequestList.Add("22 22 0B");
-                            RequestList.Add("22 23 0B");
+                            comm.StartCommunication();
 
-                            CommunicationResult tempResult = comm.SendRequest(worker, RequestList);
-                            // ReportProgress runs the ProgressChanged handler on the thread that
-                            // created the worker. The control's handlers reach their WPF elements
-                            // through this path.
-                            worker.ReportProgress(SendReadEvent, tempResult);
-                            // The flag is reset only after the answer has been reported. Any
-                            // ReadData call made while this read was running is absorbed by this
-                            // reset and produces no second read.
-                            ReadDataRequested.Reset();
+                            // Only one job runs per cycle: a pending read takes priority over a
+                            // pending write, and polling happens only when neither is pending.
+                            if (ReadDataRequested.IsSet)
+                            {
+                                List<String> RequestList = new List<string>();
+                                RequestList.Add("22 20 0B");
+                                RequestList.Add("22 21 0B");
+                                RequestList.Add("22 22 0B");
+                                RequestList.Add("22 23 0B");
+
+                                CommunicationResult tempResult = comm.SendRequest(worker, RequestList);
+                                // ReportProgress runs the ProgressChanged handler on the thread that
+                                // created the worker. The control's handlers reach their WPF elements
+                                // through this path.
+                                worker.ReportProgress(SendReadEvent, tempResult);
+                                // The flag is reset only after the answer has been reported. Any
+                                // ReadData call made while this read was running is absorbed by this
+                                // reset and produces no second read.
+                                ReadDataRequested.Reset();
+                            }
+
+                            else if (WriteDataRequested.IsSet)
+                            {
+                                List<String> RequestList = new List<string>();
+                                RequestList.Add(WriteDataRequest);
+                                RequestList.Add("22 20 0B");
+
+                                CommunicationResult tempResult = comm.SendRequest(null, RequestList);
+                                worker.ReportProgress(SendWriteEvent, tempResult);
+                                WriteDataRequested.Reset();
+                            }
+                            else
+                            {
+                                List<String> RequestList = new List<string>();
+                                RequestList.Add("22 20 0B");
+
+                                CommunicationResult tempResult = comm.DataPoll(null, RequestList);
+                                worker.ReportProgress(SendPollEvent, tempResult);
+                            }
                         }
-
-                        else if (WriteDataRequested.IsSet)
+                        catch (Exception ex)
                         {
-                            List<String> RequestList = new List<string>();
-                            RequestList.Add(WriteDataRequest);
-                            RequestList.Add("22 20 0B");
-
-                            CommunicationResult tempResult = comm.SendRequest(null, RequestList);
-                            worker.ReportProgress(SendWriteEvent, tempResult);
-                            WriteDataRequested.Reset();
-                        }
-                        else
-                        {
-                            List<String> RequestList = new List<string>();
-                            RequestList.Add("22 20 0B");
-
-                            CommunicationResult tempResult = comm.DataPoll(null, RequestList);
-                            worker.ReportProgress(SendPollEvent, tempResult);
+                            Logger LoggerInstance = new Logger();
+                            LoggerInstance.Log(ex);
                         }
                         // This sets the loop cadence to roughly 2 s plus the communication time. A
                         // stop, read or write request can therefore wait up to one full cycle

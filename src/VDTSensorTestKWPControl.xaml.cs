@@ -173,17 +173,25 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        CommunicationResult result = communicate.DataPoll(null, MesswertFensterRequest);
+                        try
+                        {
+                            CommunicationResult result = communicate.DataPoll(null, MesswertFensterRequest);
 
-                        Thread.Sleep(10);
+                            Thread.Sleep(10);
 
-                        MeasurementWindow_KWP1_EventArgs MeasurementData = CheckMeasurementResult(result);
+                            MeasurementWindow_KWP1_EventArgs MeasurementData = CheckMeasurementResult(result);
 
-                        Thread.Sleep(10);
+                            Thread.Sleep(10);
 
-                        // ProgressChanged is marshalled through the synchronization context
-                        // captured by RunWorkerAsync. It does not run on this worker thread.
-                        worker.ReportProgress(10, MeasurementData);
+                            // ProgressChanged is marshalled through the synchronization context
+                            // captured by RunWorkerAsync. It does not run on this worker thread.
+                            worker.ReportProgress(10, MeasurementData);
+                        }
+                        catch (Exception exp)
+                        {
+                            VDT.BasicApplicationLayer.IO.Logging.Logger lgrExp = new VDT.BasicApplicationLayer.IO.Logging.Logger();
+                            lgrExp.Log(exp);
+                        }
                         Thread.Sleep(MeasurementFrameRate);
                     }
                 } while (EndlessRun == true);

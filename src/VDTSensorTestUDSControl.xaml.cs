@@ -138,15 +138,23 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        CommunicationResult _resp = objCommunication.DataPoll(null, MesswertFensterRequest);
-                        Thread.Sleep(10);
+                        try
+                        {
+                            CommunicationResult _resp = objCommunication.DataPoll(null, MesswertFensterRequest);
+                            Thread.Sleep(10);
 
-                        MeasurementWindow_UDS_EventArgs _measurementWindowEventArg = CheckMeasurementResult(_resp);
-                        Thread.Sleep(10);
+                            MeasurementWindow_UDS_EventArgs _measurementWindowEventArg = CheckMeasurementResult(_resp);
+                            Thread.Sleep(10);
 
-                        // The percentage value is not read anywhere; only the UserState carries
-                        // data.
-                        _sender.ReportProgress(10, _measurementWindowEventArg);
+                            // The percentage value is not read anywhere; only the UserState carries
+                            // data.
+                            _sender.ReportProgress(10, _measurementWindowEventArg);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger L = new Logger();
+                            L.Log(ex);
+                        }
                         Thread.Sleep(MeasurementFrameRate);
                     }
                 }

@@ -155,15 +155,23 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        //----------------
-                        VDT.ApplicationFramework.CommunicationLayer.CommunicationResult result = objCommunication.DataPoll(null, MesswertFensterRequest);
-                        Thread.Sleep(10);
-                        //----------------
-                        MeasurementWindow_KWP1_EventArgs threadResults = CheckMeasurementResult(result);
-                        Thread.Sleep(10);
-                        //----------------
-                        bw.ReportProgress(10, threadResults);
-                        //----------------
+                        try
+                        {
+                            //----------------
+                            VDT.ApplicationFramework.CommunicationLayer.CommunicationResult result = objCommunication.DataPoll(null, MesswertFensterRequest);
+                            Thread.Sleep(10);
+                            //----------------
+                            MeasurementWindow_KWP1_EventArgs threadResults = CheckMeasurementResult(result);
+                            Thread.Sleep(10);
+                            //----------------
+                            bw.ReportProgress(10, threadResults);
+                            //----------------
+                        }
+                        catch (Exception ex)
+                        {
+                            VDT.BasicApplicationLayer.IO.Logging.Logger LocalLogger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
+                            LocalLogger.Log(ex);
+                        }
                         Thread.Sleep(MeasurementFrameRate);
                     }
                 }
