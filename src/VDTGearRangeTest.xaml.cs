@@ -112,6 +112,7 @@ namespace CallaRel.Pages
                     // repeated Started events for the same ECU leave it untouched.
                     if (this.objLastConnectedECU == null || this.objLastConnectedECU != objGlobalDPLink.CommunicationEcuInformation)
                     {
+                        this.StopCommunicationLayer();
                         this.FunctionsGrid.Children.Clear();
 
                         // Protocol and project type together decide which panel fits; any other
@@ -212,6 +213,7 @@ namespace CallaRel.Pages
             try
             {
                 this.StopCommunicationLayer();
+                this.objLastConnectedECU = null;
                 this.ComCheckerRow.Height = new GridLength(30);
                 this.PressButtons.Text = "";
                 this.FunctionsGrid.Children.Clear();
