@@ -865,7 +865,14 @@ namespace CallaRel.Pages
         /// <param name="e"></param>
         private void SearchResultsList_PreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            NavigateToSelection();
+            // The selection changes only after this preview event, so the entry under the mouse is
+            // selected here first. Clicks outside any entry do nothing.
+            ListBoxItem clickedItem = ItemsControl.ContainerFromElement(SearchResultsListBox, e.OriginalSource as DependencyObject) as ListBoxItem;
+            if (clickedItem != null)
+            {
+                SearchResultsListBox.SelectedItem = clickedItem.Content;
+                NavigateToSelection();
+            }
 
         }
 
