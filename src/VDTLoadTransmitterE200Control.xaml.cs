@@ -50,6 +50,16 @@ namespace CallaRel.Pages
 		private static VDTLoadTransmitterE200Control.MonitorStateMachine internalStateMachine = null;
 
 		/// <summary>
+		/// number of currently loaded instances that use the shared state machine
+		/// </summary>
+		private static int loadedInstanceCount = 0;
+
+		/// <summary>
+		/// true while this instance is counted in loadedInstanceCount
+		/// </summary>
+		private bool isCountedLoaded = false;
+
+		/// <summary>
 		/// constructor
 		/// </summary>
 		public VDTLoadTransmitterE200Control()
@@ -66,8 +76,8 @@ namespace CallaRel.Pages
 				{
 					internalStateMachine = new VDTLoadTransmitterE200Control.MonitorStateMachine();
 				}
-				// Each construction adds another handler to the shared machine. Handlers are never
-				// removed, so an older control that is still alive keeps receiving events.
+				// Each construction adds another handler to the shared machine. Handlers are removed
+				// only when a control is unloaded.
 				internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
 			}
 			catch (Exception ex)
@@ -94,6 +104,18 @@ namespace CallaRel.Pages
 
 			//get the msg texts
 			GetMessageTexts();
+
+			if (!isCountedLoaded)
+			{
+				isCountedLoaded = true;
+				loadedInstanceCount++;
+			}
+			if (internalStateMachine == null)
+			{
+				internalStateMachine = new VDTLoadTransmitterE200Control.MonitorStateMachine();
+			}
+			internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+			internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
 		}
 
 		/// <summary>
@@ -106,7 +128,20 @@ namespace CallaRel.Pages
 		/// <param name="e"></param>
 		private void UserControl_Unloaded(object sender, RoutedEventArgs e)
 		{
-			StopInternalStateMachine();
+			if (internalStateMachine != null)
+			{
+				internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+			}
+			if (isCountedLoaded)
+			{
+				isCountedLoaded = false;
+				loadedInstanceCount--;
+			}
+			if (loadedInstanceCount <= 0)
+			{
+				loadedInstanceCount = 0;
+				StopInternalStateMachine();
+			}
 		}
 
 		/// <summary>
