@@ -236,6 +236,7 @@ namespace CallaRel.Pages
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            StopSingleTestRequested.Set();
         }
 
         #endregion
@@ -296,7 +297,7 @@ namespace CallaRel.Pages
         #region Read-Data-Thread
         /// <summary>
         /// Sets both stop flags so that running workers end. It hides the relay and button rows,
-        /// clears all relay data and messages, and frees the single-test and auto-test locks. The
+        /// clears all relay data and messages, and frees the single-test and auto-test locks of idle workers. The
         /// init lock is left as it is.
         /// </summary>
         public void ResetTest()
@@ -326,13 +327,19 @@ namespace CallaRel.Pages
 
             MessageTicker.Clear();
 
-            // The locks are freed directly here, so a new test can start before a still-running
-            // worker reaches its completion handler.
+            // A lock is freed here only when its worker is not running; otherwise the worker's
+            // completion handler frees it.
             BackgroundWorkerIsBusy LockObject_Single = Resources["BackgroundWorkerSingleTestLock"] as BackgroundWorkerIsBusy;
-            LockObject_Single.IsFree = true;
+            if (SingleTestWorker == null || !SingleTestWorker.IsBusy)
+            {
+                LockObject_Single.IsFree = true;
+            }
 
             BackgroundWorkerIsBusy LockObject_Auto = Resources["BackgroundWorkerAutoTestLock"] as BackgroundWorkerIsBusy;
-            LockObject_Auto.IsFree = true;
+            if (AutoTestWorker == null || !AutoTestWorker.IsBusy)
+            {
+                LockObject_Auto.IsFree = true;
+            }
         }
 
 
@@ -762,6 +769,9 @@ namespace CallaRel.Pages
                 SingleTestRequest = "04 " + sender.TestRequest;
                 ActualSingleTestRelay = sender;
                 MessageTicker.Clear();
+                // The stop flag is reset here on the UI thread, before the worker starts, so a
+                // stop set right after the start is not lost.
+                StopSingleTestRequested.Reset();
                 SingleTestWorker.RunWorkerAsync();
             }
             else
@@ -883,9 +893,6 @@ namespace CallaRel.Pages
             VDT.ApplicationFramework.CommunicationLayer.Communication comm = null;
             comm = new VDT.ApplicationFramework.CommunicationLayer.Communication();
             BackgroundWorker BGW = sender as BackgroundWorker;
-            // The stop flag is cleared on the worker thread when the test starts. A stop set
-            // before this point, for example by ResetTest, is lost for this run.
-            StopSingleTestRequested.Reset();
 
             // The deactivation request "04 00" is sent before any relay is driven. The relay
             // command is only sent if CheckDeactivateActors confirms that reply.
