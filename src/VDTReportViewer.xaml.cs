@@ -25,11 +25,13 @@ namespace CallaRel.Pages
          get { return (ReportResult)this.GetValue(ReportProperty); }
          set
          {
+            // OnReportChanged shows a new report, also when ReportProperty is set directly, as a
+            // binding does. The same report set again, as VDTReporter does once the view has its
+            // layout, raises no change and is shown again here.
+            bool bSameReport = (this.Report == value);
             this.SetValue(ReportProperty, value);
-            // ShowReport runs only when the value is assigned through this CLR setter.
-            // OnReportChanged does nothing, so setting ReportProperty directly, as a binding does,
-            // stores the report without showing it.
-            this.ShowReport();
+            if (bSameReport)
+               this.ShowReport();
          }
       }
 
@@ -57,6 +59,9 @@ namespace CallaRel.Pages
 
       public static void OnReportChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
       {
+         VDTReportViewer theViewer = d as VDTReportViewer;
+         if (theViewer != null)
+            theViewer.ShowReport();
       }
 
       public static void OnNavigationControlAvailableChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -213,6 +218,8 @@ namespace CallaRel.Pages
       {
          try
          {
+            bool bReportShown = false;
+
             // Make sure the Navigationcontrol is NOT available since it will created only if multiple ecu's are listed
             this.NavigationControlAvailable = false;
 
@@ -248,6 +255,7 @@ namespace CallaRel.Pages
                                     this.TheReportBrowserFrame.Navigate(this.theBrowser);
                                     this.theBrowser.Navigate(theEcu.ReportFilename);
 
+                                    bReportShown = true;
                                     bBreak = true;
                                     break;
                                  }
@@ -264,7 +272,7 @@ namespace CallaRel.Pages
             }
 
             // In case of no report show the empty browser
-            if (this.theBrowser == null)
+            if (this.theBrowser == null || !bReportShown)
                this.theBrowser = new VDTBrowser();
 
             // This runs in every case, including after a report was opened above. With no usable
