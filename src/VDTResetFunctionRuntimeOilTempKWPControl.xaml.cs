@@ -352,14 +352,19 @@ namespace CallaRel.Pages
                     int m = l / 200;
                     for (int i = 0; i < m; i++)
                     {
-                        // A chunk whose read fails is left out of the buffer without notice, which
-                        // shifts every later word offset.
+                        // A chunk whose read fails ends the reset with an error, since a missing
+                        // chunk would shift every later word offset.
                         Result = communication.DataPoll(worker, "23 " + Int32ToHexStringAdr(k + (i * 200)) + " C8");
                         if (Result.ResultState >= 0)
                         {
                             // Substring(2) drops the first two hex characters, which is the first
                             // byte of each reply, so only the data bytes are kept.
                             sb.Append(" " + Result.Result.Substring(2));
+                        }
+                        else
+                        {
+                            e.Result = ResetResult.IFMError;
+                            return;
                         }
                     }
 
@@ -441,16 +446,15 @@ namespace CallaRel.Pages
                             {
                                 if (Count == 0)
                                 {
-                                    // Each word is written as Setvalue (0) in 8 little-endian
-                                    // bytes, but the length byte counts 4 bytes per word.
-                                    // Converter decides how that value is rendered.
+                                    // Each word is written as Setvalue (0) in 4 little-endian
+                                    // bytes, matching the length byte that counts 4 bytes per word.
                                     ServiceString = "3d " + Int32ToHexStringAdr(rtR.StartAdr + (j * 4));
-                                    AdrBuffer = Converter.int2HexWithSpaceSeperator(Setvalue, 8, Endian.littleendian);
+                                    AdrBuffer = Converter.int2HexWithSpaceSeperator(Setvalue, 4, Endian.littleendian);
                                     Count++;
                                 }
                                 else if (Count > 0 && Count < BlockLength)
                                 {
-                                    AdrBuffer = AdrBuffer + " " + Converter.int2HexWithSpaceSeperator(Setvalue, 8, Endian.littleendian);
+                                    AdrBuffer = AdrBuffer + " " + Converter.int2HexWithSpaceSeperator(Setvalue, 4, Endian.littleendian);
                                     Count++;
 
                                     if (Count == BlockLength)
