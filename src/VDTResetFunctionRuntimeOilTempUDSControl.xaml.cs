@@ -329,6 +329,12 @@ namespace CallaRel.Pages
                             // copy answer to our char-array in a sense of only copy data part
                             RAMdata.Append(" " + result.Result.Substring(2));
                         }
+                        else
+                        {
+                            // A missing block would shift every later entry offset.
+                            e.Result = VDTResetFunctionRuntimeOilTempUDSControl.ResetResult.IFMError;
+                            return;
+                        }
                     }
                     // Rest of part athe end
                     int i_Rest = infolen - (iMaxIterations * c_MaxResultLength);
@@ -412,12 +418,12 @@ namespace CallaRel.Pages
                                     // three-byte address. The byte count and the data words are
                                     // appended once the chunk is complete.
                                     strReq = "3d 13 " + Int32ToHexStringAdr(myResetRuntimeField.StartAdr + (i * 4));
-                                    strWords = Converter.int2HexWithSpaceSeperator(iFill, 8, Endian.LittleEndian);
+                                    strWords = Converter.int2HexWithSpaceSeperator(iFill, 4, Endian.LittleEndian);
                                     iIt++;
                                 }
                                 else if ((iIt > 0) && (iIt < iMaxElements))
                                 {
-                                    strWords = strWords + " " + Converter.int2HexWithSpaceSeperator(iFill, 8, Endian.LittleEndian);
+                                    strWords = strWords + " " + Converter.int2HexWithSpaceSeperator(iFill, 4, Endian.LittleEndian);
                                     iIt++;
                                     if (iIt == iMaxElements)
                                     {
