@@ -126,9 +126,10 @@ namespace CallaRel.Pages
                objGlobalDPLink.CommunicationState == ApplicationFramework.CommunicationLayer.CommunicationState.DisConnected)
             {
                 this.ComChecker.Text = this.TXTComNotStarted;
-                // The ECU is not cleared here, so reconnecting the same information object without
-                // a new instance would leave the panel empty.
+                // The ECU is cleared too, so reconnecting the same information object builds the
+                // panel again.
                 this.ThePanel.Children.Clear();
+                this.objLastConnectedECU = null;
             }
             else if (objGlobalDPLink.CommunicationState == ApplicationFramework.CommunicationLayer.CommunicationState.OnLine ||
                      objGlobalDPLink.CommunicationState == ApplicationFramework.CommunicationLayer.CommunicationState.Password)
@@ -176,8 +177,9 @@ namespace CallaRel.Pages
                 DiagnosticLayer.ResetFunctions.ResetFunctionDefinition objAdaptSelected = null;
                 DiagnosticLayer.ResetFunctions.ResetFunctionDefinition objSlipSelected = null;
 
-                // Assumes the definition loaded; when LoadResetFunctionsDefinition found none,
-                // theDefinition is null and this loop throws.
+                // When LoadResetFunctionsDefinition found no definition, theDefinition is null
+                // and this loop is skipped.
+                if (this.theDefinition != null)
                 foreach (DiagnosticLayer.ResetFunctions.ResetFunctionDefinition itemDefinition in this.theDefinition.FunctionsList)
                 {
                     if (objGlobalDPLink.CommunicationEcuInformation.Protokoll == DiagnosticLayer.Defines.ComProtocolTyp.KWP1281)
