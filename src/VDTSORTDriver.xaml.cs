@@ -239,6 +239,7 @@ namespace CallaRel.Pages
                 ComCheckerRow.Height = new GridLength(30);
 
                 FunctionsGrid.Children.Clear();
+                objLastConnectedECU = null;
             }
             catch (Exception ex)
             {
