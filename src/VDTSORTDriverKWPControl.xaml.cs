@@ -125,8 +125,15 @@ namespace CallaRel.Pages
                 // is reset.
                 do
                 {
-                    // Kommunikation wiederherstellen wenn nicht mehr aktiv
-                    objCommu.StartCommunication();
+                    try
+                    {
+                        // Kommunikation wiederherstellen wenn nicht mehr aktiv
+                        objCommu.StartCommunication();
+                    }
+                    catch (Exception ex)
+                    {
+                        new Logger().Log(ex);
+                    }
                     // Endlosschleife verlassen wenn gefordert
                     if (StopMachineRequested.IsSet)
                     {
@@ -253,12 +260,12 @@ namespace CallaRel.Pages
                     }
                     else if (StartSP5Requested.IsSet)
                     {
-                        // This call is outside the try block, so an exception from SendRequest
-                        // here would leave the DoWork loop instead of being logged.
-                        objResult = objCommu.SendRequest(null, RequestSP5Start);
+                        // This call is inside the try block, so an exception from SendRequest
+                        // here is logged instead of leaving the DoWork loop.
                         BackgroundWorker objWorker = sender as BackgroundWorker;
                         try
                         {
+                            objResult = objCommu.SendRequest(null, RequestSP5Start);
 	                        if (objResult.ResultState >= (int)var_code_result.POSITIVE || objResult.ResultState == (int)var_code_result.OBDII_NORESPONSE)
 		                    {
 			                    // Result is lower-cased before the comparison. Responses are
@@ -288,10 +295,10 @@ namespace CallaRel.Pages
                     }
                     else if (StopSP5Requested.IsSet)
                     {
-                        objResult = objCommu.SendRequest(null, RequestSP5Stop);
                         BackgroundWorker objWorker = sender as BackgroundWorker;
                         try
                         {
+                            objResult = objCommu.SendRequest(null, RequestSP5Stop);
 	                        if (objResult.ResultState >= (int)var_code_result.POSITIVE || objResult.ResultState == (int)var_code_result.OBDII_NORESPONSE)
 		                    {
 		                        if (objResult.Result.Substring(0, 5).ToLower() == "72 23")
@@ -318,10 +325,10 @@ namespace CallaRel.Pages
                     }
                     else if (StartAutomatRequested.IsSet)
                     {
-                        objResult = objCommu.SendRequest(null, RequestAutomatStart);
                         BackgroundWorker objWorker = sender as BackgroundWorker;
                         try
                         {
+                            objResult = objCommu.SendRequest(null, RequestAutomatStart);
 	                        if (objResult.ResultState >= (int)var_code_result.POSITIVE || objResult.ResultState == (int)var_code_result.OBDII_NORESPONSE)
 		                    {
 		                        if (objResult.Result.Substring(0, 5).ToLower() == "71 24")
@@ -348,10 +355,10 @@ namespace CallaRel.Pages
                     }
                     else if (StopAutomatRequested.IsSet)
                     {
-                        objResult = objCommu.SendRequest(null, RequestAutomatStop);
                         BackgroundWorker objWorker = sender as BackgroundWorker;
                         try
                         {
+                            objResult = objCommu.SendRequest(null, RequestAutomatStop);
                         	if (objResult.ResultState >= (int)var_code_result.POSITIVE || objResult.ResultState == (int)var_code_result.OBDII_NORESPONSE)
 	                        {
 	                            if (objResult.Result.Substring(0, 5).ToLower() == "72 24")
@@ -378,6 +385,8 @@ namespace CallaRel.Pages
                     }
                     else
                     {
+                        try
+                        {
                         #region Request F0
                         // F0 and F1 are polled back to back, and each result is reported
                         // separately, so the page receives two updates per pass.
@@ -393,6 +402,12 @@ namespace CallaRel.Pages
                         LastMeasurementWindowResult = objResult.Result;
                         objWorker.ReportProgress(SendPollEventF1, objResult);
                         #endregion
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger objLogger = new Logger();
+                            objLogger.Log(ex);
+                        }
                     }
                     // System einkurz ausruhen lassen, sonst Problem seriell
                     Thread.Sleep(80);
