@@ -68,8 +68,8 @@ namespace CallaRel.Pages
 
         /// <summary>
         /// One machine is shared by every instance of the page. Each constructor adds its handlers
-        /// to it, and Unloaded stops it and clears the field, so the next constructed page starts a
-        /// fresh worker.
+        /// to it, and Unloaded stops it and clears the field, so the next constructed page or
+        /// the next Loaded starts a fresh worker.
         /// </summary>
         private static SPstatemachine internalStateMachine = null;
 
@@ -99,6 +99,14 @@ namespace CallaRel.Pages
             ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = false;
             MessageTicker.Clear();
             MessageTicker.NewMessage(TXTread_StartRead, StateIcons.Run);
+            // An earlier Unloaded stopped and cleared the machine; create it again.
+            if (internalStateMachine == null)
+            {
+                internalStateMachine = new SPstatemachine();
+                internalStateMachine.event_ReadSPDataEventHandler += new ReadSPDataEventHandler(internalStateMachine_event_ReadSPDataEventHandler);
+                internalStateMachine.event_ReadPUpositionEventHandler += new ReadPUpositionEventHandler(internalStateMachine_event_ReadPUpositionEventHandler);
+                internalStateMachine.event_WriteSPDataEventHandler += new WriteSPDataEventHandler(internalStateMachine_event_WriteSPDataEventHandler);
+            }
             internalStateMachine.ReadData();
         }
 
