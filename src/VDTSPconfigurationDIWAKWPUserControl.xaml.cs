@@ -89,6 +89,15 @@ namespace CallaRel.Pages
             // check user right
             CheckUserLevel();
 
+            // create new state machine again, if it was stopped on unload
+            if (internalStateMachine == null)
+            {
+                internalStateMachine = new SPstatemachine();
+                internalStateMachine.event_PollDataEventHandler += new PollDataEventHandler(internalStateMachine_event_PollDataEventHandler);
+                internalStateMachine.event_ReadDataEventHandler += new ReadDataEventHandler(internalStateMachine_event_ReadDataEventHandler);
+                internalStateMachine.event_WriteDataEventHandler += new WriteDataEventHandler(internalStateMachine_event_WriteDataEventHandler);
+            }
+
             //start reading data
             ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = false;
             MessageTicker.Clear();
@@ -146,8 +155,8 @@ namespace CallaRel.Pages
         /// </remarks>
         private void WriteSPData_Unloaded(object sender, RoutedEventArgs e)
         {
-            // After this the static machine is null. Clicking Read or Write before a new instance
-            // of the control is constructed would call through a null reference.
+            // After this the static machine is null until the control is loaded again, which
+            // creates a new machine.
             StopInternalStateMachine();
         }
 
