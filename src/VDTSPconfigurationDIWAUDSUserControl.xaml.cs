@@ -76,6 +76,14 @@ namespace CallaRel.Pages
             ((BackgroundWorkerIsBusy)this.Resources["BackgroundWorkerLock"]).IsFree = false;                //Don't allow next BackgroundWorker
             MessageTicker.Clear();
             MessageTicker.NewMessage(TXTread_StartRead, ZenririxDiagnosticThemes.StateIcons.Yellow);
+            // An earlier Unloaded stopped and cleared the machine; create it again.
+            if (internalStateMachine == null)
+            {
+                internalStateMachine = new SPstatemachine();
+                internalStateMachine.event_PollDataEventHandler += new PollDataEventHandler(internalStateMachine_event_PollDataEventHandler);
+                internalStateMachine.event_ReadDataEventHandler += new ReadDataEventHandler(internalStateMachine_event_ReadDataEventHandler);
+                internalStateMachine.event_WriteDataEventHandler += new WriteDataEventHandler(internalStateMachine_event_WriteDataEventHandler);
+            }
             internalStateMachine.ReadData();
         }
 
@@ -85,9 +93,8 @@ namespace CallaRel.Pages
         }
 
         /// <summary>
-        /// After this call the field is null. ReadSPconfig_Click, WriteSPData_Click and
-        /// UserControl_Loaded all use it without a null check, so they depend on the constructor
-        /// having run again first.
+        /// After this call the field is null until UserControl_Loaded creates a new machine.
+        /// ReadSPconfig_Click and WriteSPData_Click run only while the control is loaded.
         /// </summary>
         public void StopInternalStateMachine()
         {
@@ -134,8 +141,8 @@ namespace CallaRel.Pages
 
         /// <summary>
         /// The field is static, so every instance of this control shares one machine. Unloading any
-        /// instance stops that machine and clears the field, and the next constructor call creates
-        /// a fresh one.
+        /// instance stops that machine and clears the field, and the next constructor call or
+        /// Loaded creates a fresh one.
         /// </summary>
         private static SPstatemachine internalStateMachine = null;
 
