@@ -102,6 +102,7 @@ namespace CallaRel.Pages
             {
                 ComChecker.Text = TXTComNotStarted;
                 this.HideSPControl();
+                this.objLastConnectedECU = null;
             }
             else if (objGlobalDPLink.CommunicationState == CommunicationState.Connected)
             {
@@ -110,10 +111,9 @@ namespace CallaRel.Pages
                 // leave the running panel untouched.
                 if (null == this.objLastConnectedECU || this.objLastConnectedECU != objGlobalDPLink.CommunicationEcuInformation)
                 {
-                    // Only removes the old panel from the grid. Its state machine is not stopped
-                    // here, and the old field is overwritten only when a panel of the same kind is
-                    // created.
-                    this.FunctionsGrid.Children.Clear();
+                    // Removes the old panel from the grid and stops its state machine before a
+                    // new panel is created.
+                    this.HideSPControl();
                     // E300
                     if (objGlobalDPLink.CommunicationEcuInformation.Protokoll == ComProtocolTyp.KWP)
                     {
