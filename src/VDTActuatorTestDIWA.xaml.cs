@@ -66,6 +66,7 @@ namespace CallaRel.Pages
         /// </summary>
         private void NavigationService_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
+            this.NavigationService.Navigating -= new System.Windows.Navigation.NavigatingCancelEventHandler(this.NavigationService_Navigating);
             if (this.TheControlKWP != null)
             {
                 this.TheControlKWP.ResetTest();

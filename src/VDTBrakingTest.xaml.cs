@@ -56,8 +56,7 @@ namespace CallaRel.Pages
                 VDTPage.objGlobalDPLink.HelpPage = this.HelpPage;
 
                 // Navigating fires before the page leaves, so the test is stopped even if Unloaded
-                // comes late; this handler is not detached in Unloaded, so a repeated load adds it
-                // again.
+                // comes late; the handler detaches itself then, and a repeated load adds it again.
                 this.NavigationService.Navigating += this.NavigationService_Navigating;
                 VDTPage.objGlobalDPLink.CommunicationChanged += this.objGlobalDPLink_CommunicationChanged;
 
@@ -95,6 +94,7 @@ namespace CallaRel.Pages
 
         private void NavigationService_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
+            this.NavigationService.Navigating -= this.NavigationService_Navigating;
             this.StopCommunicationLayer();
         }
 

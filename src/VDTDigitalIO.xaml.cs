@@ -118,6 +118,7 @@ namespace CallaRel.Pages
 
         private void NavigationService_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
+            this.NavigationService.Navigating -= new System.Windows.Navigation.NavigatingCancelEventHandler(NavigationService_Navigating);
             StopCommunicationLayer();
         }
 

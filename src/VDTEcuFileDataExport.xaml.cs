@@ -389,6 +389,7 @@ namespace CallaRel.Pages
 
         private void NavigationService_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
+            NavigationService.Navigating -= new NavigatingCancelEventHandler(NavigationService_Navigating);
             if (ExportWorker != null)
             {
                 // CancelAsync only sets CancellationPending. The scan checks it, and the export

@@ -87,6 +87,7 @@ namespace CallaRel.Pages
 
         private void NavigationService_Navigating(object sender, NavigatingCancelEventArgs e)
         {
+            this.NavigationService.Navigating -= NavigationService_Navigating;
             this.StopCom();
         }
 

@@ -53,7 +53,7 @@ namespace CallaRel.Pages
             GetMessageTexts();
 
             VDTPage.objGlobalDPLink.WindowTitle = objAppInfo.ApplicationName + " - " + this.Title;
-            // This handler is never removed, so each load of the page adds another subscription.
+            // The handler detaches itself when the page is left, so each load adds it once.
             this.NavigationService.Navigating += new NavigatingCancelEventHandler(NavigationService_Navigating);
             // Removed again in Unloaded; without that the shared link would keep calling into a
             // page that is no longer shown.
@@ -117,6 +117,7 @@ namespace CallaRel.Pages
         /// <param name="e">The <see cref="System.Windows.Navigation.NavigatingCancelEventArgs"/> instance containing the event data.</param>
         void NavigationService_Navigating(object sender, NavigatingCancelEventArgs e)
         {
+            this.NavigationService.Navigating -= new NavigatingCancelEventHandler(NavigationService_Navigating);
             if (TheControl != null)
                 TheControl.ResetControl();
         }

@@ -69,6 +69,7 @@ namespace CallaRel.Pages
 
         private void NavigationService_Navigating(object sender, NavigatingCancelEventArgs e)
         {
+            this.NavigationService.Navigating -= new NavigatingCancelEventHandler(NavigationService_Navigating);
             this.StopCommunicationLayer();
         }
         

@@ -239,6 +239,7 @@ namespace CallaRel.Pages
         /// <param name="e">The <see cref="System.Windows.Navigation.NavigatingCancelEventArgs"/> instance containing the event data.</param>
         private void NavigationService_Navigating(object sender, NavigatingCancelEventArgs e)
         {
+            this.NavigationService.Navigating -= this.NavigationService_Navigating;
             // Any navigation away first resets the relay test so that outputs are not left active.
             if (this.TheControlE200 != null)
                 this.TheControlE200.ResetTest();

@@ -57,8 +57,7 @@ namespace CallaRel.Pages
                 GetMessageTexts();
                 
                 objGlobalDPLink.WindowTitle = objAppInfo.ApplicationName + " - " + Title;
-                // This handler is not removed in Unloaded, so each load adds another subscription
-                // to Navigating.
+                // The handler detaches itself when the page is left, so each load adds it once.
                 NavigationService.Navigating += new NavigatingCancelEventHandler(NavigationService_Navigating);
                 objGlobalDPLink.CommunicationChanged += new RoutedEventHandler(objGlobalDPLink_CommunicationChanged);
 
@@ -94,6 +93,7 @@ namespace CallaRel.Pages
 
         private void NavigationService_Navigating(object sender, NavigatingCancelEventArgs e)
         {
+            NavigationService.Navigating -= new NavigatingCancelEventHandler(NavigationService_Navigating);
             StopCommunicationLayer();
         }
 

@@ -48,8 +48,7 @@ namespace CallaRel.Pages
             TheControlE200 = null;
             GetMessageTexts();
             objGlobalDPLink.WindowTitle = objAppInfo.ApplicationName + " - " + Title;
-            // This Navigating handler is never removed in Unloaded, so each load adds another
-            // subscription to the same NavigationService.
+            // The handler detaches itself when the page is left, so each load adds it once.
             NavigationService.Navigating += new System.Windows.Navigation.NavigatingCancelEventHandler(NavigationService_Navigating);
             objGlobalDPLink.CommunicationChanged += new RoutedEventHandler(objGlobalDPLink_CommunicationChanged);
             // Runs once right away, because CommunicationChanged only reports later changes and
@@ -65,6 +64,7 @@ namespace CallaRel.Pages
         /// </summary>
         private void NavigationService_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
+            NavigationService.Navigating -= new System.Windows.Navigation.NavigatingCancelEventHandler(NavigationService_Navigating);
             if (null != this.TheControlE300KWP)
             {
                 this.TheControlE300KWP.StopInternalStateMachine();

@@ -22,6 +22,7 @@ namespace CallaRel.Pages
         /// link's current ECU information to decide whether the view must be rebuilt.
         /// </summary>
         private ECUinformation objLastConnectedECU;
+        private NavigationService objSubscribedNavigationService;
         private VDTSensorTestE200Control TheControlE200;
         private VDTSensorTestKWPControl TheControlKWP;
         private VDTSensorTestUDSControl TheControlUDS;
@@ -61,7 +62,8 @@ namespace CallaRel.Pages
 
                 // Stopping on Navigating halts polling before the next page appears, rather than
                 // waiting for Unloaded.
-                this.NavigationService.Navigating += new NavigatingCancelEventHandler(NavigationService_Navigating);
+                objSubscribedNavigationService = this.NavigationService;
+                objSubscribedNavigationService.Navigating += new NavigatingCancelEventHandler(NavigationService_Navigating);
                 objGlobalDPLink.CommunicationChanged += new RoutedEventHandler(objGlobalDPLink_CommunicationChanged);
 
                 // Evaluate once immediately, because CommunicationChanged only fires on later
@@ -79,6 +81,11 @@ namespace CallaRel.Pages
             // A new handler instance still unsubscribes here, since delegate removal compares
             // target and method.
             objGlobalDPLink.CommunicationChanged -= new RoutedEventHandler(objGlobalDPLink_CommunicationChanged);
+            if (objSubscribedNavigationService != null)
+            {
+                objSubscribedNavigationService.Navigating -= new NavigatingCancelEventHandler(NavigationService_Navigating);
+                objSubscribedNavigationService = null;
+            }
             this.StopCommunicationLayer();
         }
 
@@ -126,7 +133,9 @@ namespace CallaRel.Pages
                     if (objLastConnectedECU == null
                          || objLastConnectedECU != objGlobalDPLink.CommunicationEcuInformation)
                     {
-                        // Cleared before adding, so FunctionsGrid holds at most one sensor view.
+                        // Cleared before adding, so FunctionsGrid holds at most one sensor view;
+                        // the previous view's state machine is stopped first.
+                        this.StopCommunicationLayer();
                         FunctionsGrid.Children.Clear();
 
                         // ISO14230
@@ -264,6 +273,7 @@ namespace CallaRel.Pages
             try
             {
                 this.StopCommunicationLayer();
+                objLastConnectedECU = null;
                 // Restores the status row that the supported branches collapse to zero height.
                 ComCheckerRow.Height = new GridLength(30);
                 FunctionsGrid.Children.Clear();

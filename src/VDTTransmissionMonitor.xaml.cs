@@ -79,6 +79,7 @@ namespace CallaRel.Pages
 
         private void NavigationService_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
+            NavigationService.Navigating -= new NavigatingCancelEventHandler(NavigationService_Navigating);
             if (TheControlKWP != null)
                 TheControlKWP.StopInternalStateMachine();
             TheControlKWP = null;

@@ -125,6 +125,7 @@ namespace CallaRel.Pages
         /// <param name="e"></param>
         private void NavigationService_Navigating(object sender, NavigatingCancelEventArgs e)
         {
+            this.NavigationService.Navigating -= new NavigatingCancelEventHandler(NavigationService_Navigating);
             StopCommunicationLayer();
         }
 

@@ -539,6 +539,7 @@ namespace CallaRel.PlugIns
 
         void NavigationService_Navigating(object sender, NavigatingCancelEventArgs e)
         {
+            NavigationService.Navigating -= NavigationService_Navigating;
             // The flag is set even when no worker is running. Each export resets it to false
             // before it starts.
             CancledBackgroundTask = true;
