@@ -106,7 +106,11 @@ namespace CallaRel.Pages
             public void StartMachine()
             {
                 StopMachineRequested.Reset();
-                EndlessWorker.RunWorkerAsync();
+                if (!EndlessWorker.IsBusy)
+                {
+                    EndlessRun = true;
+                    EndlessWorker.RunWorkerAsync();
+                }
             }
 
 
