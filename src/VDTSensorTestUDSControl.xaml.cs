@@ -257,13 +257,32 @@ namespace CallaRel.Pages
                 {
                     internalStateMachine = new MonitorStatemachine();
                 }
-                // The handler is never removed, so the machine keeps a reference to every control
-                // that subscribed while it ran.
+                // The handler is removed when the control is unloaded and added again when it is
+                // loaded, so the machine does not keep closed controls.
                 internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+                this.Loaded += new RoutedEventHandler(UserControl_Loaded);
+                this.Unloaded += new RoutedEventHandler(UserControl_Unloaded);
             }
             catch (Exception ex)
             {
                 objLogger.Log(ex);
+            }
+        }
+
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (internalStateMachine != null)
+            {
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            }
+        }
+
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (internalStateMachine != null)
+            {
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
             }
         }
 
