@@ -138,7 +138,7 @@ namespace CallaRel.Pages
         {
             try
             {
-                if (e.Content.GetType() != typeof(CallaRel.Pages.VDTServiceData))
+                if (e.Content == null || e.Content.GetType() != typeof(CallaRel.Pages.VDTServiceData))
                 {
                     // The flag is set by any DataChanged from the control and cleared after a
                     // successful write or save. While it is set, leaving the page needs a Yes from
@@ -837,6 +837,9 @@ namespace CallaRel.Pages
             catch (Exception ex)
             {
                 objLogger.Log(ex);
+                UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                UploadNewsTicker.NewMessage(strTXTWriteSDError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationError;
             }	
         }
 
@@ -1261,8 +1264,9 @@ namespace CallaRel.Pages
 
         public void SaveFullTemplate()
         {
-            // The flag is cleared both before and after, so the Yes/No prompt is not raised during
-            // the dialog and the page counts as saved afterwards, even when the user cancels.
+            // The flag is cleared while the dialog is open, so the Yes/No prompt is not raised
+            // during the dialog, and restored afterwards unless the template was saved.
+            bool bRequestBefore = bSavetyMessageRequested;
             ClearMessageBoxRequest();
             
             String strDirectoryPath = this.TheServiceData.GetFullTemplatesPath();
@@ -1278,14 +1282,18 @@ namespace CallaRel.Pages
                 if (!object.Equals(Path.GetDirectoryName(saveFileDialog.FileName), strDirectoryPath))
                 {
                     System.Windows.MessageBox.Show(strTXTPathNotSupported, "Warning", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    bSavetyMessageRequested = bRequestBefore;
                     SaveFullTemplate();
+                    bRequestBefore = bSavetyMessageRequested;
                 }
                 else
                 {
                     this.TheServiceData.SetFullTemplate(saveFileDialog.FileName);
+                    bRequestBefore = false;
                 }
             }
             ClearMessageBoxRequest();
+            bSavetyMessageRequested = bRequestBefore;
         }
 
 
