@@ -139,9 +139,12 @@ namespace CallaRel.Pages
             GetMessageTexts();
             CheckUserLevel();
             // A fresh data object must exist before the read, because the completion handler
-            // writes into TIMObject.
-            this.TIMObject = new TIM_DIWA_Basic_DataObject();
-            ReadTIMData(false);
+            // writes into TIMObject. While a read is still running, it is left to finish.
+            if (TIMDataReadWorker == null || !TIMDataReadWorker.IsBusy)
+            {
+                this.TIMObject = new TIM_DIWA_Basic_DataObject();
+                ReadTIMData(false);
+            }
         }
 
         private void GetMessageTexts()

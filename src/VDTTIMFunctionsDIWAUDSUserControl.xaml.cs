@@ -136,10 +136,13 @@ namespace CallaRel.Pages
             bBackgroundWorking = false;
             GetMessageTexts();
             CheckUserLevel();
-            // Loaded can fire again when the control is added to a visual tree again. Each time,
-            // the data object is replaced and read anew.
-            TIMObject = new TIM_DIWA_Basic_DataObject();
-            ReadTIMData(false);
+            // Loaded can fire again when the control is added to a visual tree again. Each time no
+            // read is still running, the data object is replaced and read anew.
+            if (TIMDataReadWorker == null || !TIMDataReadWorker.IsBusy)
+            {
+                TIMObject = new TIM_DIWA_Basic_DataObject();
+                ReadTIMData(false);
+            }
         }
 
         private void GetMessageTexts()
