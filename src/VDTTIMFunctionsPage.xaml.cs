@@ -93,17 +93,20 @@ namespace CallaRel.Pages
                 ComChecker.Text = TXTComNotStarted;
                 ThePanel.Children.Clear();
                 TheMenu.Visibility = Visibility.Hidden;
+                HideTIMcontrol();
+                objLastConnectedECU = null;
             }
             else if (objGlobalDPLink.CommunicationState == VDT.ApplicationFramework.CommunicationLayer.CommunicationState.COMMUNICATION_RUNNING)
             {
                 // The control is rebuilt only on the first connection or when the ECU information
-                // object changes; reference inequality decides this, so the same ECU reconnecting
-                // as the same object keeps the existing control.
+                // object changes; reference inequality decides this, so a further running event for
+                // the same object keeps the existing control.
                 if ((objLastConnectedECU == null) || (objLastConnectedECU != objGlobalDPLink.CommunicationEcuInformation))
                 {
                     // ECU-Wechsel oder erste Verbindung
                     ThePanel.Children.Clear();
                     TheMenu.Visibility = Visibility.Hidden;
+                    HideTIMcontrol();
 
                     // KWP2000 accepts TCU with VT3 or VPS3 hardware, and any VSPLIT or VSPLIT3
                     // unit whatever its hardware.
