@@ -135,6 +135,7 @@ namespace CallaRel.Pages
                     // The old monitor view is removed before the new protocol is chosen, so at
                     // most one view is in the grid.
                     FunctionsGrid.Children.Clear();
+                    HideVehicleMonitorControl();
 
                     // KWP2000
                     if (objGlobalDPLink.CommunicationEcuInformation.Protokoll == ComProtocolTyp.KWP2000)
@@ -150,8 +151,8 @@ namespace CallaRel.Pages
                             ComChecker.Text = "";
                             ShowVehicleMonitorControlKWP();
                             // objLastConnectedECU is set only when a monitor is shown. On the "not
-                            // available" paths it stays as it was, so every later Online event
-                            // checks this ECU again.
+                            // available" paths HideVehicleMonitorControl clears it, so every later
+                            // Online event checks this ECU again.
                             objLastConnectedECU = objGlobalDPLink.CommunicationEcuInformation;
                             return;
                         }
@@ -357,6 +358,9 @@ namespace CallaRel.Pages
             if (TheControlUDS != null)
                 TheControlUDS.StopInternalStateMachine();
             TheControlUDS = null;
+
+            // The view is gone, so the same ECU coming back builds it again.
+            objLastConnectedECU = null;
         }
 
 
