@@ -132,15 +132,48 @@ namespace CallaRel.Pages
             // The reason handlers look up texts in the dictionaries filled here. Until Loaded has
             // run, those dictionaries are null.
             this.GetMessageTexts();
+
+            this.AttachInternalStateMachine();
         }
 
         /// <summary>
-        /// On unload the shared machine is stopped and dropped. The next control instance then
-        /// builds a new one.
+        /// On unload this instance leaves the shared machine; the machine is stopped and dropped
+        /// only when no other instance listens to it. The next load then builds a new one.
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (internalStateMachine != null)
+            {
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= internalStateMachine_event_ReadMeasurementWindow_EventHandler;
+                internalStateMachine.event_ProgressStepsDigitalIO_EventHandler -= internalStateMachine_event_ProgressStepsDigitalIO_EventHandler;
+                if (internalStateMachine.HasListeners)
+                {
+                    return;
+                }
+            }
             this.StopInternalStateMachine();
+        }
+
+        /// <summary>
+        /// Creates the shared machine if none exists and makes sure this instance is subscribed once.
+        /// </summary>
+        private void AttachInternalStateMachine()
+        {
+            try
+            {
+                if (internalStateMachine == null)
+                {
+                    internalStateMachine = new MonitorStatemachine();
+                }
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= internalStateMachine_event_ReadMeasurementWindow_EventHandler;
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler += internalStateMachine_event_ReadMeasurementWindow_EventHandler;
+                internalStateMachine.event_ProgressStepsDigitalIO_EventHandler -= internalStateMachine_event_ProgressStepsDigitalIO_EventHandler;
+                internalStateMachine.event_ProgressStepsDigitalIO_EventHandler += internalStateMachine_event_ProgressStepsDigitalIO_EventHandler;
+            }
+            catch (Exception exp2)
+            {
+                objLogger.Log(exp2);
+            }
         }
 
         #endregion "Control Events"
@@ -450,10 +483,13 @@ namespace CallaRel.Pages
 
         private void ReadData_Click(object sender, RoutedEventArgs e)
         {
-            // StartMachine calls RunWorkerAsync. BackgroundWorker throws InvalidOperationException
-            // if the worker is still busy, so this only succeeds after the previous loop has
-            // ended.
-            internalStateMachine.StartMachine();
+            // A machine released by stop or unload is created again here. StartMachine only
+            // calls RunWorkerAsync when the worker is not busy.
+            this.AttachInternalStateMachine();
+            if (internalStateMachine != null)
+            {
+                internalStateMachine.StartMachine();
+            }
         }
 
         private void Stop_Click(object sender, RoutedEventArgs e)
@@ -502,6 +538,12 @@ namespace CallaRel.Pages
             /// <summary>Occurs when [event progress steps digital IO event handler].</summary>
             public event ProgressDigitalIO event_ProgressStepsDigitalIO_EventHandler;
 
+            /// <summary>Gets whether a control still listens to the measurement data.</summary>
+            internal bool HasListeners
+            {
+                get { return event_ReadMeasurementWindow_EventHandler != null; }
+            }
+
             /// <summary>
             /// Initializes a new instance of the <see cref="MonitorStatemachine" /> class.
             /// </summary>
@@ -541,9 +583,12 @@ namespace CallaRel.Pages
             {
                 // Startet den Endlos-Worker für regelmäßigen Werteabgleich von Maschine und EOL
                 StopMachineRequested.Reset();
-                // EndlessRun is not set back to true here. After a stop it is false, so a
-                // restarted DoWork runs the loop body once and then leaves the loop.
-                this.EndlessWorker.RunWorkerAsync();
+                // EndlessRun is set back to true, so a restarted DoWork keeps polling.
+                this.EndlessRun = true;
+                if (!this.EndlessWorker.IsBusy)
+                {
+                    this.EndlessWorker.RunWorkerAsync();
+                }
             }
 
             #region "Hintergrundaufgabe"
@@ -1013,6 +1058,8 @@ namespace CallaRel.Pages
                     }
                     else
                     {
+                        try
+                        {
                         // Request senden und Ergebnisse holen
                         ProgressStepsDigitalIO changeEventArgs = new ProgressStepsDigitalIO();
                         changeEventArgs.ActualState = ProgressStepDigitalIO.readMeasurementWindows;
@@ -1042,6 +1089,11 @@ namespace CallaRel.Pages
                             // Fortschritt neue Daten -> Anzeige angleichen
                             objBackgroundWorker.ReportProgress(10, data);
                         }
+                        }
+                        catch (Exception exp7)
+                        {
+                            new Logger().Log(exp7);
+                        }
                     }
                     // Wait between polls of 550 ms, so one pass takes roughly 570 ms plus the time
                     // the request takes.
@@ -1059,6 +1111,7 @@ namespace CallaRel.Pages
                 string HexValue = "";
                 int count = 0;
                 HexValue = value.ToString("X2");
+                if (HexValue.Length % 2 != 0) HexValue = "0" + HexValue;
                 foreach (char buch in HexValue)
                 {
                     result += buch.ToString();
