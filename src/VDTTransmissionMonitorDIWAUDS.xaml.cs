@@ -248,6 +248,16 @@ namespace CallaRel.Pages
             // Loaded runs, the reason dictionaries are null and a reasons change would throw in
             // ContainsKey.
             this.GetMessageTexts();
+
+            if (internalStateMachine == null)
+            {
+                internalStateMachine = new MonitorStatemachine();
+            }
+
+            internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(this.internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(this.internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            internalStateMachine.event_ProgressStepsDigitalIO_EventHandler -= new ProgressDigitalIO(this.internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
+            internalStateMachine.event_ProgressStepsDigitalIO_EventHandler += new ProgressDigitalIO(this.internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
         }
 
         /// <summary>
@@ -257,8 +267,18 @@ namespace CallaRel.Pages
         /// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Unloading stops and discards the shared machine, so reloading the page only gets a
-            // new worker if a new instance of this control is constructed.
+            // The shared machine is stopped and discarded when no other control listens to it;
+            // the next Loaded creates a new one.
+            if (internalStateMachine != null)
+            {
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(this.internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+                internalStateMachine.event_ProgressStepsDigitalIO_EventHandler -= new ProgressDigitalIO(this.internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
+                if (internalStateMachine.HasListeners)
+                {
+                    return;
+                }
+            }
+
             this.StopInternalStateMachine();
         }
 
@@ -527,6 +547,14 @@ namespace CallaRel.Pages
             public event ProgressDigitalIO event_ProgressStepsDigitalIO_EventHandler;
 
             /// <summary>
+            /// Gets whether a control still listens to the measurement data.
+            /// </summary>
+            internal bool HasListeners
+            {
+                get { return event_ReadMeasurementWindow_EventHandler != null; }
+            }
+
+            /// <summary>
             /// The should we end the endless run.
             /// </summary>
             private ManualResetEventSlim StopMachineRequested = new ManualResetEventSlim(false);
@@ -674,6 +702,8 @@ namespace CallaRel.Pages
                     }
                     else
                     {
+                        try
+                        {
                         ProgressStepsDigitalIO tmp2 = new ProgressStepsDigitalIO();
                         tmp2.ActualState = ProgressStepDigitalIO.readMeasurementWindows;
 
@@ -696,6 +726,12 @@ namespace CallaRel.Pages
                         }
                         StandardMeasurementValueWindowDIWA tmp4 = new StandardMeasurementValueWindowDIWA();
                         tmp4.SID = tmpCommunicationResult2.Result;
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger objLogger = new Logger();
+                            objLogger.Log(ex);
+                        }
                         // Together with the two 10 ms pauses, one cycle takes about 550 to 570 ms
                         // plus the poll time.
                         System.Threading.Thread.Sleep(MeasurementFrameRate);
