@@ -38,6 +38,7 @@ namespace CallaRel.Pages
         {
             InitializeComponent();
             objLogger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
+            this.Loaded += new RoutedEventHandler(VDTTransmissionMonitorE200Control_Loaded);
             try
             {
                 MeasurementWindow = new MesswertfensterISO.MeasurementWindow27h();
@@ -48,8 +49,23 @@ namespace CallaRel.Pages
                 if (internalStateMachine == null)
                     internalStateMachine = new MonitorStateMachine();
 
-                // The handler is attached to the shared machine and is never removed here;
-                // StopInternalStateMachine only drops the reference.
+                // The handler is attached to the shared machine; Unloaded removes it again and
+                // Loaded attaches it once more.
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            }
+            catch (Exception ex)
+            {
+                objLogger.Log(ex);
+            }
+        }
+
+        private void VDTTransmissionMonitorE200Control_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (internalStateMachine == null)
+                    internalStateMachine = new MonitorStateMachine();
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
                 internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
             }
             catch (Exception ex)
@@ -60,6 +76,12 @@ namespace CallaRel.Pages
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            if (internalStateMachine != null)
+            {
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+                if (internalStateMachine.HasListeners)
+                    return;
+            }
             this.StopInternalStateMachine();
         }
 
@@ -147,6 +169,11 @@ namespace CallaRel.Pages
 
             public event ReadMeasurementWindow event_ReadMeasurementWindow_EventHandler;
 
+            internal bool HasListeners
+            {
+                get { return event_ReadMeasurementWindow_EventHandler != null; }
+            }
+
             public MonitorStateMachine()
             {
                 if (EndlessWorker == null)
@@ -180,6 +207,8 @@ namespace CallaRel.Pages
                         this.EndlessRun = false;
                         break;
                     }
+                    try
+                    {
                     CommunicationResult comResult = com.DataPoll(null, this.MesswertFensterRequest);
                     Thread.Sleep(10);
 
@@ -189,6 +218,12 @@ namespace CallaRel.Pages
                     // ReportProgress moves the frame over to the thread that created the worker,
                     // which here is the UI thread, so listeners can update bound controls.
                     bgWorker.ReportProgress(10, args);
+                    }
+                    catch (Exception ex)
+                    {
+                        VDT.BasicApplicationLayer.IO.Logging.Logger l = new VDT.BasicApplicationLayer.IO.Logging.Logger();
+                        l.Log(ex);
+                    }
 
                     Thread.Sleep(this.MeasurementFrameRate);
 
