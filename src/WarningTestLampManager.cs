@@ -592,6 +592,8 @@ namespace CallaRel.Pages
 
                 do
                 {
+                    try
+                    {
                     if (eventINImanager == null)
                     {
                         eventINImanager = new EventINIManager();
@@ -642,11 +644,12 @@ namespace CallaRel.Pages
                                     // The loop works on a copy so the shared list can be emptied
                                     // before the slow ECU calls. Requests queued after the Clear
                                     // are handled on the next cycle.
-                                    RequestEventInformation[] objAktRequestList =
-                                        new RequestEventInformation[objSimulatedEventMemoryRequestList.Count];
-
-                                    objSimulatedEventMemoryRequestList.CopyTo(objAktRequestList);
-                                    objSimulatedEventMemoryRequestList.Clear();
+                                    RequestEventInformation[] objAktRequestList;
+                                    lock (objSimulatedEventMemoryRequestList)
+                                    {
+                                        objAktRequestList = objSimulatedEventMemoryRequestList.ToArray();
+                                        objSimulatedEventMemoryRequestList.Clear();
+                                    }
                                     for (int i = 0; i < objAktRequestList.Length; i++)
                                     {
                                         if (objAktRequestList[i].TestVariant == TestVariants.EventMemorySimulation)
@@ -846,11 +849,12 @@ namespace CallaRel.Pages
                                 #region set test lamps ON / OFF
                                 if (objSimulatedEventMemoryRequestList.Count > 0)
                                 {
-                                    RequestEventInformation[] objAktRequestList =
-                                        new RequestEventInformation[objSimulatedEventMemoryRequestList.Count];
-
-                                    objSimulatedEventMemoryRequestList.CopyTo(objAktRequestList);
-                                    objSimulatedEventMemoryRequestList.Clear();
+                                    RequestEventInformation[] objAktRequestList;
+                                    lock (objSimulatedEventMemoryRequestList)
+                                    {
+                                        objAktRequestList = objSimulatedEventMemoryRequestList.ToArray();
+                                        objSimulatedEventMemoryRequestList.Clear();
+                                    }
                                     for (int i = 0; i < objAktRequestList.Length; i++)
                                     {
                                         if (objAktRequestList[i].TestVariant == TestVariants.EventMemorySimulation)
@@ -1016,11 +1020,12 @@ namespace CallaRel.Pages
                                 // Protocol unknown
                                 worker.ReportProgress(StepFeatureAvailibility, FeatureAvailable.Unknown);
 
-                                RequestEventInformation[] objAktRequestList =
-                                    new RequestEventInformation[objSimulatedEventMemoryRequestList.Count];
-
-                                objSimulatedEventMemoryRequestList.CopyTo(objAktRequestList);
-                                objSimulatedEventMemoryRequestList.Clear();
+                                RequestEventInformation[] objAktRequestList;
+                                lock (objSimulatedEventMemoryRequestList)
+                                {
+                                    objAktRequestList = objSimulatedEventMemoryRequestList.ToArray();
+                                    objSimulatedEventMemoryRequestList.Clear();
+                                }
                                 for (int i = 0; i < objAktRequestList.Length; i++)
                                 {
                                     SimulationResultEventArgs objEventArgument = new SimulationResultEventArgs();
@@ -1038,6 +1043,12 @@ namespace CallaRel.Pages
                         }
 
                         //now delay the thread
+                        Thread.Sleep(MeasurementFrameRate);
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        new Logger().Log(ex);
                         Thread.Sleep(MeasurementFrameRate);
                     }
                 } while (EndlessRun == true);
@@ -1489,11 +1500,14 @@ namespace CallaRel.Pages
                     // IDs start at 1 and rise by one per request. The same ID comes back as
                     // SimulationID in the StepEventSimulated report, and -1 means the request was
                     // not queued.
-                    SimulationIDCounter++;
-                    // Writes the ID into the caller's request object.
-                    simulatedEvent.RequestID = SimulationIDCounter;
-                    objSimulatedEventMemoryRequestList.Add(simulatedEvent);
-                    return SimulationIDCounter;
+                    lock (objSimulatedEventMemoryRequestList)
+                    {
+                        SimulationIDCounter++;
+                        // Writes the ID into the caller's request object.
+                        simulatedEvent.RequestID = SimulationIDCounter;
+                        objSimulatedEventMemoryRequestList.Add(simulatedEvent);
+                        return SimulationIDCounter;
+                    }
                 }
                 catch (Exception ex)
                 {
