@@ -17,8 +17,8 @@ namespace CallaRel.Pages
         /// </summary>        
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // A null value throws NullReferenceException.
-            return value.ToString();
+            // A null value yields null.
+            return value == null ? null : value.ToString();
         }
 
         /// <summary>
