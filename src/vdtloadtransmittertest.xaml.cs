@@ -152,6 +152,7 @@ namespace CallaRel.Pages
                     if ((objLastConnectedECU == null) ||
                         (objLastConnectedECU != objGlobalDPLink.CommunicationEcuInformation))
                     {
+                        StopCommunicationLayer();
                         FunctionsGrid.Children.Clear();
 
                         // The control is picked by protocol and project type; a combination not
@@ -306,6 +307,7 @@ namespace CallaRel.Pages
                 ComCheckerRow.Height = new GridLength(30); // the row must be show, for com check message
 
                 FunctionsGrid.Children.Clear();
+                objLastConnectedECU = null;
             }
             catch (Exception ex)
             {
