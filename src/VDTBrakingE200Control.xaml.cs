@@ -42,6 +42,9 @@ namespace CallaRel.Pages
 
         private string TXTPreventReasonsRetarderBraking = "Kein Retarderbetrieb wegen:";
 
+        private static int loadedPanelCount = 0;
+        private bool isCountedAsLoaded = false;
+
         
         
         #endregion
@@ -92,13 +95,40 @@ namespace CallaRel.Pages
             // dictionary while it is still null; the resulting exception is caught and logged by
             // the handler.
             this.GetMessageTexts();
+
+            if (!this.isCountedAsLoaded)
+            {
+                this.isCountedAsLoaded = true;
+                loadedPanelCount++;
+            }
+            try
+            {
+                if (internalStateMachine == null)
+                {
+                    internalStateMachine = new BrakingTestStateMachine();
+                }
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            }
+            catch (Exception ex)
+            {
+                this.objLogger.Log(ex);
+            }
         }
         
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Stops polling and clears the shared machine; without this the worker keeps polling
-            // the unit after the panel is gone.
-            StopInternalStateMachine();
+            // The shared machine is stopped and cleared once no loaded panel remains; without
+            // this the worker keeps polling the unit after the panels are gone.
+            if (this.isCountedAsLoaded)
+            {
+                this.isCountedAsLoaded = false;
+                loadedPanelCount--;
+            }
+            if (loadedPanelCount <= 0)
+            {
+                StopInternalStateMachine();
+            }
         }
 
         #endregion
@@ -304,47 +334,54 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        CommunicationResult objResultShort =
-                            objCommunication.DataPoll(null, MesswertFensterRequestShort);
-                        CommunicationResult objResultLong = 
-                            objCommunication.DataPoll(null, MesswertFensterRequestLong);
-
-                        System.Threading.Thread.Sleep(10);
-                        string currentResult = "";
-
-                        #region ECUInfo
-
-                        // The long answer wins only when it starts with "f4", compared
-                        // case-insensitively; a long result shorter than two characters throws
-                        // here, and nothing in this loop catches it, so the worker ends.
-                        if (objResultLong != null && objResultLong.ResultState >= 0
-                            && objResultLong.Result.Substring(0, 2).ToLower() =="f4")
+                        try
                         {
-                            currentResult = objResultLong.Result;
-                        }
-                        else if (objResultShort != null && objResultShort.ResultState >= 0)
-                        {
-                            currentResult = objResultShort.Result;
-                        }
-                        else
-                        {
-                            // Marker for "neither poll succeeded"; it is never published and
-                            // leaves oldResult unchanged, so the next good answer is compared with
-                            // the last good one.
-                            currentResult = "errorfalseerror";
-                        }
+                            CommunicationResult objResultShort =
+                                objCommunication.DataPoll(null, MesswertFensterRequestShort);
+                            CommunicationResult objResultLong = 
+                                objCommunication.DataPoll(null, MesswertFensterRequestLong);
 
-                        #endregion
-
-                        // Identical answers are not published again, so the panel is only updated
-                        // when the unit's reply changes.
-                        if (oldResult != currentResult && currentResult != "errorfalseerror")
-                        {
-                            oldResult = currentResult;
-                            MeasurementWindow_28h_EventArgs objCalculationArgs = CheckMeasurementResult(currentResult);
                             System.Threading.Thread.Sleep(10);
+                            string currentResult = "";
 
-                            objBackgroundWorker.ReportProgress(10, objCalculationArgs);
+                            #region ECUInfo
+
+                            // The long answer wins only when it starts with "f4", compared
+                            // case-insensitively; a missing or shorter long result falls through.
+                            if (objResultLong != null && objResultLong.ResultState >= 0
+                                && objResultLong.Result != null
+                                && objResultLong.Result.StartsWith("f4", StringComparison.OrdinalIgnoreCase))
+                            {
+                                currentResult = objResultLong.Result;
+                            }
+                            else if (objResultShort != null && objResultShort.ResultState >= 0)
+                            {
+                                currentResult = objResultShort.Result;
+                            }
+                            else
+                            {
+                                // Marker for "neither poll succeeded"; it is never published and
+                                // leaves oldResult unchanged, so the next good answer is compared with
+                                // the last good one.
+                                currentResult = "errorfalseerror";
+                            }
+
+                            #endregion
+
+                            // Identical answers are not published again, so the panel is only updated
+                            // when the unit's reply changes.
+                            if (oldResult != currentResult && currentResult != "errorfalseerror")
+                            {
+                                oldResult = currentResult;
+                                MeasurementWindow_28h_EventArgs objCalculationArgs = CheckMeasurementResult(currentResult);
+                                System.Threading.Thread.Sleep(10);
+
+                                objBackgroundWorker.ReportProgress(10, objCalculationArgs);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            new Logger().Log(ex);
                         }
 
                         System.Threading.Thread.Sleep(MeasurementFrameRate);
@@ -361,10 +398,9 @@ namespace CallaRel.Pages
 
                     Result = Result.Trim();
 
-                    // Unlike the check in the poll loop, this comparison is case-sensitive and
-                    // runs after Trim, so an answer starting with lowercase "f4" gets an empty
-                    // measurement.
-                    if (Result.Substring(0, 2) == "F4")
+                    // Like the check in the poll loop, this comparison ignores case; it runs
+                    // after Trim.
+                    if (Result.StartsWith("F4", StringComparison.OrdinalIgnoreCase))
                     {
                         objArgsBatteryCalculation.MeasurementData.ECUMeasurementWindow = Result;
                         return objArgsBatteryCalculation;

@@ -580,25 +580,33 @@ namespace CallaRel.Pages
                         ProgressEvent.ActualState = ProgressStepDigitalIO.readMeasurementWindows;
                         worker.ReportProgress(1, ProgressEvent);
 
-                        CommunicationResult Result = objCommunication.DataPoll(null, MesswertFensterRequest);
-                        System.Threading.Thread.Sleep(10);
-                        // Only a reply that differs from the previous one is decoded and reported,
-                        // so the UI is not refreshed with identical data every 700 ms.
-                        if (LastResult != Result.Result)
+                        try
                         {
-                            LastResult = Result.Result;
-                            // FlexPorts is filled once before the loop and reused on every cycle.
-                            MeasurementWindow_KWP1_EventArgs EventArgs = CheckMeasurementResult(Result, FlexPorts);
-                            if (objEOL != null)
-                            {
-                                EventArgs.MeasurementData.EOLconfiguration = objEOL;
-                            }
+                            CommunicationResult Result = objCommunication.DataPoll(null, MesswertFensterRequest);
                             System.Threading.Thread.Sleep(10);
-                            // Progress code 10 carries measurement data and code 1 carries step
-                            // changes. BackgroundWorker raises ProgressChanged on the thread that
-                            // started it, so the handlers run on the UI thread when the worker is
-                            // started from there.
-                            worker.ReportProgress(10, EventArgs);
+                            // Only a reply that differs from the previous one is decoded and reported,
+                            // so the UI is not refreshed with identical data every 700 ms.
+                            if (LastResult != Result.Result)
+                            {
+                                LastResult = Result.Result;
+                                // FlexPorts is filled once before the loop and reused on every cycle.
+                                MeasurementWindow_KWP1_EventArgs EventArgs = CheckMeasurementResult(Result, FlexPorts);
+                                if (objEOL != null)
+                                {
+                                    EventArgs.MeasurementData.EOLconfiguration = objEOL;
+                                }
+                                System.Threading.Thread.Sleep(10);
+                                // Progress code 10 carries measurement data and code 1 carries step
+                                // changes. BackgroundWorker raises ProgressChanged on the thread that
+                                // started it, so the handlers run on the UI thread when the worker is
+                                // started from there.
+                                worker.ReportProgress(10, EventArgs);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger objLogger = new Logger();
+                            objLogger.Log(ex);
                         }
                         System.Threading.Thread.Sleep(MeasurementFrameRate);//Testzeit
                     }
@@ -607,7 +615,7 @@ namespace CallaRel.Pages
             }
             /// <summary>
             /// Formats a value as uppercase hex split into byte pairs. 0x1A2B gives "1A 2B". An odd
-            /// number of digits is split from the left, so 0x123 gives "12 3".
+            /// number of digits gets a leading zero, so 0x123 gives "01 23".
             /// </summary>
             private string Int2Hex(int value)
             {
@@ -615,6 +623,7 @@ namespace CallaRel.Pages
                 int j = 0;
 
                 string ds = value.ToString("X2");
+                if (ds.Length % 2 != 0) ds = "0" + ds;
                 foreach (char DigitString in ds)
                 {
                     s = s + DigitString;
@@ -943,6 +952,8 @@ namespace CallaRel.Pages
         /// constructor creates it and later instances only add handlers.
         /// </summary>
         private static MonitorStatemachine internalStateMachine = null;
+        private static int loadedInstances = 0;
+        private bool countedAsLoaded = false;
         public static readonly DependencyProperty MeasurementWindowProperty = DependencyProperty.Register("MeasurementWindow", typeof(StandardMeasurementValueWindowDIWA), typeof(VDTBrakingKWPControl));
 
         private Logger objLogger;
@@ -993,10 +1004,31 @@ namespace CallaRel.Pages
             MessageTickerANSReasons.Clear();
             GridRowANSResons.Height = new GridLength(0);
             GetMessageTexts();
+            if (!countedAsLoaded)
+            {
+                countedAsLoaded = true;
+                loadedInstances++;
+            }
+            if (internalStateMachine == null)
+            {
+                internalStateMachine = new MonitorStatemachine();
+            }
+            internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            internalStateMachine.event_ProgressStepsDigitalIO_EventHandler -= new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
+            internalStateMachine.event_ProgressStepsDigitalIO_EventHandler += new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
         }
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            StopInternalStateMachine();
+            if (countedAsLoaded)
+            {
+                countedAsLoaded = false;
+                loadedInstances--;
+            }
+            if (loadedInstances <= 0)
+            {
+                StopInternalStateMachine();
+            }
         }
 
         /// <summary>

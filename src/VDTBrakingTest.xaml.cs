@@ -56,8 +56,7 @@ namespace CallaRel.Pages
                 VDTPage.objGlobalDPLink.HelpPage = this.HelpPage;
 
                 // Navigating fires before the page leaves, so the test is stopped even if Unloaded
-                // comes late; this handler is not detached in Unloaded, so a repeated load adds it
-                // again.
+                // comes late; the handler detaches itself then, and a repeated load adds it again.
                 this.NavigationService.Navigating += this.NavigationService_Navigating;
                 VDTPage.objGlobalDPLink.CommunicationChanged += this.objGlobalDPLink_CommunicationChanged;
 
@@ -95,6 +94,7 @@ namespace CallaRel.Pages
 
         private void NavigationService_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
+            this.NavigationService.Navigating -= this.NavigationService_Navigating;
             this.StopCommunicationLayer();
         }
 
@@ -121,8 +121,9 @@ namespace CallaRel.Pages
                         if (this.objLastConnectedECU == null || this.objLastConnectedECU != VDTPage.objGlobalDPLink.CommunicationEcuInformation)
                         {
                             // Clearing first keeps at most one panel in FunctionsGrid; the
-                            // previous panel's state machine is not stopped here, so its field
-                            // stays set until StopCommunicationLayer runs.
+                            // previous panel's state machine is stopped and its field cleared
+                            // before the new panel is built.
+                            this.StopCommunicationLayer();
                             this.FunctionsGrid.Children.Clear();
 
                             if (VDTPage.objGlobalDPLink.CommunicationEcuInformation.Protokoll == ComProtocolTyp.KWP)
@@ -324,6 +325,7 @@ namespace CallaRel.Pages
             try
             {
                 this.StopCommunicationLayer();
+                this.objLastConnectedECU = null;
                 this.ComCheckerRow.Height = new GridLength(30);
                 this.FunctionsGrid.Children.Clear();
             }

@@ -83,6 +83,8 @@ namespace CallaRel.Pages
         /// creates it and later pages only attach their handlers to it.
         /// </summary>
         private static MonitorStatemachine internalStateMachine = null;
+        private static int loadedPageCount = 0;
+        private bool isPageLoaded = false;
         private string TXTPreventReasonsANS = "Kein ANS wegen:";
         private string TXTPreventReasonsRetarderBraking = "Kein Retarderbetrieb wegen:";
         private Dictionary<int, string> TXTPreventativeReasonANS_Reasons;
@@ -222,23 +224,31 @@ namespace CallaRel.Pages
                         args1.ActualState = ProgressStepDigitalIO.readMeasurementWindows;
                         worker.ReportProgress(1, args1);
 
-                        //Pollt alle angeschlossenen Geräte auf diese Anfrage
-                        CommunicationResult i = objCommunication.DataPoll(null, MesswertFensterRequest);
-                        Thread.Sleep(10);
-
-                        // A change is reported only when the raw response text differs from the
-                        // previous one; identical consecutive answers raise no event, so
-                        // subscribers see updates only on change.
-                        if (LastResult != i.Result)
+                        try
                         {
-                            LastResult = i.Result;
-                            MeasurementWindow_UDS_EventArgs args2 = CheckMeasurementResult(i, FLEXzuordnung);
-                            if (objEOLconfiguration != null)
-                            {
-                                args2.MeasurementData.EOLconfiguration = objEOLconfiguration;
-                            }
+                            //Pollt alle angeschlossenen Geräte auf diese Anfrage
+                            CommunicationResult i = objCommunication.DataPoll(null, MesswertFensterRequest);
                             Thread.Sleep(10);
-                            worker.ReportProgress(10, args2);
+
+                            // A change is reported only when the raw response text differs from the
+                            // previous one; identical consecutive answers raise no event, so
+                            // subscribers see updates only on change.
+                            if (LastResult != i.Result)
+                            {
+                                LastResult = i.Result;
+                                MeasurementWindow_UDS_EventArgs args2 = CheckMeasurementResult(i, FLEXzuordnung);
+                                if (objEOLconfiguration != null)
+                                {
+                                    args2.MeasurementData.EOLconfiguration = objEOLconfiguration;
+                                }
+                                Thread.Sleep(10);
+                                worker.ReportProgress(10, args2);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger objLogger = new Logger();
+                            objLogger.Log(ex);
                         }
                         // Together with the two 10 ms sleeps this gives roughly one poll every 720
                         // ms, plus the time DataPoll itself takes.
@@ -569,11 +579,35 @@ namespace CallaRel.Pages
             this.MessageTickerANSReasons.Clear();
             this.GridRowANSResons.Height = new GridLength(0);
             this.GetMessageTexts();
+            if (!isPageLoaded)
+            {
+                isPageLoaded = true;
+                loadedPageCount++;
+            }
+            // A reloaded page polls again: the poller is recreated if it was stopped, and the
+            // handlers are attached once.
+            if (internalStateMachine == null)
+            {
+                internalStateMachine = new MonitorStatemachine();
+            }
+            internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            internalStateMachine.event_ProgressStepsDigitalIO_EventHandler -= new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
+            internalStateMachine.event_ProgressStepsDigitalIO_EventHandler += new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            this.StopInternalStateMachine();
+            // The shared poller is stopped only when no loaded page is left.
+            if (isPageLoaded)
+            {
+                isPageLoaded = false;
+                loadedPageCount--;
+            }
+            if (loadedPageCount <= 0)
+            {
+                this.StopInternalStateMachine();
+            }
         }
 
         private void GetMessageTexts()

@@ -28,6 +28,11 @@ namespace CallaRel.Pages
         /// </summary>
         private static DigitalIOStateMachine internalStateMachine = null;
 
+        /// <summary>
+        /// Number of currently loaded control instances using the shared state machine.
+        /// </summary>
+        private static int loadedInstances = 0;
+
         #endregion
 
         #region : Class Properties :
@@ -81,11 +86,34 @@ namespace CallaRel.Pages
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            loadedInstances++;
+            try
+            {
+                if (internalStateMachine == null)
+                {
+                    internalStateMachine = new DigitalIOStateMachine();
+                }
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            }
+            catch (Exception ex)
+            {
+                objLogger.Log(ex);
+            }
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            this.StopInternalStateMachine();
+            if (internalStateMachine != null)
+            {
+                internalStateMachine.event_ReadMeasurementWindow_EventHandler -= new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+            }
+            loadedInstances--;
+            if (loadedInstances <= 0)
+            {
+                loadedInstances = 0;
+                this.StopInternalStateMachine();
+            }
         }
 
         /// <summary>
@@ -279,18 +307,26 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        CommunicationResult cResult = objComm.DataPoll(null, MesswertFensterRequest);
-                        Thread.Sleep(10);
-
-                        // A result is reported only when it differs from the previous one. This
-                        // cuts down UI updates while the inputs stay unchanged.
-                        if (CheckValueLoc != cResult.Result)
+                        try
                         {
-                            CheckValueLoc = cResult.Result;
-                            ArgsLocal.MeasurementData.MeasurementWindow = CheckValueLoc;
-                            // The same ArgsLocal object is passed on every report. The UI handler
-                            // reads a shared instance that the worker will change in later cycles.
-                            thisWorker.ReportProgress(10, ArgsLocal);
+                            CommunicationResult cResult = objComm.DataPoll(null, MesswertFensterRequest);
+                            Thread.Sleep(10);
+
+                            // A result is reported only when it differs from the previous one. This
+                            // cuts down UI updates while the inputs stay unchanged.
+                            if (CheckValueLoc != cResult.Result)
+                            {
+                                CheckValueLoc = cResult.Result;
+                                ArgsLocal.MeasurementData.MeasurementWindow = CheckValueLoc;
+                                // The same ArgsLocal object is passed on every report. The UI handler
+                                // reads a shared instance that the worker will change in later cycles.
+                                thisWorker.ReportProgress(10, ArgsLocal);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            VDT.BasicApplicationLayer.IO.Logging.Logger objLogger = new VDT.BasicApplicationLayer.IO.Logging.Logger();
+                            objLogger.Log(ex);
                         }
 
                         Thread.Sleep(MeasurementFrameRate);

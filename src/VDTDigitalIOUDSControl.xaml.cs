@@ -223,22 +223,30 @@ namespace CallaRel.Pages
                         worker.ReportProgress(1, DataSetStep);
 
                         #region Measurement
-                        CommunicationResult meResult = Kom.DataPoll(null, MesswertFensterRequest);
-                        Thread.Sleep(10);
-                        // Results identical to the previous one are not decoded or reported, so
-                        // the page only updates when the raw response string changes.
-                        if (LastResult != meResult.Result)
+                        try
                         {
-                            LastResult = meResult.Result;
-                            MeasurementWindow_UDS_EventArgs e1 = CheckMeasurementResult(meResult, Zuordnung);
-                            // The EOL configuration is read once before the loop and attached to
-                            // every reported window; it is not refreshed while polling.
-                            if ((EOLDaten != null))
-                                e1.MeasurementData.EOLconfiguration = EOLDaten;
+                            CommunicationResult meResult = Kom.DataPoll(null, MesswertFensterRequest);
                             Thread.Sleep(10);
-                            // Percentage 10 is used as a message tag for measurement data, not as
-                            // a percentage.
-                            worker.ReportProgress(10, e1);
+                            // Results identical to the previous one are not decoded or reported, so
+                            // the page only updates when the raw response string changes.
+                            if (LastResult != meResult.Result)
+                            {
+                                LastResult = meResult.Result;
+                                MeasurementWindow_UDS_EventArgs e1 = CheckMeasurementResult(meResult, Zuordnung);
+                                // The EOL configuration is read once before the loop and attached to
+                                // every reported window; it is not refreshed while polling.
+                                if ((EOLDaten != null))
+                                    e1.MeasurementData.EOLconfiguration = EOLDaten;
+                                Thread.Sleep(10);
+                                // Percentage 10 is used as a message tag for measurement data, not as
+                                // a percentage.
+                                worker.ReportProgress(10, e1);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            VDT.BasicApplicationLayer.IO.Logging.Logger Log = new VDT.BasicApplicationLayer.IO.Logging.Logger();
+                            Log.Log(ex);
                         }
                         #endregion
                         // 450 ms pause plus the two 10 ms sleeps gives one poll about every 470
@@ -559,6 +567,11 @@ namespace CallaRel.Pages
         /// </summary>
         private static DigitalIOStateMachine internalStateMachine = null;
 
+        /// <summary>
+        /// The machine this control's handlers are attached to.
+        /// </summary>
+        private DigitalIOStateMachine subscribedStateMachine = null;
+
         #endregion
 
         #region UI Handling
@@ -580,6 +593,7 @@ namespace CallaRel.Pages
                 // and a control that was unloaded stays subscribed.
                 internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
                 internalStateMachine.event_ProgressStepsDigitalIO_EventHandler += new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
+                this.subscribedStateMachine = internalStateMachine;
             }
             catch (Exception ex)
             {
@@ -594,6 +608,23 @@ namespace CallaRel.Pages
         /// <param name="e"></param>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            try
+            {
+                if ((internalStateMachine == null))
+                {
+                    internalStateMachine = new DigitalIOStateMachine();
+                }
+                if (this.subscribedStateMachine != internalStateMachine)
+                {
+                    internalStateMachine.event_ReadMeasurementWindow_EventHandler += new ReadMeasurementWindow(internalStateMachine_event_ReadMeasurementWindow_EventHandler);
+                    internalStateMachine.event_ProgressStepsDigitalIO_EventHandler += new ProgressDigitalIO(internalStateMachine_event_ProgressStepsDigitalIO_EventHandler);
+                    this.subscribedStateMachine = internalStateMachine;
+                }
+            }
+            catch (Exception ex)
+            {
+                objLogger.Log(ex);
+            }
         }
 
         /// <summary>
@@ -681,6 +712,7 @@ namespace CallaRel.Pages
                 this.MeasurementWindow.OutputStates.STRT_ENBL = e.MeasurementData.OutputStates.STRT_ENBL;
                 this.MeasurementWindow.OutputStates.TACHO_SIG = e.MeasurementData.OutputStates.TACHO_SIG;
                 this.MeasurementWindow.OutputStates.TEMP_SIG = e.MeasurementData.OutputStates.TEMP_SIG;
+                this.MeasurementWindow.EOLconfiguration = e.MeasurementData.EOLconfiguration;
 
             }
             catch (Exception ex)

@@ -87,6 +87,7 @@ namespace CallaRel.Pages
 
         private void NavigationService_Navigating(object sender, NavigatingCancelEventArgs e)
         {
+            this.NavigationService.Navigating -= NavigationService_Navigating;
             this.StopCom();
         }
 
@@ -273,6 +274,7 @@ namespace CallaRel.Pages
         {
             // Picks the control by the remembered unit's protocol; the earlier monitor is removed
             // from the grid and the message area is hidden.
+            this.StopCom();
             if (this.objLastConnectedECU.Protokoll == ComProtocolTyp.ctPROT_KWP)
             {
                 this.TheControlKWP = new VDTEventMonitorKWPControl();

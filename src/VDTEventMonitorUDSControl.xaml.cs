@@ -512,6 +512,8 @@ namespace CallaRel.Pages
 					else
 					{
 						//check for reset
+						try
+						{
 						if (ResetECURequested.IsSet == true)
 						{
 							objCom.ResetECU();
@@ -603,7 +605,7 @@ namespace CallaRel.Pages
 													int iFMI = (int)(FMI_A * 256) + FMI_B;
 
 													//get event info from ini file
-													EventINIDesciprtionData objEventINIData = eventINImanager.GetEventINIData(iFMI, ECUHardwareTyp.DIM51_VDTExpertSingleTritonic, ProjectTyp.Demodaten);
+													EventINIDesciprtionData objEventINIData = eventINImanager.GetEventINIData(iFMI, objActualHardware, objActualProjekt);
 
 													EventInformation objEventInfo = new EventInformation();
 
@@ -776,6 +778,7 @@ namespace CallaRel.Pages
 											{
 												//something is wrong with the result (not 4 triple characters)
 												ev.DataIsValid = false;
+												LastEventMemResult = "";
 												worker.ReportProgress(PollEventProgressID, ev);
 											}
 										}
@@ -786,6 +789,7 @@ namespace CallaRel.Pages
 											ev.DataIsValid = true;
 											ev.NrOfEvents = 0;
 											ev.EventMemoryInformation = new List<EventInformation>();
+											LastEventMemResult = "";
 											worker.ReportProgress(PollEventProgressID, ev);
 										}
 									}
@@ -793,6 +797,7 @@ namespace CallaRel.Pages
 									{
 										//something is wrong with the result (not positive)
 										ev.DataIsValid = false;
+										LastEventMemResult = "";
 										worker.ReportProgress(PollEventProgressID, ev);
 									}
 								}
@@ -802,6 +807,7 @@ namespace CallaRel.Pages
 									objLogger.Log(ex);
 
 									ev.DataIsValid = false;
+									LastEventMemResult = "";
 									worker.ReportProgress(PollEventProgressID, ev);
 								}
 							}
@@ -809,8 +815,15 @@ namespace CallaRel.Pages
 							{
 								//something is wrong with the result (pure disconnect...)
 								ev.DataIsValid = false;
+								LastEventMemResult = "";
 								worker.ReportProgress(PollEventProgressID, ev);
 							}
+						}
+						}
+						catch (Exception ex)
+						{
+							Logger objLogger = new Logger();
+							objLogger.Log(ex);
 						}
 
 						this.PollCounter = this.PollCounter + 1;

@@ -69,6 +69,7 @@ namespace CallaRel.Pages
 
         private void NavigationService_Navigating(object sender, NavigatingCancelEventArgs e)
         {
+            this.NavigationService.Navigating -= new NavigatingCancelEventHandler(NavigationService_Navigating);
             this.StopCommunicationLayer();
         }
         
@@ -112,6 +113,7 @@ namespace CallaRel.Pages
                     // repeated Started events for the same ECU leave it untouched.
                     if (this.objLastConnectedECU == null || this.objLastConnectedECU != objGlobalDPLink.CommunicationEcuInformation)
                     {
+                        this.StopCommunicationLayer();
                         this.FunctionsGrid.Children.Clear();
 
                         // Protocol and project type together decide which panel fits; any other
@@ -212,6 +214,7 @@ namespace CallaRel.Pages
             try
             {
                 this.StopCommunicationLayer();
+                this.objLastConnectedECU = null;
                 this.ComCheckerRow.Height = new GridLength(30);
                 this.PressButtons.Text = "";
                 this.FunctionsGrid.Children.Clear();

@@ -239,6 +239,7 @@ namespace CallaRel.Pages
         /// <param name="e">The <see cref="System.Windows.Navigation.NavigatingCancelEventArgs"/> instance containing the event data.</param>
         private void NavigationService_Navigating(object sender, NavigatingCancelEventArgs e)
         {
+            this.NavigationService.Navigating -= this.NavigationService_Navigating;
             // Any navigation away first resets the relay test so that outputs are not left active.
             if (this.TheControlE200 != null)
                 this.TheControlE200.ResetTest();
@@ -315,6 +316,7 @@ namespace CallaRel.Pages
             // This is the common teardown: it unlocks navigation, restores the status row and
             // removes every test control.
             this.EnableNavigation();
+            this.objLastConnectedECU = null;
             // 30 matches the ComCheckerRow height in the XAML, so the status text is visible again
             // after teardown.
             this.ComCheckerRow.Height = new GridLength(30); // normal height for the checker text 

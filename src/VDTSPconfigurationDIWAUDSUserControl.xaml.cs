@@ -76,6 +76,14 @@ namespace CallaRel.Pages
             ((BackgroundWorkerIsBusy)this.Resources["BackgroundWorkerLock"]).IsFree = false;                //Don't allow next BackgroundWorker
             MessageTicker.Clear();
             MessageTicker.NewMessage(TXTread_StartRead, ZenririxDiagnosticThemes.StateIcons.Yellow);
+            // An earlier Unloaded stopped and cleared the machine; create it again.
+            if (internalStateMachine == null)
+            {
+                internalStateMachine = new SPstatemachine();
+                internalStateMachine.event_PollDataEventHandler += new PollDataEventHandler(internalStateMachine_event_PollDataEventHandler);
+                internalStateMachine.event_ReadDataEventHandler += new ReadDataEventHandler(internalStateMachine_event_ReadDataEventHandler);
+                internalStateMachine.event_WriteDataEventHandler += new WriteDataEventHandler(internalStateMachine_event_WriteDataEventHandler);
+            }
             internalStateMachine.ReadData();
         }
 
@@ -85,9 +93,8 @@ namespace CallaRel.Pages
         }
 
         /// <summary>
-        /// After this call the field is null. ReadSPconfig_Click, WriteSPData_Click and
-        /// UserControl_Loaded all use it without a null check, so they depend on the constructor
-        /// having run again first.
+        /// After this call the field is null until UserControl_Loaded creates a new machine.
+        /// ReadSPconfig_Click and WriteSPData_Click run only while the control is loaded.
         /// </summary>
         public void StopInternalStateMachine()
         {
@@ -134,8 +141,8 @@ namespace CallaRel.Pages
 
         /// <summary>
         /// The field is static, so every instance of this control shares one machine. Unloading any
-        /// instance stops that machine and clears the field, and the next constructor call creates
-        /// a fresh one.
+        /// instance stops that machine and clears the field, and the next constructor call or
+        /// Loaded creates a fresh one.
         /// </summary>
         private static SPstatemachine internalStateMachine = null;
 
@@ -548,46 +555,54 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        comm.StartCommunication();
-
-                        // Only one job runs per cycle: a pending read takes priority over a
-                        // pending write, and polling happens only when neither is pending.
-                        if (ReadDataRequested.IsSet)
+                        try
                         {
-                            List<String> RequestList = new List<string>();
-                            RequestList.Add("22 20 0B");
-                            RequestList.Add("22 21 0B");
-                            RequestList.Add("22 22 0B");
-                            RequestList.Add("22 23 0B");
+                            comm.StartCommunication();
 
-                            CommunicationResult tempResult = comm.SendRequest(worker, RequestList);
-                            // ReportProgress runs the ProgressChanged handler on the thread that
-                            // created the worker. The control's handlers reach their WPF elements
-                            // through this path.
-                            worker.ReportProgress(SendReadEvent, tempResult);
-                            // The flag is reset only after the answer has been reported. Any
-                            // ReadData call made while this read was running is absorbed by this
-                            // reset and produces no second read.
-                            ReadDataRequested.Reset();
+                            // Only one job runs per cycle: a pending read takes priority over a
+                            // pending write, and polling happens only when neither is pending.
+                            if (ReadDataRequested.IsSet)
+                            {
+                                List<String> RequestList = new List<string>();
+                                RequestList.Add("22 20 0B");
+                                RequestList.Add("22 21 0B");
+                                RequestList.Add("22 22 0B");
+                                RequestList.Add("22 23 0B");
+
+                                CommunicationResult tempResult = comm.SendRequest(worker, RequestList);
+                                // ReportProgress runs the ProgressChanged handler on the thread that
+                                // created the worker. The control's handlers reach their WPF elements
+                                // through this path.
+                                worker.ReportProgress(SendReadEvent, tempResult);
+                                // The flag is reset only after the answer has been reported. Any
+                                // ReadData call made while this read was running is absorbed by this
+                                // reset and produces no second read.
+                                ReadDataRequested.Reset();
+                            }
+
+                            else if (WriteDataRequested.IsSet)
+                            {
+                                List<String> RequestList = new List<string>();
+                                RequestList.Add(WriteDataRequest);
+                                RequestList.Add("22 20 0B");
+
+                                CommunicationResult tempResult = comm.SendRequest(null, RequestList);
+                                worker.ReportProgress(SendWriteEvent, tempResult);
+                                WriteDataRequested.Reset();
+                            }
+                            else
+                            {
+                                List<String> RequestList = new List<string>();
+                                RequestList.Add("22 20 0B");
+
+                                CommunicationResult tempResult = comm.DataPoll(null, RequestList);
+                                worker.ReportProgress(SendPollEvent, tempResult);
+                            }
                         }
-
-                        else if (WriteDataRequested.IsSet)
+                        catch (Exception ex)
                         {
-                            List<String> RequestList = new List<string>();
-                            RequestList.Add(WriteDataRequest);
-                            RequestList.Add("22 20 0B");
-
-                            CommunicationResult tempResult = comm.SendRequest(null, RequestList);
-                            worker.ReportProgress(SendWriteEvent, tempResult);
-                            WriteDataRequested.Reset();
-                        }
-                        else
-                        {
-                            List<String> RequestList = new List<string>();
-                            RequestList.Add("22 20 0B");
-
-                            CommunicationResult tempResult = comm.DataPoll(null, RequestList);
-                            worker.ReportProgress(SendPollEvent, tempResult);
+                            Logger LoggerInstance = new Logger();
+                            LoggerInstance.Log(ex);
                         }
                         // This sets the loop cadence to roughly 2 s plus the communication time. A
                         // stop, read or write request can therefore wait up to one full cycle

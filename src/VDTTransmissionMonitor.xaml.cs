@@ -79,6 +79,7 @@ namespace CallaRel.Pages
 
         private void NavigationService_Navigating(object sender, System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
+            NavigationService.Navigating -= new NavigatingCancelEventHandler(NavigationService_Navigating);
             if (TheControlKWP != null)
                 TheControlKWP.StopInternalStateMachine();
             TheControlKWP = null;
@@ -134,6 +135,7 @@ namespace CallaRel.Pages
                     // The old monitor view is removed before the new protocol is chosen, so at
                     // most one view is in the grid.
                     FunctionsGrid.Children.Clear();
+                    HideVehicleMonitorControl();
 
                     // KWP2000
                     if (objGlobalDPLink.CommunicationEcuInformation.Protokoll == ComProtocolTyp.KWP2000)
@@ -149,8 +151,8 @@ namespace CallaRel.Pages
                             ComChecker.Text = "";
                             ShowVehicleMonitorControlKWP();
                             // objLastConnectedECU is set only when a monitor is shown. On the "not
-                            // available" paths it stays as it was, so every later Online event
-                            // checks this ECU again.
+                            // available" paths HideVehicleMonitorControl clears it, so every later
+                            // Online event checks this ECU again.
                             objLastConnectedECU = objGlobalDPLink.CommunicationEcuInformation;
                             return;
                         }
@@ -356,6 +358,9 @@ namespace CallaRel.Pages
             if (TheControlUDS != null)
                 TheControlUDS.StopInternalStateMachine();
             TheControlUDS = null;
+
+            // The view is gone, so the same ECU coming back builds it again.
+            objLastConnectedECU = null;
         }
 
 
