@@ -8,7 +8,7 @@ namespace CallaRel.Pages
     /// <summary>
     /// Converts a value to its string representation
     /// </summary>
-    public class XYZ : IValueConverter
+    public class ObjectToStringConverter : IValueConverter
     {
         #region IValueConverter Members
 
