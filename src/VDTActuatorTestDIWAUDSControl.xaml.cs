@@ -831,7 +831,7 @@ namespace CallaRel.Pages
         {
             BackgroundWorker worker = (sender as BackgroundWorker);
 
-            bool Finishtest = true;
+            bool bTestRunning = true;
 
             Communication TestCommunication = new Communication();
             TestCommunication.StartCommunication();
@@ -863,7 +863,7 @@ namespace CallaRel.Pages
                     // Polls about every 900 ms until the stop event is set. The event is set by
                     // the button, ResetTest, or SendReportWorker on a communication error, valve
                     // fault or refusal.
-                    while (Finishtest)
+                    while (bTestRunning)
                     {
                         System.Threading.Thread.Sleep(900);
 
@@ -873,7 +873,7 @@ namespace CallaRel.Pages
                         //somebody request Finish?
                         if (SingleTestStopRequested.IsSet == true)
                         {
-                            Finishtest = false;
+                            bTestRunning = false;
                             // One last read so the display holds the valve state at the moment of
                             // stopping.
                             MeasurementResult = TestCommunication.DataPoll(worker, "22 D0 00");

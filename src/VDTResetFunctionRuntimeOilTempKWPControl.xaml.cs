@@ -429,10 +429,10 @@ namespace CallaRel.Pages
                     // Nun Reset!
                     if (lstRtF.Count > 0)
                     {
-                        // bERROR stays true only while every write is answered with "7d". Any
+                        // bSuccess stays true only while every write is answered with "7d". Any
                         // other reply, or a failed poll, sets it to false, and false is reported
                         // as IFMError.
-                        bool bERROR = true;
+                        bool bSuccess = true;
                         int Setvalue = 0;
                         foreach (ResetRuntimeField rtR in lstRtF)
                         {
@@ -466,12 +466,12 @@ namespace CallaRel.Pages
                                         {
                                             if (Result.Result.Substring(0, 2).ToLower() != "7d")
                                             {
-                                                bERROR = false;
+                                                bSuccess = false;
                                             }
                                         }
                                         else
                                         {
-                                            bERROR = false;
+                                            bSuccess = false;
                                         }
 
                                         Count = 0;
@@ -490,18 +490,18 @@ namespace CallaRel.Pages
                                 {
                                     if (Result.Result.Substring(0, 2).ToLower() != "7d")
                                     {
-                                        bERROR = false;
+                                        bSuccess = false;
                                     }
                                 }
                                 else
                                 {
-                                    bERROR = false;
+                                    bSuccess = false;
                                 }
                             }
 
 
                         }
-                        if (bERROR == true)
+                        if (bSuccess == true)
                         {
                             e.Result = ResetResult.OK;
                         }

@@ -1045,17 +1045,17 @@ namespace CallaRel
 
                 }
                 
-                // OutOfScreen turns true when the window origin lies inside the bounds of any
+                // bOnScreen turns true when the window origin lies inside the bounds of any
                 // screen; it stays false when the origin is outside all of them, and false makes
                 // the window reset to maximized at 0,0.
-                bool OutOfScreen = false;
+                bool bOnScreen = false;
                 foreach (var item in screens)
                 {
                     if (Left >= item.Bounds.Left && Left <= item.Bounds.Right && Top >= item.Bounds.Top && Top <= item.Bounds.Bottom)
-                        OutOfScreen = true;
+                        bOnScreen = true;
                 }
 
-                if (!OutOfScreen)
+                if (!bOnScreen)
                 {
                     this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     Left = 0;
