@@ -102,12 +102,12 @@ namespace CallaRel.Pages
 
             GetMessageTexts();
 
-            objGlobalDPLink.WindowTitle = (objAppInfo.ApplicationName + " - " + (string)this.Title);
+            objGlobalDPLink.WindowTitle = (objAppInfo.ApplicationName + " - " + this.Title);
 
             UploadNewsTicker.Clear();
 
             // Until a read succeeds, the ticker tells the user that writing needs a prior read.
-            UploadNewsTicker.NewMessage(strTXTDownloadNotPossibleWithouUpload, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Arrow);
+            UploadNewsTicker.NewMessage(strTXTDownloadNotPossibleWithouUpload, ZenririxDiagnosticThemes.StateIcons.Arrow);
             WriteDeniedUploadMissing.Text = strTXTWriteDeniedUpload;
             WriteDeniedValueMissing.Text = strTXTWriteDeniedValueMissing;
 
@@ -260,8 +260,8 @@ namespace CallaRel.Pages
                     bMultiUploadSetting = VDT.BasicApplicationLayer.Settings.Settings.Instance.AllSettings.Kommunikation.MultiECUUpload;
                     VDT.BasicApplicationLayer.Settings.Settings.Instance.AllSettings.Kommunikation.MultiECUUpload = false;
                     UploadNewsTicker.Clear();
-                    UploadNewsTicker.NewMessage(strTXTCheckCommunication, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationStart;
+                    UploadNewsTicker.NewMessage(strTXTCheckCommunication, ZenririxDiagnosticThemes.StateIcons.Loading);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationStart;
                     // Starting from -1 means the first block 1 report opens new ticker lines
                     // instead of updating the old ones.
                     LastUploadBlockID = -1;
@@ -315,8 +315,8 @@ namespace CallaRel.Pages
                 // A negative ResultState counts as a failed read. Zero and above count as success.
                 if (rv.ResultState >= 0)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
                     // Only the first upload entry is used, as only one ECU is read.
                     if (rv.uploadResult.Uploads[0] != null)
                     {
@@ -334,7 +334,7 @@ namespace CallaRel.Pages
                             {
                                 TheServiceData.checkVINandWarning();
                                 UploadNewsTicker.Clear();
-                                UploadNewsTicker.NewMessage(strTXTReadSDReady, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Arrow);
+                                UploadNewsTicker.NewMessage(strTXTReadSDReady, ZenririxDiagnosticThemes.StateIcons.Arrow);
                                 // The user's own service contact details are filled in only when
                                 // all four contact fields came back empty from the ECU.
                                 CheckMyUserServiceData();
@@ -342,7 +342,7 @@ namespace CallaRel.Pages
                             else
                             {
                                 UploadNewsTicker.Clear();
-                                UploadNewsTicker.NewMessage(strTXTReadSDError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                                UploadNewsTicker.NewMessage(strTXTReadSDError, ZenririxDiagnosticThemes.StateIcons.Fault);
                             }
                         }
                         else
@@ -352,20 +352,20 @@ namespace CallaRel.Pages
                                 CheckMyUserServiceData();
                                 TheServiceData.checkVINandWarning();
                                 UploadNewsTicker.Clear();
-                                UploadNewsTicker.NewMessage(strTXTReadSDReady, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Arrow);
+                                UploadNewsTicker.NewMessage(strTXTReadSDReady, ZenririxDiagnosticThemes.StateIcons.Arrow);
                             }
                             else
                             {
                                 UploadNewsTicker.Clear();
-                                UploadNewsTicker.NewMessage(strTXTReadSDError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                                UploadNewsTicker.NewMessage(strTXTReadSDError, ZenririxDiagnosticThemes.StateIcons.Fault);
                             }
                         }
                     }
                     else
                     {
-                        UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                        UploadNewsTicker.NewMessage(strTXTUploadError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Arrow);
-                        UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationError;
+                        UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Fault);
+                        UploadNewsTicker.NewMessage(strTXTUploadError, ZenririxDiagnosticThemes.StateIcons.Arrow);
+                        UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationError;
                         // On any failure the control is given null, which is how it is told that
                         // no valid read exists.
                         TheServiceData.SetServiceDataViaUpload(null);
@@ -373,9 +373,9 @@ namespace CallaRel.Pages
                 }
                 else
                 {
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                    UploadNewsTicker.NewMessage(strTXTUploadError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Arrow);
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationError;
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Fault);
+                    UploadNewsTicker.NewMessage(strTXTUploadError, ZenririxDiagnosticThemes.StateIcons.Arrow);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationError;
                     TheServiceData.SetServiceDataViaUpload(null);
                 }
             }
@@ -383,9 +383,9 @@ namespace CallaRel.Pages
             {
                 VDTMessageBox.VDTMessageBox.Show("Error", "Data read failure", ex.Message + ex.StackTrace.ToString(), VDTMessageBoxButtons.OK, VDTMessageBoxImage.Error);
                 objLogger.Log(ex);
-                UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                UploadNewsTicker.NewMessage(strTXTUploadError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Arrow);
-                UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationError;
+                UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Fault);
+                UploadNewsTicker.NewMessage(strTXTUploadError, ZenririxDiagnosticThemes.StateIcons.Arrow);
+                UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationError;
                 TheServiceData.SetServiceDataViaUpload(null);  
             }
         }
@@ -404,22 +404,22 @@ namespace CallaRel.Pages
 
                 if (rv.BlockID == 0)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationStart;
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationStart;
                     LastUploadBlockID = 0;
                 }
 
                 if (rv.BlockID == 1)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationRunning;
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationRunning;
                     // On the first block 1 report, the communication check line is marked OK and
                     // the ECU count, hardware and first read lines are added. Later block 1
                     // reports only update the percentage.
                     if (LastUploadBlockID != 1)
                     {
-                        UploadNewsTicker.UpdateMessage(strTXTCheckCommunication + " OK", (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
-                        UploadNewsTicker.NewMessage(strTXTrelevantECUs + rv.NrOfSteps.ToString(), (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Arrow);
-                        UploadNewsTicker.NewMessage(strTXTstartUploadTo + " Hardware: " + Transformer.GetHardwareString(rv.ECUinformation.HardwareTyp), (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Arrow);
-                        UploadNewsTicker.NewMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock1, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage(strTXTCheckCommunication + " OK", ZenririxDiagnosticThemes.StateIcons.Well);
+                        UploadNewsTicker.NewMessage(strTXTrelevantECUs + rv.NrOfSteps.ToString(), ZenririxDiagnosticThemes.StateIcons.Arrow);
+                        UploadNewsTicker.NewMessage(strTXTstartUploadTo + " Hardware: " + Transformer.GetHardwareString(rv.ECUinformation.HardwareTyp), ZenririxDiagnosticThemes.StateIcons.Arrow);
+                        UploadNewsTicker.NewMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock1, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
@@ -430,13 +430,13 @@ namespace CallaRel.Pages
 
                 if (rv.BlockID == 2)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationRunning;
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationRunning;
                     if (LastUploadBlockID != 2)
                     {
                         // When block 2 starts, the block 1 line is closed at a fixed 100 %. The
                         // last percentage reported may not have reached 100.
-                        UploadNewsTicker.UpdateMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock1 + " 100 %", (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
-                        UploadNewsTicker.NewMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock2, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock1 + " 100 %", ZenririxDiagnosticThemes.StateIcons.Well);
+                        UploadNewsTicker.NewMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock2, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
@@ -447,13 +447,13 @@ namespace CallaRel.Pages
 
                 if (rv.BlockID == 3)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationRunning;
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationRunning;
                     // Here the phase change is detected by the previous block being 2, not by "not
                     // 3". Block 3 reached from any other block only updates the last line.
                     if (LastUploadBlockID == 2)
                     {
-                        UploadNewsTicker.UpdateMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock2 + " 100 %", (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
-                        UploadNewsTicker.NewMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock3, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock2 + " 100 %", ZenririxDiagnosticThemes.StateIcons.Well);
+                        UploadNewsTicker.NewMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock3, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
@@ -464,11 +464,11 @@ namespace CallaRel.Pages
 
                 if (rv.BlockID == 4)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
                     if (LastUploadBlockID == 3)
                     {
-                        UploadNewsTicker.UpdateMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock3 + " 100 %", (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
-                        UploadNewsTicker.NewMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock4, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock3 + " 100 %", ZenririxDiagnosticThemes.StateIcons.Well);
+                        UploadNewsTicker.NewMessage("ECU: " + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString() + "  " + strTXTReadBlock4, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
@@ -519,8 +519,8 @@ namespace CallaRel.Pages
             if (!TIMDataReadWorker.IsBusy && ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree)
             {
                 UploadNewsTicker.Clear();
-                UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationStart;
-                UploadNewsTicker.NewMessage(this.strTXTReadTIMData, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationStart;
+                UploadNewsTicker.NewMessage(this.strTXTReadTIMData, ZenririxDiagnosticThemes.StateIcons.Loading);
                 ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = false;
                 TIMDataReadWorker.RunWorkerAsync();
             }
@@ -547,7 +547,7 @@ namespace CallaRel.Pages
         private void TIMDataReadWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             ((BackgroundWorkerIsBusy)Resources["BackgroundWorkerLock"]).IsFree = true;
-            UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
+            UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
             try
             {
 
@@ -565,8 +565,8 @@ namespace CallaRel.Pages
                 {
                     if (rv.ResultState == -100)
                     {
-                        UploadNewsTicker.UpdateMessage(strTXTReadTIMError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                        UploadNewsTicker.NewMessage(strTXTReadTIMError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                        UploadNewsTicker.UpdateMessage(strTXTReadTIMError, ZenririxDiagnosticThemes.StateIcons.Fault);
+                        UploadNewsTicker.NewMessage(strTXTReadTIMError, ZenririxDiagnosticThemes.StateIcons.Fault);
                     }
                     else if (strReadData.Substring(0, 2) == "61")
                     {
@@ -606,13 +606,13 @@ namespace CallaRel.Pages
                             TheServiceData.SetTransmissionItems(strSerNo, strExtent1, strExtent);
                             TheServiceData.SetFocus(ServiceGroups.Transmission);
 
-                            UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
-                            UploadNewsTicker.NewMessage(strTXTReadTIMSuccess, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Arrow);
+                            UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
+                            UploadNewsTicker.NewMessage(strTXTReadTIMSuccess, ZenririxDiagnosticThemes.StateIcons.Arrow);
                         }
                         else
                         {
-                            UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                            UploadNewsTicker.NewMessage(strTXTReadTIMError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                            UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Fault);
+                            UploadNewsTicker.NewMessage(strTXTReadTIMError, ZenririxDiagnosticThemes.StateIcons.Fault);
                         }
                     }
                     else if (strReadData.Substring(0, 2) == "62")
@@ -646,32 +646,32 @@ namespace CallaRel.Pages
                             TheServiceData.SetTransmissionItems(strSerNo, strExtent1, strExtent);
                             TheServiceData.SetFocus(ServiceGroups.Transmission);
 
-                            UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
-                            UploadNewsTicker.NewMessage(strTXTReadTIMSuccess, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Arrow);
+                            UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
+                            UploadNewsTicker.NewMessage(strTXTReadTIMSuccess, ZenririxDiagnosticThemes.StateIcons.Arrow);
                         }
                         else
                         {
-                            UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                            UploadNewsTicker.NewMessage(strTXTReadTIMError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                            UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Fault);
+                            UploadNewsTicker.NewMessage(strTXTReadTIMError, ZenririxDiagnosticThemes.StateIcons.Fault);
                         }
                     }
                     else
                     {
-                        UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                        UploadNewsTicker.NewMessage(strTXTReadTIMError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                        UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Fault);
+                        UploadNewsTicker.NewMessage(strTXTReadTIMError, ZenririxDiagnosticThemes.StateIcons.Fault);
                     }
                 }
                 else
                 {
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                    UploadNewsTicker.NewMessage(strTXTReadTIMError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Fault);
+                    UploadNewsTicker.NewMessage(strTXTReadTIMError, ZenririxDiagnosticThemes.StateIcons.Fault);
                 }
             }
             catch (Exception ex)
             {
                 objLogger.Log(ex);
-                UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                UploadNewsTicker.NewMessage(strTXTReadTIMError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Fault);
+                UploadNewsTicker.NewMessage(strTXTReadTIMError, ZenririxDiagnosticThemes.StateIcons.Fault);
             }
         }
 
@@ -748,7 +748,7 @@ namespace CallaRel.Pages
                     HexStartAdr = TheServiceData.GetStartAdr();
 
                     UploadNewsTicker.Clear();
-                    UploadNewsTicker.NewMessage(strTXTCheckHexFile, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                    UploadNewsTicker.NewMessage(strTXTCheckHexFile, ZenririxDiagnosticThemes.StateIcons.Loading);
 
                     if (HexContentList != null
                         && HexContentList.Count > 0
@@ -760,8 +760,8 @@ namespace CallaRel.Pages
                     }
                     else
                     {
-                        UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                        UploadNewsTicker.NewMessage(strTXTWriteSDError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                        UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Fault);
+                        UploadNewsTicker.NewMessage(strTXTWriteSDError, ZenririxDiagnosticThemes.StateIcons.Fault);
                     }
                 }
             }
@@ -817,29 +817,29 @@ namespace CallaRel.Pages
                 PlaySounds.PlayInform();
                 if (TheCommResult.ResultState >= 0)
                 {
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
-                    UploadNewsTicker.NewMessage(strTXTDownloadReady, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
-                    UploadNewsTicker.NewMessage(strTXTWriteSDReady, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.NewMessage(strTXTDownloadReady, ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.NewMessage(strTXTWriteSDReady, ZenririxDiagnosticThemes.StateIcons.Well);
 
                     // The unsaved-changes prompt is cleared only after a successful write.
                     ClearMessageBoxRequest();
                 }
                 else
                 {
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                    UploadNewsTicker.NewMessage(strTXTWriteSDError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Fault);
+                    UploadNewsTicker.NewMessage(strTXTWriteSDError, ZenririxDiagnosticThemes.StateIcons.Fault);
                     // On failure, the numeric code is shown together with its text, so the user
                     // can report the exact state.
-                    UploadNewsTicker.NewMessage("Code: " + TheCommResult.ResultState.ToString() + " - " + Transformer.CommunicationResultStateToMessage(TheCommResult.ResultState), (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationError;
+                    UploadNewsTicker.NewMessage("Code: " + TheCommResult.ResultState.ToString() + " - " + Transformer.CommunicationResultStateToMessage(TheCommResult.ResultState), ZenririxDiagnosticThemes.StateIcons.Fault);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationError;
                 }
             }
             catch (Exception ex)
             {
                 objLogger.Log(ex);
-                UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                UploadNewsTicker.NewMessage(strTXTWriteSDError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
-                UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationError;
+                UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Fault);
+                UploadNewsTicker.NewMessage(strTXTWriteSDError, ZenririxDiagnosticThemes.StateIcons.Fault);
+                UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationError;
             }	
         }
 
@@ -858,145 +858,145 @@ namespace CallaRel.Pages
                 if (TheBlockID == BlockIDs.TryingDownload)
                 {
                     UploadNewsTicker.Clear();
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
-                    UploadNewsTicker.NewMessage(this.strTXTRestartDownload + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString(), (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
+                    UploadNewsTicker.NewMessage(this.strTXTRestartDownload + rv.CurrentStep.ToString() + " of " + rv.NrOfSteps.ToString(), ZenririxDiagnosticThemes.StateIcons.Loading);
                 }
                 if (TheBlockID == BlockIDs.TryingPreCheckSecurityAccess)
                 {
                     UploadNewsTicker.Clear();
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
-                    UploadNewsTicker.NewMessage(this.strTXTCheckHexFile, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
+                    UploadNewsTicker.NewMessage(this.strTXTCheckHexFile, ZenririxDiagnosticThemes.StateIcons.Loading);
                 }
                 if (TheBlockID == BlockIDs.Connect2Bootloader)
                 {
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationStart;
-                    UploadNewsTicker.NewMessage(this.strTXTCheckCommunication, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationStart;
+                    UploadNewsTicker.NewMessage(this.strTXTCheckCommunication, ZenririxDiagnosticThemes.StateIcons.Loading);
                 }
                 if (TheBlockID == BlockIDs.StatusPreCheckSecurityAccess)
                 {
                     UploadNewsTicker.Clear();
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
-                    UploadNewsTicker.NewMessage(this.strTXTCheckHexFile, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationEnd;
+                    UploadNewsTicker.NewMessage(this.strTXTCheckHexFile, ZenririxDiagnosticThemes.StateIcons.Fault);
                 }
                 if (TheBlockID == BlockIDs.DataDownload0)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
                     if (LastDownloadBlockID != TheBlockID)
                     {
-                        UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
-                        UploadNewsTicker.NewMessage(this.strTXTInitialDownload, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
+                        UploadNewsTicker.NewMessage(this.strTXTInitialDownload, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
-                        UploadNewsTicker.UpdateMessage(this.strTXTInitialDownload, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage(this.strTXTInitialDownload, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                 }
                 if (TheBlockID == BlockIDs.DataDownload1)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
                     if (LastDownloadBlockID != TheBlockID)
                     {
-                        UploadNewsTicker.NewMessage("Download ... " + e.ProgressPercentage.ToString() + " %", (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.NewMessage("Download ... " + e.ProgressPercentage.ToString() + " %", ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
-                        UploadNewsTicker.UpdateMessage("Download ... " + e.ProgressPercentage.ToString() + " %", (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage("Download ... " + e.ProgressPercentage.ToString() + " %", ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                 }
                 if (TheBlockID == BlockIDs.DataDownload2)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
                     if (LastDownloadBlockID != TheBlockID)
                     {
-                        UploadNewsTicker.NewMessage(this.strTXTFinishDownload, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.NewMessage(this.strTXTFinishDownload, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
-                        UploadNewsTicker.UpdateMessage(this.strTXTFinishDownload, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage(this.strTXTFinishDownload, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
 
                 }
                 if (TheBlockID == BlockIDs.DataDownload3)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
                     if (LastDownloadBlockID != TheBlockID)
                     {
-                        UploadNewsTicker.NewMessage(this.strTXTUpgradeDownload + e.ProgressPercentage.ToString() + " %", (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.NewMessage(this.strTXTUpgradeDownload + e.ProgressPercentage.ToString() + " %", ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
-                        UploadNewsTicker.UpdateMessage(this.strTXTUpgradeDownload + e.ProgressPercentage.ToString() + " %", (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage(this.strTXTUpgradeDownload + e.ProgressPercentage.ToString() + " %", ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                 }
                 if (TheBlockID == BlockIDs.WaitTimeAfterDataDownload)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
                     if (LastDownloadBlockID != TheBlockID)
                     {
-                        UploadNewsTicker.NewMessage(this.strTXTWaitingAfterDownload + e.ProgressPercentage.ToString(), (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.NewMessage(this.strTXTWaitingAfterDownload + e.ProgressPercentage.ToString(), ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
-                        UploadNewsTicker.UpdateMessage(this.strTXTWaitingAfterDownload + e.ProgressPercentage.ToString(), (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage(this.strTXTWaitingAfterDownload + e.ProgressPercentage.ToString(), ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                 }
                 if (TheBlockID == BlockIDs.WaitTimeAfterSecurityAccess)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
                     if (LastDownloadBlockID != TheBlockID)
                     {
-                        UploadNewsTicker.NewMessage(this.strTXTWaitingAfterSecurityAccess + e.ProgressPercentage.ToString(), (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.NewMessage(this.strTXTWaitingAfterSecurityAccess + e.ProgressPercentage.ToString(), ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
-                        UploadNewsTicker.UpdateMessage(this.strTXTWaitingAfterSecurityAccess + e.ProgressPercentage.ToString(), (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage(this.strTXTWaitingAfterSecurityAccess + e.ProgressPercentage.ToString(), ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                 }
                 if (TheBlockID == BlockIDs.TryingSecurityAccess)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
                     if (LastDownloadBlockID != TheBlockID)
                     {
-                        UploadNewsTicker.NewMessage(this.strTXTSecurityAcces, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.NewMessage(this.strTXTSecurityAcces, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
-                        UploadNewsTicker.UpdateMessage(this.strTXTSecurityAcces, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage(this.strTXTSecurityAcces, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                 }
                 if (TheBlockID == BlockIDs.EOLBackup)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
                     if (LastDownloadBlockID != TheBlockID)
                     {
-                        UploadNewsTicker.NewMessage(this.strTXTEOLRead, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.NewMessage(this.strTXTEOLRead, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
-                        UploadNewsTicker.UpdateMessage(this.strTXTEOLRead, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage(this.strTXTEOLRead, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                 }
                 if (TheBlockID == BlockIDs.EOLrestore)
                 {
-                    UploadNewsTicker.CommunicationVisualState = (ZenririxDiagnosticThemes.CommunicationVisualStates)(int)ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
-                    UploadNewsTicker.UpdateMessage((ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Well);
+                    UploadNewsTicker.CommunicationVisualState = ZenririxDiagnosticThemes.CommunicationVisualStates.CommunicationDownload;
+                    UploadNewsTicker.UpdateMessage(ZenririxDiagnosticThemes.StateIcons.Well);
                     // EOLrestore adds a new line only when there was a different earlier block
                     // that was not NotSet. Otherwise it overwrites the last line.
                     if (LastDownloadBlockID != TheBlockID && LastDownloadBlockID != BlockIDs.NotSet)
                     {
-                        UploadNewsTicker.NewMessage(this.strTXTEOLWrite, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.NewMessage(this.strTXTEOLWrite, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                     else
                     {
-                        UploadNewsTicker.UpdateMessage(this.strTXTEOLWrite, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Loading);
+                        UploadNewsTicker.UpdateMessage(this.strTXTEOLWrite, ZenririxDiagnosticThemes.StateIcons.Loading);
                     }
                 }
                 LastDownloadBlockID = TheBlockID;
@@ -1071,9 +1071,8 @@ namespace CallaRel.Pages
             openFile.Filter = "ALADIN 3.x Templates|*.hex";
             openFile.InitialDirectory = VDT.BasicApplicationLayer.Settings.Settings.Instance.AllSettings.PathsAndFilesSets.PathServiceTemplates;
             bool? showOpenDialog = openFile.ShowDialog();
-            bool trueValue = true;
             // ShowDialog returns null or false on cancel, and only true continues.
-            if (showOpenDialog.GetValueOrDefault() == trueValue && showOpenDialog.HasValue)
+            if (showOpenDialog.GetValueOrDefault() == true && showOpenDialog.HasValue)
             {
                 TheServiceData.LoadALADIN3xTemplate(openFile.FileName);
             }
@@ -1172,8 +1171,7 @@ namespace CallaRel.Pages
             saveFileDialog.Filter = this.TheServiceData.GetVehicleTemplateFilter();
             saveFileDialog.InitialDirectory = strDirectoryPath;
             bool? showSaveAs = saveFileDialog.ShowDialog();
-            bool trueValue = true;
-            if (showSaveAs.GetValueOrDefault() == trueValue && showSaveAs.HasValue)
+            if (showSaveAs.GetValueOrDefault() == true && showSaveAs.HasValue)
             {
                 // Templates may only be saved in their own template folder. Any other folder shows
                 // a warning and opens the dialog again by calling itself, so the user either picks
@@ -1199,8 +1197,7 @@ namespace CallaRel.Pages
             saveFileDialog.Filter = this.TheServiceData.GetCustomerTemplateFilter();
             saveFileDialog.InitialDirectory = strDirectoryPath;
             bool? showSaveAs = saveFileDialog.ShowDialog();
-            bool trueValue = true;
-            if (showSaveAs.GetValueOrDefault() == trueValue && showSaveAs.HasValue)
+            if (showSaveAs.GetValueOrDefault() == true && showSaveAs.HasValue)
             {
                 if (!object.Equals(Path.GetDirectoryName(saveFileDialog.FileName), strDirectoryPath))
                 {
@@ -1223,8 +1220,7 @@ namespace CallaRel.Pages
             saveFileDialog.Filter = this.TheServiceData.GetEngineTemplateFilter();
             saveFileDialog.InitialDirectory = strDirectoryPath;
             bool? showSaveAs = saveFileDialog.ShowDialog();
-            bool trueValue = true;
-            if (showSaveAs.GetValueOrDefault() == trueValue && showSaveAs.HasValue)
+            if (showSaveAs.GetValueOrDefault() == true && showSaveAs.HasValue)
             {
                 if (!object.Equals(Path.GetDirectoryName(saveFileDialog.FileName), strDirectoryPath))
                 {
@@ -1247,8 +1243,7 @@ namespace CallaRel.Pages
             saveFileDialog.Filter = this.TheServiceData.GetTransmissionTemplateFilter();
             saveFileDialog.InitialDirectory = strDirectoryPath;
             bool? showSaveAs = saveFileDialog.ShowDialog();
-            bool trueValue = true;
-            if (showSaveAs.GetValueOrDefault() == trueValue && showSaveAs.HasValue)
+            if (showSaveAs.GetValueOrDefault() == true && showSaveAs.HasValue)
             {
                 if (!object.Equals(Path.GetDirectoryName(saveFileDialog.FileName), strDirectoryPath))
                 {
@@ -1276,8 +1271,7 @@ namespace CallaRel.Pages
             saveFileDialog.Filter = this.TheServiceData.GetFullTemplateFilter();
             saveFileDialog.InitialDirectory = strDirectoryPath;
             bool? showSaveAs = saveFileDialog.ShowDialog();
-            bool trueValue = true;
-            if (showSaveAs.GetValueOrDefault() == trueValue && showSaveAs.HasValue)
+            if (showSaveAs.GetValueOrDefault() == true && showSaveAs.HasValue)
             {
                 if (!object.Equals(Path.GetDirectoryName(saveFileDialog.FileName), strDirectoryPath))
                 {
@@ -1306,18 +1300,17 @@ namespace CallaRel.Pages
             openECUFile.Filter = "ECU-File|*.ecu";
             openECUFile.InitialDirectory = VDT.BasicApplicationLayer.Settings.Settings.Instance.AllSettings.PathsAndFilesSets.PathUploads;
             bool? showOpenDialog = openECUFile.ShowDialog();
-            bool trueValue = true;
-            if (showOpenDialog.GetValueOrDefault() == trueValue && showOpenDialog.HasValue)
+            if (showOpenDialog.GetValueOrDefault() == true && showOpenDialog.HasValue)
             {
                 if (TheServiceData.SetECUFile(openECUFile.FileName))
                 {
                     UploadNewsTicker.Clear();
-                    UploadNewsTicker.NewMessage(strTXTECUFileReadyOK + " " + openECUFile.FileName, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Arrow);                
+                    UploadNewsTicker.NewMessage(strTXTECUFileReadyOK + " " + openECUFile.FileName, ZenririxDiagnosticThemes.StateIcons.Arrow);                
                 }
                 else
                 {
                     UploadNewsTicker.Clear();
-                    UploadNewsTicker.NewMessage(strTXTECUFileReadyError + " " + openECUFile.FileName, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                    UploadNewsTicker.NewMessage(strTXTECUFileReadyError + " " + openECUFile.FileName, ZenririxDiagnosticThemes.StateIcons.Fault);
                 }
             }
         }
@@ -1331,12 +1324,12 @@ namespace CallaRel.Pages
             if (TheServiceData.SaveECUFile())
             {
                 ClearMessageBoxRequest();
-                UploadNewsTicker.NewMessage(strTXTECUFileSaveOK, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Arrow);
+                UploadNewsTicker.NewMessage(strTXTECUFileSaveOK, ZenririxDiagnosticThemes.StateIcons.Arrow);
                 ClearMessageBoxRequest();
             }
             else
             {
-                UploadNewsTicker.NewMessage(strTXTECUFileSaveError, (ZenririxDiagnosticThemes.StateIcons)(int)ZenririxDiagnosticThemes.StateIcons.Fault);
+                UploadNewsTicker.NewMessage(strTXTECUFileSaveError, ZenririxDiagnosticThemes.StateIcons.Fault);
             }
         }
         #endregion
