@@ -1407,7 +1407,7 @@ namespace CallaRel.Pages
         #region Thread Interfacing
         private void TestWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            int progress = (int)e.ProgressPercentage;
+            int progress = e.ProgressPercentage;
 
             // if answer equal 99 the user state holds receiver object
             if (progress == 99)

@@ -1781,7 +1781,7 @@ namespace CallaRel.Pages
                                     this.MeasurementAktortest.SpannungIntegrierer2.Value = (int)(Window23h.VoltageIgr2 * 100);
 
 
-                                    if (((SolenoidCoil)activeCoil == this.SKM) || ((SolenoidCoil)activeCoil == this.DKM) || ((SolenoidCoil)activeCoil == this.EKM) || ((SolenoidCoil)activeCoil == this.PBM) || ((SolenoidCoil)activeCoil == this.TBM) || ((SolenoidCoil)activeCoil == this.RBKM))
+                                    if ((activeCoil == this.SKM) || (activeCoil == this.DKM) || (activeCoil == this.EKM) || (activeCoil == this.PBM) || (activeCoil == this.TBM) || (activeCoil == this.RBKM))
                                     {
                                         // This applies only to the six M coils. The sensor circuit
                                         // passes when either integrator voltage lies strictly
@@ -1946,7 +1946,7 @@ namespace CallaRel.Pages
                                     this.MeasurementAktortest.SpannungIntegrierer2.Value = (int)(Window46h.VoltageIgr2 * 100);
 
 
-                                    if (((SolenoidCoil)activeCoil == this.SKM) || ((SolenoidCoil)activeCoil == this.DKM) || ((SolenoidCoil)activeCoil == this.EKM) || ((SolenoidCoil)activeCoil == this.PBM) || ((SolenoidCoil)activeCoil == this.TBM) || ((SolenoidCoil)activeCoil == this.RBKM))
+                                    if ((activeCoil == this.SKM) || (activeCoil == this.DKM) || (activeCoil == this.EKM) || (activeCoil == this.PBM) || (activeCoil == this.TBM) || (activeCoil == this.RBKM))
                                     {
                                         // This is the same sensor-circuit window as in the 23
                                         // handler: either integrator strictly inside (1.2, 2.0)

@@ -572,7 +572,7 @@ namespace CallaRel.Pages
 
             this.InformMVsSingleTestStartet(singleTestObject);
 
-            (MessageTicker as NewsTicker).Clear();
+            MessageTicker.Clear();
 
             // Must be cleared after the lock is taken and before the worker starts; otherwise the
             // set flag left by ResetTest or the previous run would end the loop after its first
@@ -721,11 +721,11 @@ namespace CallaRel.Pages
                 // repeated measurement polls update one line instead of flooding the ticker.
                 if (this.LastMessageID != pcM.MessageID)
                 {
-                    (MessageTicker as NewsTicker).NewMessage(pcM.Message, pcM.Icon);
+                    MessageTicker.NewMessage(pcM.Message, pcM.Icon);
                 }
                 else
                 {
-                    (MessageTicker as NewsTicker).UpdateMessage(pcM.Message, pcM.Icon);
+                    MessageTicker.UpdateMessage(pcM.Message, pcM.Icon);
                 }
                 this.LastMessageID = pcM.MessageID;
             }
@@ -791,7 +791,7 @@ namespace CallaRel.Pages
         /// </summary>
         private void SingelTestWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            (MessageTicker as NewsTicker).NewMessage(TXT_SingleTest_Finished, StateIcons.Info);
+            MessageTicker.NewMessage(TXT_SingleTest_Finished, StateIcons.Info);
             (this.Resources["BackgroundWorkerSingleTestLock"] as BackgroundWorkerIsBusy).IsFree = true;
 
             this.InformMVsSingleTestFinished(SolenoidCoils.unknown);
@@ -919,13 +919,13 @@ namespace CallaRel.Pages
         
 
 
-            (MessageTicker as NewsTicker).Clear();
+            MessageTicker.Clear();
 
             // Cleared only after the lock is taken, so that a stale stop flag from ResetTest
             // cannot abort the new run immediately.
             AutoTestStopRequested.Reset();
 
-            (MessageTicker as NewsTicker).NewMessage(TXT_AutoTest_Start, StateIcons.Info); 
+            MessageTicker.NewMessage(TXT_AutoTest_Start, StateIcons.Info); 
 
             this.AutoTestWorker.RunWorkerAsync();
 
@@ -1053,11 +1053,11 @@ namespace CallaRel.Pages
 
                 if (this.LastMessageID != pcM.MessageID)
                 {
-                    (MessageTicker as NewsTicker).NewMessage(pcM.Message, pcM.Icon);
+                    MessageTicker.NewMessage(pcM.Message, pcM.Icon);
                 }
                 else
                 {
-                    (MessageTicker as NewsTicker).UpdateMessage(pcM.Message, pcM.Icon);
+                    MessageTicker.UpdateMessage(pcM.Message, pcM.Icon);
                 }
                 this.LastMessageID = pcM.MessageID;
             }
@@ -1135,7 +1135,7 @@ namespace CallaRel.Pages
         private void AutoTestWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
            
-            (MessageTicker as NewsTicker).NewMessage(TXT_AutoTest_Finish, StateIcons.Info); 
+            MessageTicker.NewMessage(TXT_AutoTest_Finish, StateIcons.Info); 
             (this.Resources["BackgroundWorkerAutoTestLock"] as BackgroundWorkerIsBusy).IsFree = true;
 
             this.InformMVsAutoTestFinished();

@@ -941,7 +941,7 @@ namespace CallaRel.Pages
         {
             // ProgressPercentage is used as a message-type code (1 = text, 2 = valve display, 3 =
             // deactivate all), not as a percentage.
-            if (e.ProgressPercentage == (int)ProgressTyp_Message)
+            if (e.ProgressPercentage == ProgressTyp_Message)
             {
                 ProgressContainer_Message message = e.UserState as ProgressContainer_Message;
 
@@ -958,7 +958,7 @@ namespace CallaRel.Pages
 
                 LastMessageID = message.MessageID;
             }
-            else if (e.ProgressPercentage == (int)ProgressTyp_MVvisual)
+            else if (e.ProgressPercentage == ProgressTyp_MVvisual)
             {
                 ProgressContainer_Solenoid visual = e.UserState as ProgressContainer_Solenoid;
 
@@ -1330,7 +1330,7 @@ namespace CallaRel.Pages
         /// </summary>
         private void AutoTestWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            if (e.ProgressPercentage == (int)ProgressTyp_Message)
+            if (e.ProgressPercentage == ProgressTyp_Message)
             {
                 ProgressContainer_Message message = e.UserState as ProgressContainer_Message;
 
@@ -1345,7 +1345,7 @@ namespace CallaRel.Pages
 
                 LastMessageID = message.MessageID;
             }
-            else if (e.ProgressPercentage == (int)ProgressTyp_MVvisual)
+            else if (e.ProgressPercentage == ProgressTyp_MVvisual)
             {
                 ProgressContainer_Solenoid visual = e.UserState as ProgressContainer_Solenoid;
 
@@ -1435,7 +1435,7 @@ namespace CallaRel.Pages
                         break;
                 }
             }
-            else if (e.ProgressPercentage == (int)ProgressTyp_MVdeactivate)
+            else if (e.ProgressPercentage == ProgressTyp_MVdeactivate)
             {
                 this.DK.State = SolenoidValve.SolenoidState.off;
                 this.EK.State = SolenoidValve.SolenoidState.off;

@@ -207,7 +207,7 @@ namespace CallaRel.Pages
                 // Only files whose bare name occurs somewhere in the Filter string are accepted,
                 // so the filter also acts as the list of allowed software files; any other pick is
                 // ignored silently.
-                if ((bool)(dlg.ShowDialog() == true && dlg.Filter.IndexOf(System.IO.Path.GetFileName(dlg.FileName)) >= 0))
+                if (dlg.ShowDialog() == true && dlg.Filter.IndexOf(System.IO.Path.GetFileName(dlg.FileName)) >= 0)
                 {
                     // Copy errors are only logged, so the selection below still goes ahead with
                     // the original path even if the copy fails.

@@ -336,7 +336,7 @@ namespace CallaRel.Pages
       {
         // The index is used as a DownloadTypes value without a range check; -1 (no selection)
         // falls through to AnyHex in the worker.
-        this.iDownloadTyp = (int)this.DownloadTypBox.SelectedIndex;
+        this.iDownloadTyp = this.DownloadTypBox.SelectedIndex;
       }
       catch (Exception ex)
       {

@@ -498,8 +498,7 @@ namespace CallaRel.Pages
 
         private string Int32ToHexStringAdr(int startAdr)
         {
-            string strAdr = Converter.int2HexWithSpaceSeperator(startAdr, 3, Endian.BigEndian);
-            return strAdr;
+            return Converter.int2HexWithSpaceSeperator(startAdr, 3, Endian.BigEndian);
         }
 
         /// <summary>

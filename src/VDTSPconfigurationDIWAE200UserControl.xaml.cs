@@ -403,8 +403,7 @@ namespace CallaRel.Pages
                 {
                     Logger log = new();
                     log.Log(_Error);
-                    MeasurementWindow_60h_EventArgs e = new();
-                    return e;
+                    return new MeasurementWindow_60h_EventArgs();
                 }
             }
 
@@ -444,8 +443,7 @@ namespace CallaRel.Pages
                 {
                     Logger log = new();
                     log.Log(_Error);
-                    MeasurementWindow_60h_Write_EventArgs e = new();
-                    return e;
+                    return new MeasurementWindow_60h_Write_EventArgs();
                 }
             }
 
