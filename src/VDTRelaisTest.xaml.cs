@@ -397,7 +397,7 @@ namespace CallaRel.Pages
         }
 
         /// <summary>
-        /// @CR128 – Show user confirmation control – Chapter 2
+        /// Show user confirmation control
         /// </summary>
         private void ShowFinishControlviaGRS()
         {

@@ -23,7 +23,7 @@ namespace CallaRel.Pages
         /// <summary>
         /// The instance of the last logged in ECU => set new possible functions
         /// </summary>
-        private ApplicationFramework.CommunicationLayer.ECUinformation objLastConnectedECU; /* #5716 */
+        private ApplicationFramework.CommunicationLayer.ECUinformation objLastConnectedECU;
 
         /// <summary>
         /// Count the number of reset functions
@@ -186,7 +186,7 @@ namespace CallaRel.Pages
                     {
                         // search for a match between ecu type and reset function - KWP
                         DiagnosticLayer.Defines.ProjectTyp CheckType = objGlobalDPLink.CommunicationEcuInformation.ProjektTyp;
-                        // special case for Icotronic GPC-S / XRSL #5499
+                        // special case for Icotronic GPC-S / XRSL
                         if (objGlobalDPLink.CommunicationEcuInformation.HardwareTyp == DiagnosticLayer.Defines.ECUHardwareTyp.ZENRIRIX5_XRSL)
                         {
                             // XRSL hardware is matched against the ICOSISSL project list instead
@@ -196,7 +196,7 @@ namespace CallaRel.Pages
                         }
                         if (itemDefinition.KWPAccess.ValidProjectList.Contains(CheckType))
                         {
-                            // special handling for ST (adapt, slip) / IW TPO (oil, oil)  // #5716
+                            // special handling for ST (adapt, slip) / IW TPO (oil, oil)
                             if (VDTPage.objSecurityManager.IsDefaultMode)
                             {
                                 // In default mode the KWP adaption (SID 0x07) and slip (SID 0x1C)
@@ -271,9 +271,9 @@ namespace CallaRel.Pages
                 if (bResetAdapt && bResetSlip)
                 {
                     List<DiagnosticLayer.ResetFunctions.ResetFunctionDefinition> itemList = new List<DiagnosticLayer.ResetFunctions.ResetFunctionDefinition>();
-                    objAdaptSelected.NameDE = "Adaption und Slip-Speicher löschen"; /* #5702 */
-                    objAdaptSelected.NameEN = "Delete adaption and slip data"; /* #5702 */
-                    itemList.Add(objAdaptSelected); /* #5702 */
+                    objAdaptSelected.NameDE = "Adaption und Slip-Speicher löschen";
+                    objAdaptSelected.NameEN = "Delete adaption and slip data";
+                    itemList.Add(objAdaptSelected);
                     itemList.Add(objSlipSelected);
                     VDTResetFunctionUserControl objAdaptSlipReset = new VDTResetFunctionUserControl(itemList);
                     this.ThePanel.Children.Add(objAdaptSlipReset);
@@ -296,7 +296,7 @@ namespace CallaRel.Pages
                 if (this.iNumberOfResetFunktiones > 0 && objGlobalDPLink.CommunicationEcuInformation.Protokoll == DiagnosticLayer.Defines.ComProtocolTyp.KWP1281)
                 {
                     if ((objGlobalDPLink.CommunicationEcuInformation.HardwareTyp == DiagnosticLayer.Defines.ECUHardwareTyp.HEAT_EXCHANGER_S2 ||
-                        objGlobalDPLink.CommunicationEcuInformation.HardwareTyp == DiagnosticLayer.Defines.ECUHardwareTyp.HEAT_EXCHANGER_C /* #5940 */ ||
+                        objGlobalDPLink.CommunicationEcuInformation.HardwareTyp == DiagnosticLayer.Defines.ECUHardwareTyp.HEAT_EXCHANGER_C ||
                         objGlobalDPLink.CommunicationEcuInformation.HardwareTyp == DiagnosticLayer.Defines.ECUHardwareTyp.HEAT_EXCHANGER_C2)
                         &&
                         (objGlobalDPLink.CommunicationEcuInformation.ProjektTyp == DiagnosticLayer.Defines.ProjectTyp.SIDE_SELECT ||
@@ -314,10 +314,10 @@ namespace CallaRel.Pages
                 // new special behavior for
                 if (this.iNumberOfResetFunktiones > 0 && objGlobalDPLink.CommunicationEcuInformation.Protokoll == DiagnosticLayer.Defines.ComProtocolTyp.UDS)
                 {
-                    if ((objGlobalDPLink.CommunicationEcuInformation.HardwareTyp == DiagnosticLayer.Defines.ECUHardwareTyp.HEAT_EXCHANGER_C /* #5794 */ /* #5940 */ ||
+                    if ((objGlobalDPLink.CommunicationEcuInformation.HardwareTyp == DiagnosticLayer.Defines.ECUHardwareTyp.HEAT_EXCHANGER_C ||
                         objGlobalDPLink.CommunicationEcuInformation.HardwareTyp == DiagnosticLayer.Defines.ECUHardwareTyp.HEAT_EXCHANGER_C2)
                         &&
-                        (objGlobalDPLink.CommunicationEcuInformation.ProjektTyp == DiagnosticLayer.Defines.ProjectTyp.SIDE_SELECT || /* #5880 */ /* #6085 */
+                        (objGlobalDPLink.CommunicationEcuInformation.ProjektTyp == DiagnosticLayer.Defines.ProjectTyp.SIDE_SELECT ||
                          objGlobalDPLink.CommunicationEcuInformation.ProjektTyp == DiagnosticLayer.Defines.ProjectTyp.HEAT_EXCHANGER))
                     {
                         if (VDTPage.objSecurityManager.AccessResetService(1024))  // #5661 /* #5880 */ /* #6085 */
