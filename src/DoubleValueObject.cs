@@ -108,6 +108,7 @@ namespace CallaRel.Pages
 					{
 						dValue = value;
 						strFormatedValue = dValue.ToString("0.00");
+						NotifiyPropertyChanged();
 					}						
 				}
 				catch (Exception ex)

@@ -26,14 +26,17 @@ namespace CallaRel.Tests
         }
 
         [Fact]
-        public void ValueSetByTheDialog_IsKeptAndShownWithTwoDecimals()
+        public void ValueSetByTheDialog_IsKeptShownWithTwoDecimalsAndAnnounced()
         {
             DoubleValueObject objConversion = new DoubleValueObject();
+            string strChanged = "";
+            objConversion.PropertyChanged += (sender, e) => strChanged += e.PropertyName + ";";
 
             objConversion.Value = 1.25;
 
             Assert.Equal(1.25, objConversion.Value);
             Assert.Equal("1.25", objConversion.FormatedValue);
+            Assert.Equal("FormatedValue;Value;", strChanged);
         }
 
         [Theory]
