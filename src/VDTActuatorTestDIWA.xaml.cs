@@ -122,11 +122,11 @@ namespace CallaRel.Pages
             else if (objGlobalDPLink.CommunicationState == VDT.ApplicationFramework.CommunicationLayer.CommunicationState.ECUavailable)
             {
                 // The grid is rebuilt only when the ECU information differs from the one last
-                // shown. Repeated CommunicationChanged events for the same ECU leave a running
-                // test in place.
+                // shown; the previous ECU's tests are torn down first. Repeated
+                // CommunicationChanged events for the same ECU leave a running test in place.
                 if ((objLastConnectedECU == null) || (objLastConnectedECU != objGlobalDPLink.CommunicationEcuInformation))
                 {
-                    FunctionsGrid.Children.Clear();
+                    HideSolenoidTestControl();
                     // KWP1281 gets the KWP controls and KWP2000 gets the UDS controls, each only
                     // for the listed project types. _3E200 is accepted for any project type.
                     if (objGlobalDPLink.CommunicationEcuInformation.Protokoll == VDT.DiagnosticLayer.Defines.ComProtocolTyp.KWP1281)
@@ -207,9 +207,9 @@ namespace CallaRel.Pages
 
         void ConditionsConfirmedKWP_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            // objProject starts as DIWAiV_SPST, so the TIMdata check below always runs for this
-            // handler.
-            VDT.DiagnosticLayer.Defines.ProjectTyp objProject = VDT.DiagnosticLayer.Defines.ProjectTyp.DIWAiV_SPST;            
+            // objProject starts as the connected ECU's project type; only DIWAiV_SPST gets the
+            // TIMdata check below.
+            VDT.DiagnosticLayer.Defines.ProjectTyp objProject = objGlobalDPLink.CommunicationEcuInformation.ProjektTyp;            
             // if Projekttyp == DIWAiV_SPST and Software ID EPSS1472_1_00244B8.ASW AC 6
             // then is a KV60 only with extended geometry calculation!
             if (objProject == VDT.DiagnosticLayer.Defines.ProjectTyp.DIWAiV_SPST)
@@ -250,9 +250,9 @@ namespace CallaRel.Pages
 
         void ConditionsConfirmed_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            // objProject starts as DIWAiV_SPST, so the TIMdata check below always runs for this
-            // handler.
-            VDT.DiagnosticLayer.Defines.ProjectTyp objProject = VDT.DiagnosticLayer.Defines.ProjectTyp.DIWAiV_SPST;
+            // objProject starts as the connected ECU's project type; only DIWAiV_SPST gets the
+            // TIMdata check below.
+            VDT.DiagnosticLayer.Defines.ProjectTyp objProject = objGlobalDPLink.CommunicationEcuInformation.ProjektTyp;
             // if Projekttyp == DIWAiV_SPST and Software ID EPSS1472_1_00244B8.ASW AC 6
             // then is a KV60 only with extended geometry calculation!
             if (objProject == VDT.DiagnosticLayer.Defines.ProjectTyp.DIWAiV_SPST)
