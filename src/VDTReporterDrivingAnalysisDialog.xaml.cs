@@ -273,12 +273,15 @@ namespace CallaRel.Pages
         {
             bool? dlgResult = dlgOpenFile.ShowDialog();
             // On cancel the previous file and unit stay; CheckFiles still runs and redraws the
-            // fields unchanged. If the new file yields no valid unit, the slot keeps the unit of
-            // the file picked before, because CreateTreeViewItem only writes the slot when it
-            // finds one.
+            // fields unchanged. A new file first empties the slot, so if it yields no valid unit
+            // the slot holds none, because CreateTreeViewItem only writes the slot when it finds
+            // one.
             if (dlgResult == true)
             {
                 strFilenameA = dlgOpenFile.FileName;
+                objEcuDataA = null;
+                strSeriennummerA = "";
+                iMileageA = VDT.BasicApplicationLayer.Defines.Constants.i32NotAvailable;
                 FileA.Text = FilenameA;
                 // The details row is 0 high in XAML so the tree stays hidden until a file is
                 // chosen; 100 shows it.
@@ -295,6 +298,9 @@ namespace CallaRel.Pages
             if (dlgResult == true)
             {
                 strFilenameB = dlgOpenFile.FileName;
+                objEcuDataB = null;
+                strSeriennummerB = "";
+                iMileageB = VDT.BasicApplicationLayer.Defines.Constants.i32NotAvailable;
                 FileB.Text = FilenameB;
                 FileBDetailsRow.Height = new GridLength(100.0d);
                 FileSelectorB.Items.Clear();
@@ -309,6 +315,9 @@ namespace CallaRel.Pages
             if (dlgResult == true)
             {
                 strFilenameC = dlgOpenFile.FileName;
+                objEcuDataC = null;
+                strSeriennummerC = "";
+                iMileageC = VDT.BasicApplicationLayer.Defines.Constants.i32NotAvailable;
                 FileC.Text = FilenameC;
                 FileCDetailsRow.Height = new GridLength(100.0d);
                 FileSelectorC.Items.Clear();
@@ -323,6 +332,9 @@ namespace CallaRel.Pages
             if (dlgResult == true)
             {
                 strFilenameD = dlgOpenFile.FileName;
+                objEcuDataD = null;
+                strSeriennummerD = "";
+                iMileageD = VDT.BasicApplicationLayer.Defines.Constants.i32NotAvailable;
                 FileD.Text = FilenameD;
                 FileDDetailsRow.Height = new GridLength(100.0d);
                 FileSelectorD.Items.Clear();
