@@ -526,6 +526,36 @@ namespace CallaRel.Pages
                         }
                         OnWriteDataChanged(args);
                     }
+
+                    if (e.ProgressPercentage == SendPollEvent)
+                    {
+                        // The single poll request "22 20 0B" answers at index 0.
+                        CommunicationResult result = e.UserState as CommunicationResult;
+                        spPollEventArgs args;
+                        if (result.ResultState >= 0)
+                        {
+                            List<VDT.DiagnosticLayer.ECUFile.SubClasses.LID_SID_DataValue> ResultList = new List<VDT.DiagnosticLayer.ECUFile.SubClasses.LID_SID_DataValue>();
+                            VDT.DiagnosticLayer.ECUFile.SubClasses.LID_SID_DataValue data0 = new VDT.DiagnosticLayer.ECUFile.SubClasses.LID_SID_DataValue();
+                            data0.Request = "22 20 0B";
+                            data0.Response = result.ResultList[0].Trim();
+                            if (result.ResultList[0].Substring(0, 2) != "7F")
+                            {
+                                data0.ResponseTyp = VDT.DiagnosticLayer.Defines.ResponseTyp.Positiv;
+                            }
+                            else
+                            {
+                                data0.ResponseTyp = VDT.DiagnosticLayer.Defines.ResponseTyp.Negaitv;
+                            }
+                            ResultList.Add(data0);
+
+                            args = new spPollEventArgs(true, ResultList);
+                        }
+                        else
+                        {
+                            args = new spPollEventArgs();
+                        }
+                        OnPollDataChanged(args);
+                    }
                 }
                 catch (Exception ex)
                 {
