@@ -338,7 +338,8 @@ namespace CallaRel.Pages
             // result is applied. The readiness check in the PropertyChanged handler then sees the
             // current hardware type and protocol.
             GetIdentificationFromGlobalObject();
-            CommunicationResult aEOLResult = e.Result as CommunicationResult;
+            // After an exception in DoWork, e.Result throws; the result then counts as missing.
+            CommunicationResult aEOLResult = (e.Error == null) ? e.Result as CommunicationResult : null;
             
             ((DownloadECUIdentification)this.Resources["ActualECUObject"]).IdentificationIsRead = false;
             if (aEOLResult != null && aEOLResult.ResultState >= 0)
