@@ -217,8 +217,8 @@ namespace CallaRel.Pages
                 }
             }
             // The KWP branch runs only when the protocol is KWP and the technician confirms. Under
-            // KWP a Cancel falls through to the UDS test below, which fails, so it reaches the
-            // final else branch and shows the disabled icon.
+            // KWP a Cancel falls through and changes nothing; only a protocol that is neither KWP
+            // nor UDS reaches the final else branch and shows the disabled icon.
             if ((objGlobalDPLink.CommunicationProtocol == VDT.DiagnosticLayer.Defines.ComProtocolTyp.KWP) && (VDTMessageBox.VDTMessageBox.Show(TXTResetfunctionInfo, TXTResetfunctionMessage, text, VDTMessageBoxButtons.OKCancel) == VDTMessageBoxResult.Ok))
             {
                 ((ImageOpacityClass)Resources["IconVisibilityBlueOKOpacity"]).Opacity = 0.0;
@@ -307,7 +307,7 @@ namespace CallaRel.Pages
                     bGWorker.RunWorkerAsync();
                 }
             }
-            else
+            else if (objGlobalDPLink.CommunicationProtocol != VDT.DiagnosticLayer.Defines.ComProtocolTyp.KWP)
             {
                 ((ImageOpacityClass)Resources["IconVisibilityBlueOKOpacity"]).Opacity = 0.0;
                 ((ImageOpacityClass)Resources["IconVisibilityDisabledOpacity"]).Opacity = 1.0;
